@@ -1,0 +1,9 @@
+using Talneren.Sms.Domain;
+
+namespace Talneren.Sms.Application.Services
+{
+    public interface ISmsService
+    {
+        SendSmsResult SendSms(string login, string password, SmsInfo smsInfo);
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+
+namespace Talneren.Loyalty.BpmOnline.Services.PromotionTesting
+{
+    public class ConfirmDto
+    {
+        public string Id { get; set; }
+        public ClientInfoDto Client { get; set; }
+        public DateTime Date { get; set; }
+        public string ShopCode { get; set; }
+        public ProductDto[] Products { get; set; }
+        public PaymentDto[] Payments { get; set; }
+        public string[] PromoCodes { get; set; }
+        public bool IsTesting { get; set; }
+    }
+
+    public class ClientInfoDto
+    {
+        public string Id { get; set; }
+    }
+
+    public class PaymentDto
+    {
+        public PaymentType Type { get; set; }
+        public double Amount { get; set; }
+    }
+
+    public class ProductDto
+    {
+        public int Index { get; set; }
+        public string ProductCode { get; set; }
+        public double Price { get; set; }
+        public double Quantity { get; set; }
+        public double Amount { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Talneren.Loyalty.BpmOnline.Services.Promo.BenefitDtos
+{
+    public class ConstCharge
+    {
+        public string Type { get; set; }
+    }
+}

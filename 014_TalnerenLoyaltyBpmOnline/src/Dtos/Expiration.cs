@@ -1,0 +1,11 @@
+using System;
+
+namespace Talneren.Loyalty.BpmOnline.Services.Promo.BenefitDtos
+{
+    public class Expiration
+    {
+        public string Type { get; set; }
+        public DateTime Date { get; set; }
+        public PeriodDto Period { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Talneren.Loyalty.BpmOnline.Services.SendPriceListService
+{
+    public interface IUpdatePriceListService
+    {
+        bool IsPriceListUsedInPromotion(Guid priceListId);
+    }
+}

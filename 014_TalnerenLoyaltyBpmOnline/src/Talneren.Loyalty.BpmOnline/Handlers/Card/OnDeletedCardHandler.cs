@@ -1,0 +1,31 @@
+using Talneren.Common.Events;
+using Talneren.Loyalty.IntegrationEvents.Card;
+using Terrasoft.Core.Entities;
+
+namespace Talneren.Loyalty.BpmOnline.Handlers.Card
+{
+    public class OnDeletedCardHandler : IOnDeletedHandler
+    {
+        private readonly IEventLog _eventBus;
+
+        public OnDeletedCardHandler(IEventLog eventBus)
+        {
+            _eventBus = eventBus;
+        }
+
+        public void OnDeleted(Entity entity)
+        {
+            var createdEvent = CreateEvent(entity);
+            _eventBus.SaveEvent("CardDeleted", createdEvent);
+        }
+
+        private CardDeletedEvent CreateEvent(Entity entity)
+        {
+            var @event = new CardDeletedEvent
+            {
+                RecordId = entity.PrimaryColumnValue
+            };
+            return @event;
+        }
+    }
+}

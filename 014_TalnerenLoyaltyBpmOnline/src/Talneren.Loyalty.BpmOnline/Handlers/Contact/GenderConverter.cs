@@ -1,0 +1,18 @@
+using System;
+using IntegrationEvents = Talneren.Loyalty.IntegrationEvents;
+
+namespace Talneren.Loyalty.BpmOnline.Handlers.Contact
+{
+    public static class GenderConverter
+    {
+        public static IntegrationEvents.Contact.Gender? FromId(Guid genderId)
+        {
+            if (genderId == Constants.Gender.Female)
+                return IntegrationEvents.Contact.Gender.Female;
+            else if (genderId == Constants.Gender.Male)
+                return IntegrationEvents.Contact.Gender.Male;
+            else
+                return null;
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using Talneren.Common.Events;
+using Talneren.Loyalty.IntegrationEvents.Contact;
+using Terrasoft.Core.Entities;
+
+namespace Talneren.Loyalty.BpmOnline.Handlers.Contact
+{
+    public class OnDeletedContactHandler : IOnDeletedHandler
+    {
+        private readonly IEventLog _eventBus;
+
+        public OnDeletedContactHandler(IEventLog eventBus)
+        {
+            _eventBus = eventBus;
+        }
+
+        public void OnDeleted(Entity entity)
+        {
+            var createdEvent = CreateEvent(entity);
+            _eventBus.SaveEvent("ContactDeleted", createdEvent);
+        }
+
+        private ContactDeletedEvent CreateEvent(Entity entity)
+        {
+            var @event = new ContactDeletedEvent
+            {
+                RecordId = entity.PrimaryColumnValue
+            };
+            return @event;
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using Talneren.Common.Events;
+using Terrasoft.Core.Entities;
+using Talneren.Loyalty.IntegrationEvents.Contact;
+
+namespace Talneren.Loyalty.BpmOnline.Handlers.SiteEventType
+{
+	public class OnUpdatedEventTypeHandler : IOnUpdatedHandler
+	{
+		private readonly IEventLog _eventBus;
+
+		public OnUpdatedEventTypeHandler(IEventLog eventBus)
+		{
+			_eventBus = eventBus;
+		}
+
+		public void OnUpdated(Entity entity)
+		{
+			if (IsSatisfiesFiltering(entity))
+			{
+				var eventTypeUpdatedEvent = CreateEvent(entity);
+
+				_eventBus.SaveEvent("ContactEventTypeUpdated", eventTypeUpdatedEvent);
+			}
+		}
+
+		private bool IsSatisfiesFiltering(Entity entity)
+		{
+			// Ignore event types without code
+			var codeColumnName = entity.Schema.Columns.FindByName("Code").ColumnValueName;
+			var codeColumnValue = entity.GetTypedColumnValue<string>(codeColumnName);
+			return !string.IsNullOrEmpty(codeColumnValue);
+		}
+
+		private ContactEventTypeUpdatedEvent CreateEvent(Entity entity)
+		{
+			var idColumnName = entity.Schema.Columns.FindByName("Id").ColumnValueName;
+			var codeColumnName = entity.Schema.Columns.FindByName("Code").ColumnValueName;
+			var isActiveColumnName = entity.Schema.Columns.FindByName("IsActive").ColumnValueName;
+			
+			return new ContactEventTypeUpdatedEvent
+			{
+				RecordId = entity.GetTypedColumnValue<System.Guid>(idColumnName),
+				Code = entity.GetTypedColumnValue<string>(codeColumnName),
+				IsActive = entity.GetTypedColumnValue<bool>(isActiveColumnName)
+			};
+		}
+	}
+}

@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using Talneren.Common.Events;
+using Talneren.Loyalty.BpmOnline.Services.Subscription;
+using Talneren.Loyalty.IntegrationEvents.Contact;
+using Terrasoft.Core.Entities;
+
+namespace Talneren.Loyalty.BpmOnline.Handlers.Subscription
+{
+    public class OnUpdatedSubscriptionHandler : IOnUpdatedHandler
+    {
+        private readonly ISubscriptionStorage _subscriptionStorage;
+        private readonly IEventLog _eventBus;
+
+        public OnUpdatedSubscriptionHandler(IEventLog eventBus, ISubscriptionStorage subscriptionStorage)
+        {
+            _subscriptionStorage = subscriptionStorage;
+            _eventBus = eventBus;
+        }
+
+        public void OnUpdated(Entity entity)
+        {
+            var contactColumnName = entity.Schema.Name == "SmrSubscription"
+                ? entity.Schema.Columns.FindByName("SmrContact").ColumnValueName
+                : entity.Schema.Columns.FindByName("Contact").ColumnValueName;
+
+            var contactId = entity.GetTypedColumnValue<System.Guid>(contactColumnName);
+
+            var subscriptions = _subscriptionStorage.Load(contactId);
+            var updatedEvent = CreateEvent(contactId, subscriptions);
+
+            _eventBus.SaveEvent("ContactSubscriptionsUpdated", updatedEvent);
+        }
+
+        private ContactSubscriptionsUpdatedEvent CreateEvent(System.Guid contactId, List<SubscriptionDto> subscriptions)
+        {
+            return new ContactSubscriptionsUpdatedEvent
+            {
+                ContactId = contactId,
+                RecordId = contactId,
+                Subscriptions = subscriptions
+            };
+        }
+    }
+}

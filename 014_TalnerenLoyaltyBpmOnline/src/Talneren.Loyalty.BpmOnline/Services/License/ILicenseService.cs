@@ -1,0 +1,9 @@
+namespace Talneren.Loyalty.BpmOnline.Services.License
+{
+    public interface ILicenseService
+    {
+        bool CheckLicense();
+        int CountActiveContacts();
+        int CountLicenses();
+    }
+}

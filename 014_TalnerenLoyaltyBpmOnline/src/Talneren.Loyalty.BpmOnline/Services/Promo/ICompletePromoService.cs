@@ -1,0 +1,7 @@
+namespace Talneren.Loyalty.BpmOnline.Services.Promo
+{
+    public interface ICompletePromoService
+    {
+        PromoActionResult CompleteExpired();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Talneren.Loyalty.BpmOnline.Services.PromotionTesting
+{
+    public enum PaymentType
+    {
+        Cash,
+        CreditCard,
+        Bonus
+    }
+}

@@ -1,0 +1,7 @@
+namespace Talneren.Loyalty.BpmOnline.Services.ReferralProgram
+{
+    public interface ICompleteReferralProgramService
+    {
+        ReferralProgramActionResult CompleteExpired();
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace Talneren.Loyalty.BpmOnline.Services.SegmentFilterStorage
+{
+    public interface ISegmentFilterStorage
+    {
+        IList<SegmentFilter> LoadSegmentFilters(string folderSchema, IList<Guid> ids);
+        IList<SegmentFilter> LoadSegmentFiltersFromDb(string folderSchema, IList<Guid> ids);
+    }
+}

@@ -1,0 +1,11 @@
+namespace Talneren.Loyalty.BpmOnline.Services.SendPriceListService
+{
+    using System;
+
+    using Talneren.Loyalty.IntegrationEvents.PriceList;
+
+    public class ProductPriceDto : IntegrationEvents.PriceList.ProductPriceDto
+    {
+        public Guid Id { get; set; }
+    }
+}

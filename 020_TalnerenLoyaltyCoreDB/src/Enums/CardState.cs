@@ -1,0 +1,9 @@
+namespace Talneren.Loyalty.Core.DB.Enums
+{
+    public enum CardState
+    {
+        New,
+        Activated,
+        Blocked
+    }
+}

@@ -1,0 +1,11 @@
+namespace Talneren.Loyalty.Core.DB.Enums
+{
+    public enum Channel
+    {
+        Email,
+        Sms,
+        Push,
+        Viber,
+        Telegram
+    }
+}

@@ -1,0 +1,8 @@
+namespace Talneren.Loyalty.Core.DB.Enums
+{
+    public enum Gender
+    {
+        Male,
+        Female
+    }
+}

@@ -1,0 +1,10 @@
+namespace Talneren.Loyalty.Core.DB.Enums
+{
+    public enum PurchaseStatus
+    {
+        New,
+        PartiallyPaid,
+        Completed,
+        Canceled
+    }
+}

@@ -1,0 +1,9 @@
+namespace Talneren.Loyalty.Core.DB.Enums
+{
+    public enum SubscriptionStatus
+    {
+        Subscribed,
+        NeedConfirmation,
+        Unsubscribed
+    }
+}

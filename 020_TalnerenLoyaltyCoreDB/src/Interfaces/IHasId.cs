@@ -1,0 +1,9 @@
+using System;
+
+namespace Talneren.Loyalty.Core.DB.Interfaces
+{
+    public interface IHasId
+    {
+        public Guid Id { get; }
+    }
+}

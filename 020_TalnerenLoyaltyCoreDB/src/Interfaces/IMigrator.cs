@@ -1,0 +1,7 @@
+namespace Talneren.Loyalty.Core.DB.Interfaces
+{
+    public interface IMigrator
+    {
+        void ApplyMigrations();
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+
+namespace Talneren.Loyalty.Core.DB.Model
+{
+    public class ReferralProgram : BaseEntity
+    {
+        public Guid Id { get; protected set; }
+        public string Name { get; set; }
+        public DateTime BeginDate { get; set; }
+        public DateTime EndDate { get; set; }
+        public PromoCodePool ReferralPoolPromo { get; set; }
+        public bool IsActive { get; set; }
+
+        protected ReferralProgram()
+        {
+        }
+
+        public ReferralProgram(Guid id, string name, DateTime beginDate, DateTime endDate, PromoCodePool pool)
+        {
+            Id = id;
+            Name = name;
+            BeginDate = beginDate;
+            EndDate = endDate;
+            ReferralPoolPromo = pool;
+            IsActive = true;
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+
+namespace Talneren.Loyalty.Core.DB.Model
+{
+    public class ReferralUsed : BaseEntity
+    {
+        public Guid PromocodeId { get; set; }
+        public Guid InvitingId { get; set; }
+        public Guid ReferralId { get; set; }
+
+        public ReferralUsed(Guid promocodeId, Guid invitingId, Guid referralId)
+        {
+            PromocodeId = promocodeId;
+            InvitingId = invitingId;
+            ReferralId = referralId;
+        }
+
+        protected ReferralUsed()
+        {
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+
+namespace Talneren.Loyalty.Core.DB.Model
+{
+    public class BlackListItemEmail
+    {
+        public Guid Id { get; protected set; }
+        public string Email { get; set; }
+
+        public BlackListItemEmail(Guid id, string value)
+        {
+            Id = id;
+            Email = value;
+        }
+
+        public BlackListItemEmail(string value)
+        {
+            Id = Guid.NewGuid();
+            Email = value;
+        }
+
+        protected BlackListItemEmail()
+        {
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace Talneren.Loyalty.Core.DB.Model
+{
+    /// <summary>
+    /// Информация об источнике создания записи
+    /// </summary>
+    public class ItemSource
+    {
+        public Guid Id { get; protected set; }
+
+        public string Name { get; protected set; }
+
+        public ItemSource(Guid id, string name)
+        {
+            Id = id;
+            Name = name;
+        }
+    }
+}

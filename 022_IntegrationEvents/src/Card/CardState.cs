@@ -1,0 +1,9 @@
+namespace Talneren.Loyalty.IntegrationEvents.Card
+{
+    public enum CardState
+    {
+        New,
+        Activated,
+        Blocked
+    }
+}

@@ -1,0 +1,11 @@
+namespace Talneren.Loyalty.IntegrationEvents.Contact
+{
+    public enum Channel
+    {
+        Email,
+        Sms,
+        Push,
+        Viber,
+        Telegram
+    }
+}

@@ -1,0 +1,8 @@
+namespace Talneren.Loyalty.IntegrationEvents.Contact
+{
+    public enum Gender
+    {
+        Male,
+        Female
+    }
+}

@@ -1,0 +1,9 @@
+namespace Talneren.Loyalty.IntegrationEvents.Contact
+{
+    public enum SubscriptionStatus
+    {
+        Subscribed,
+        NeedConfirmation,
+        Unsubscribed
+    }
+}

@@ -1,0 +1,11 @@
+namespace Talneren.Loyalty.IntegrationEvents.Contact
+{
+    public enum SubscriptionType
+    {
+        Info,
+        News,
+        Promo,
+        Trigger,
+        Service
+    }
+}

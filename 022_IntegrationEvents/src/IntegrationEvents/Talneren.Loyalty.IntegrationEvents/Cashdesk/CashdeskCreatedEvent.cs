@@ -1,0 +1,11 @@
+using System;
+
+namespace Talneren.Loyalty.IntegrationEvents.Cashdesk
+{
+  public class CashdeskCreatedEvent: EntityIntegrationEvent
+  {
+    public Guid CashdeskId { get; set; }
+    public string Code { get; set; }
+    public string Name { get; set; }
+  }
+}

@@ -1,0 +1,6 @@
+namespace Talneren.Loyalty.IntegrationEvents.ChargeBonus
+{
+    public class BonusChargeDeletedEvent: EntityIntegrationEvent
+    {
+    }
+}

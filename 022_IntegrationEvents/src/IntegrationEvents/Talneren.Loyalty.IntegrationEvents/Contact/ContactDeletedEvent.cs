@@ -1,0 +1,6 @@
+namespace Talneren.Loyalty.IntegrationEvents.Contact
+{
+    public class ContactDeletedEvent: EntityIntegrationEvent
+    {
+    }
+}

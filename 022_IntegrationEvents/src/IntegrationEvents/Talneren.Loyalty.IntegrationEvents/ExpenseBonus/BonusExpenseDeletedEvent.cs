@@ -1,0 +1,6 @@
+namespace Talneren.Loyalty.IntegrationEvents.ExpenseBonus
+{
+  public class BonusExpenseDeletedEvent: EntityIntegrationEvent
+  {
+  }
+}

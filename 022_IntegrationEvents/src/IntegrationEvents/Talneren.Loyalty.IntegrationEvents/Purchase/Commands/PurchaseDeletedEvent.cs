@@ -1,0 +1,6 @@
+namespace Talneren.Loyalty.IntegrationEvents.Purchase
+{
+    public class PurchaseDeletedEvent: EntityIntegrationEvent
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Talneren.Loyalty.IntegrationEvents.Segments.ContactSegment
+{
+    public class ContactSegmentCreatedEvent: SegmentEvent
+    {
+    }
+}

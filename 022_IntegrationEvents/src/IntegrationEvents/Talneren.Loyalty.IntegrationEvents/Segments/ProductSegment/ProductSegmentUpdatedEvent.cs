@@ -1,0 +1,6 @@
+namespace Talneren.Loyalty.IntegrationEvents.Segments.ProductSegment
+{
+    public class ProductSegmentUpdatedEvent: SegmentEvent
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Talneren.Loyalty.IntegrationEvents.Segments.ShopSegment
+{
+    public class ShopSegmentUpdatedEvent: SegmentEvent
+    {
+    }
+}

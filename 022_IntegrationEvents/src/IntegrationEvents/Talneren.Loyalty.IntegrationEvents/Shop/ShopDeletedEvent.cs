@@ -1,0 +1,6 @@
+namespace Talneren.Loyalty.IntegrationEvents.Shop
+{
+    public class ShopDeletedEvent: EntityIntegrationEvent
+    {
+    }
+}

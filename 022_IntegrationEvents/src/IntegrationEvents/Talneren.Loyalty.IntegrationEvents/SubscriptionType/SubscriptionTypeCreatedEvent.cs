@@ -1,0 +1,7 @@
+namespace Talneren.Loyalty.IntegrationEvents.SubscriptionType
+{
+  public class SubscriptionTypeCreatedEvent : EntityIntegrationEvent
+  {
+    public string Code { get; set; }
+  }
+}

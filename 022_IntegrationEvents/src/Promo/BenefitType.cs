@@ -1,0 +1,10 @@
+namespace Talneren.Loyalty.IntegrationEvents.Promo
+{
+    public enum BenefitType
+    {
+        Discount,
+        ChargeBonus,
+        AllowBonusPayment,
+        FixedPrice
+    }
+}

@@ -1,0 +1,8 @@
+namespace Talneren.Loyalty.IntegrationEvents.Promo.ChargeBonusBenefit
+{
+    public enum DateType
+    {
+        Purchase,
+        Shipment
+    }
+}

@@ -1,0 +1,8 @@
+namespace Talneren.Loyalty.IntegrationEvents.Promo.ChargeBonusBenefit
+{
+    public enum PeriodType
+    {
+        Months,
+        Days
+    }
+}

@@ -1,0 +1,9 @@
+namespace Talneren.Loyalty.IntegrationEvents.Promo.ChargeBonusBenefit
+{
+    public enum ValidityType
+    {
+        Date,
+        Period,
+        Empty
+    }
+}

@@ -1,0 +1,8 @@
+namespace Talneren.Loyalty.IntegrationEvents.Promo.Conditions
+{
+    public enum ConditionType
+    {
+        Amount,
+        Quantity
+    }
+}

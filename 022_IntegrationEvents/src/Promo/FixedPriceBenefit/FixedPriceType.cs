@@ -1,0 +1,8 @@
+namespace Talneren.Loyalty.IntegrationEvents.Promo.FixedPriceBenefit
+{
+    public enum FixedPriceType
+    {
+        Const,
+        FromPriceList
+    }
+}

@@ -1,0 +1,9 @@
+namespace Talneren.Loyalty.IntegrationEvents.PromoGroup
+{
+    public enum BonusRule
+    {
+        Sum,
+        MaximumProfit,
+        Exclude
+    }
+}

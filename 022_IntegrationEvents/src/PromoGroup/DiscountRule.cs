@@ -1,0 +1,10 @@
+namespace Talneren.Loyalty.IntegrationEvents.PromoGroup
+{
+    public enum DiscountRule
+    {
+        OneByOne,
+        Sum,
+        MaximumProfit,
+        Exclude
+    }
+}

@@ -1,0 +1,8 @@
+namespace Talneren.Loyalty.IntegrationEvents.PromoGroup
+{
+    public enum ExcludeRuleType
+    {
+        ByProduct,
+        OnPurchase
+    }
+}

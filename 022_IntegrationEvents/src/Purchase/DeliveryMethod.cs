@@ -1,0 +1,9 @@
+namespace Talneren.Loyalty.IntegrationEvents.Purchase
+{
+    public enum DeliveryMethod
+    {
+        Pickup,
+        Courier,
+        TransportCompany
+    }
+}

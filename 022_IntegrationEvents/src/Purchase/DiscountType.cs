@@ -1,0 +1,7 @@
+namespace Talneren.Loyalty.IntegrationEvents.Purchase
+{
+    public enum DiscountType { 
+        Promotion,
+        SpentBonus
+    }
+}

@@ -1,0 +1,12 @@
+namespace Talneren.Loyalty.IntegrationEvents.Purchase
+{
+    public enum PaymentType
+    {
+        Cash,
+        CreditCard,
+        Bonus,
+        GiftCard,
+        PromoGiftCard,
+        PaymentOrder
+    }
+}

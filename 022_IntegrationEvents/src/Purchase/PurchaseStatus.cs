@@ -1,0 +1,10 @@
+namespace Talneren.Loyalty.IntegrationEvents.Purchase
+{
+    public enum PurchaseStatus
+    {
+        New,
+        PartiallyPaid,
+        Completed,
+        Canceled
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Talneren.Loyalty.IntegrationEvents.BlackList
+{
+    public class BlackListItemCreatedEvent : EntityIntegrationEvent
+    {
+        public Guid Id { get; set; }
+
+        public string Value { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Talneren.Loyalty.IntegrationEvents.BonusType
+{
+    public class BonusTypeDeletedEvent : EntityIntegrationEvent
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace Talneren.Loyalty.IntegrationEvents.BonusType
+{
+    public class BonusTypeUpdatedEvent : EntityIntegrationEvent
+    {
+        public Guid BonusTypeId { get; set; }
+
+        public string Code { get; set; }
+
+        public bool AllowRefunds { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Talneren.Loyalty.IntegrationEvents.Brand
+{
+    public class AvailableBonusesPercent
+    {
+        public double From { get; set; }
+
+        public double? To { get; set; }
+
+        public int Value { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Talneren.Loyalty.IntegrationEvents.Brand
+{
+    public class BrandDeletedEvent : EntityIntegrationEvent
+    {
+    }
+}

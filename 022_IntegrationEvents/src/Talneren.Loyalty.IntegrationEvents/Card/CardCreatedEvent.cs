@@ -1,0 +1,12 @@
+using System;
+
+namespace Talneren.Loyalty.IntegrationEvents.Card
+{
+    public class CardCreatedEvent : EntityIntegrationEvent
+    {
+        public Guid CardId { get; set; }
+        public string Number { get; set; }
+        public Guid ContactId { get; set; }
+        public bool IsMain { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Talneren.Loyalty.IntegrationEvents.Card
+{
+    public class CardDeletedEvent : EntityIntegrationEvent
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Talneren.Loyalty.IntegrationEvents.Promo
+{
+    public enum ChargeType
+    {
+        PercentOfPurchase,
+        FixedCount
+    }
+}

@@ -1,0 +1,9 @@
+namespace Talneren.Loyalty.IntegrationEvents.Contact
+{
+    public enum UnsubscribeReason
+    {
+        NotInterested,
+        TooOften,
+        Spam
+    }
+}

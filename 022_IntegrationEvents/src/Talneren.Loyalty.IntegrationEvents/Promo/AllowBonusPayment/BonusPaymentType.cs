@@ -1,0 +1,6 @@
+namespace Talneren.Loyalty.IntegrationEvents.Promo.AllowBonusPayment {
+    public enum BonusPaymentType {
+        PercentOfPurchase,
+        FixedCount
+    }
+}

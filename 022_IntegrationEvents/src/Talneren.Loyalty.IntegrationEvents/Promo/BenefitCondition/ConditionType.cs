@@ -1,0 +1,7 @@
+namespace Talneren.Loyalty.IntegrationEvents.Promo.BenefitCondition {
+    public enum ConditionType {
+        IfTotalAmountInRange,
+        OnProductSegment,
+        IfExistProductInSegment,
+    }
+}

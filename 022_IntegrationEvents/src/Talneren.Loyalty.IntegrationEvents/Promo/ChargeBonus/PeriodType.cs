@@ -1,0 +1,6 @@
+namespace Talneren.Loyalty.IntegrationEvents.Promo.ChargeBonus {
+    public enum PeriodType {
+        Months,
+        Days,
+    }
+}

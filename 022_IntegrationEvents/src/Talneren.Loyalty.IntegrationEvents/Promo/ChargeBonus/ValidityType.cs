@@ -1,0 +1,7 @@
+namespace Talneren.Loyalty.IntegrationEvents.Promo.ChargeBonus {
+    public enum ValidityType {
+        Date,
+        Period,
+        Empty,
+    }
+}

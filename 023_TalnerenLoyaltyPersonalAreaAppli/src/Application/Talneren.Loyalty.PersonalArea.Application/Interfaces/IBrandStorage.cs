@@ -1,0 +1,11 @@
+using Talneren.Loyalty.PersonalArea.Domain;
+
+namespace Talneren.Loyalty.PersonalArea.Application
+{
+    public interface IBrandStorage
+    {
+        Brand GetByCode(string code);
+        
+        Brand GetByCodeAsNoTracking(string code);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Talneren.Loyalty.PersonalArea.Application.Services.GenerateNumberService
+{
+    public interface IGenerateNumberService
+    {
+        string GenerateRandomNumber();
+    }
+}

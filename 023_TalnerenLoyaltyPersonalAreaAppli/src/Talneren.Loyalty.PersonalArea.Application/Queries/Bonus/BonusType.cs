@@ -1,0 +1,7 @@
+namespace Talneren.Loyalty.PersonalArea.Application.Queries.Bonus
+{
+    public enum BonusType
+    {
+        Purchase, Manual
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Talneren.Loyalty.PersonalArea.Domain
+{
+    public interface IHasId
+        {
+            Guid Id { get; }
+        }
+    }

@@ -1,0 +1,19 @@
+using System;
+
+namespace Talneren.Loyalty.PersonalArea.Domain
+{
+    public class PromotionTo : BaseEntity
+    {
+        public string Data { get; set; }
+        public ReferralProgram Promo { get; set; }
+        public Guid PromoId { get; set; }
+
+        protected PromotionTo() { }
+        public PromotionTo(Guid id, string data, ReferralProgram promo)
+        {
+            Id = id;
+            Data = data;
+            Promo = promo;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace Talneren.Loyalty.PersonalArea.Domain.Subscriptions
+{
+    public class UnsubscribeReason : BaseEntity
+    {
+        public string Code { get; set; }
+
+        public UnsubscribeReason(Guid id, string code)
+        {
+            Id = id;
+            Code = code;
+        }
+
+        protected UnsubscribeReason() { }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Talneren.Loyalty.Processing.Application.Commands.Refund
+{
+    public class RefundResultDto
+    {
+    }
+}

@@ -1,0 +1,15 @@
+namespace Talneren.Loyalty.Processing.Application.Objects
+{
+    public class LoyaltyProgramSetting
+    {
+        public string Id { get; protected set; }
+        
+        public string Value { get; set; }
+
+        public LoyaltyProgramSetting(string id, string value)
+        {
+            Id = id;
+            Value = value;
+        }
+    }
+}

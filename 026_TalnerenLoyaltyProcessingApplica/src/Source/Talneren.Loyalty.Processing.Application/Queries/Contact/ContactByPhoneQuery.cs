@@ -1,0 +1,9 @@
+using Talneren.Common.CQRS;
+
+namespace Talneren.Loyalty.Processing.Application.Queries.Contact
+{
+    public class ContactByPhoneQuery : IQuery<ContactDto>
+    {
+        public string Phone { get; set; }
+    }
+}

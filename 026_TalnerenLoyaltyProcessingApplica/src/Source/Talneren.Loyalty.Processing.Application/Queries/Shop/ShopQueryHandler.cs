@@ -1,0 +1,30 @@
+using Talneren.Common.CQRS;
+
+namespace Talneren.Loyalty.Processing.Application.Queries.Shop
+{
+    public class ShopQueryHandler : IQueryHandler<ShopByCodeQuery, ShopDto>
+    {
+        private readonly IShopStorage _storage;
+
+        public ShopQueryHandler(IShopStorage storage)
+        {
+            _storage = storage;
+        }
+
+        public ShopDto Ask(ShopByCodeQuery query)
+        {
+            var shopWithProducts = this._storage.GetByCode(query.Code);
+
+            if (shopWithProducts != null)
+            {
+                return new ShopDto()
+                {
+                    Id = shopWithProducts.Id,
+                    Name = shopWithProducts.Name
+                };
+            }
+
+            return null;
+        }
+    }
+}

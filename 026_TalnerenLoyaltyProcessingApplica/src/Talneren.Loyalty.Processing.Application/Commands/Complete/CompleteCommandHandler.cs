@@ -1,0 +1,111 @@
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.EntityFrameworkCore;
+using Pushka.IntegrationEvents.Purchase;
+using Talneren.Common;
+using Talneren.Common.CQRS;
+using Talneren.Loyalty.Processing.Domain;
+using Talneren.Loyalty.Processing.Domain.Benefits;
+using Talneren.Loyalty.Processing.Domain.Services;
+using Talneren.Loyalty.Processing.Application.SharedDto;
+
+namespace Talneren.Loyalty.Processing.Application.Commands.Complete
+{    
+    public class CompleteCommandHandler : ICommandHandler<CompleteCommand, Result<CompleteResultDto>>
+    {
+        private readonly IStorage _storage;
+        private readonly IBonusChargeService _bonusChargeService;
+        private readonly IPromotionStorage _promotionStorage;
+
+
+        public CompleteCommandHandler(IStorage storage, IBonusChargeService bonusChargeService, IPromotionStorage promotionStorage)
+        {
+            _storage = storage;
+            _bonusChargeService = bonusChargeService;
+            _promotionStorage = promotionStorage;
+        }
+
+        public Result<CompleteResultDto> Handle(CompleteCommand command)
+        {
+            var purchase = _storage.Purchase
+                .Include(s => s.Shop)
+                .Include(c => c.Contact)
+                .Include(p => p.PromoCodes).ThenInclude(c => c.PromoCode)
+                .Include(p => p.Products).ThenInclude(p => p.Product)
+                .FirstOrDefault(p => p.Code == command.Code);
+
+            if (purchase == null)
+                return Result.Fail<CompleteResultDto>("purchase_not_found");
+            if (purchase.Status == PurchaseStatus.Returned)
+                return Result.Fail<CompleteResultDto>("purchase_has_been_canceled");
+            if (purchase.Status == PurchaseStatus.ShipmentProcessed)
+                return Result.Fail<CompleteResultDto>("purchase_already_confirmed");
+            
+            purchase.Shipment(command.Date.ToUniversalTime());
+
+            IList<PurchaseBenefit> bonuses = GetBenefits(purchase);
+
+            IList<BonusCharge>  charges = ChargeBonuses(purchase, bonuses);
+                      
+            SaveEvent(purchase,charges);
+            
+            _storage.SaveChanges();
+            return new CompleteResultDto
+            {
+                ChargedBonuses = charges.Select(c => new ChargeDto
+                {
+                    Promotion = new PromoDto { Name = c.Promotion.Name, Description = c.Promotion.Description},
+                    Amount = c.Amount,
+                    Type = c.BonusType.Code
+
+                }).ToArray()
+            };
+        }
+        
+        
+
+        private IList<PurchaseBenefit> GetBenefits(Purchase purchase)
+        {
+            var activeBenefits = _promotionStorage.GetBenefitsForPurchase(purchase);
+
+            var promotions = activeBenefits.BonusCharges.Select(b => b.Promotion).Distinct().ToList();
+            _storage.Promotion.AttachRange(promotions);
+            return activeBenefits.BonusCharges;
+        }
+
+        private IList<BonusCharge> ChargeBonuses(Purchase purchase, IList<PurchaseBenefit> benefits)
+        {
+            if (purchase.Amount < 0.01)
+                return new List<BonusCharge>();
+            
+            var charges = _bonusChargeService.GetChargesForPurchase(purchase, benefits);
+            
+            if (charges.Count > 0)
+            {
+                _storage.BonusCharge.AddRange(charges);
+            }
+
+            return charges;
+        }
+        
+        private void SaveEvent(Purchase purchase, IList<BonusCharge> charges)
+        {
+            var record = new PurchaseCompletedEvent
+            {
+                Code = purchase.Code,
+                Charges = charges.Select(c => new BonusChargeDto()
+                {
+                    Code = c.Id,
+                    Amount = c.Amount,
+                    FinishDate = c.FinishDate,
+                    StartDate = c.StartDate,
+                    PromotionId = c.Promotion.Id,
+                    BonusTypeCode = c.BonusType.Code,
+                }).ToArray(),
+
+                Date = purchase.ShipmentDate
+            };
+            _storage.SaveEvent("PurchaseCompleted", record);
+        }
+    }
+}

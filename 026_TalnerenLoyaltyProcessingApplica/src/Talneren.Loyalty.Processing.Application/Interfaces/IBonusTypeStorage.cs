@@ -1,0 +1,11 @@
+using Talneren.Loyalty.Processing.Domain;
+
+namespace Talneren.Loyalty.Processing.Application
+{
+    public interface IBonusTypeStorage
+    {
+        BonusType GetByCode(string code);
+        BonusType GetById(int id);
+    }
+   
+}

@@ -1,0 +1,9 @@
+using Talneren.Loyalty.Processing.Domain;
+
+namespace Talneren.Loyalty.Processing.Application
+{
+    public interface IContactSegmentStorage
+    {
+        ContactSegment GetById(int id);
+    }
+}

@@ -1,0 +1,10 @@
+using Talneren.Loyalty.Processing.Domain;
+
+namespace Talneren.Loyalty.Processing.Application
+{
+    public interface IShopStorage
+    {
+        Shop GetByCode(string code);
+    }
+   
+}

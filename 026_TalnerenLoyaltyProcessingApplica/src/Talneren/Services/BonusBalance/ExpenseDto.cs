@@ -1,0 +1,12 @@
+using System;
+
+namespace Talneren.Loyalty.Processing.Application.Services.BonusBalance
+{
+    public class ExpenseDto : CalculateDto
+    {
+        public double Amount { get; set; }
+        public DateTime Date { get; set; }
+        public int TypeId { get; set; }
+
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Talneren.Loyalty.Processing.Application.Services.BonusBalance
+{
+    public class ChargeDto : CalculateDto
+    {
+        public double Amount { get; set; }
+        public DateTime StartDate { get; set; }
+        public DateTime FinishDate { get; set; }
+        public int TypeId { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Talneren.Loyalty.Processing.Domain
+{
+    public interface ITargetProduct
+    {
+        public Product Product { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Talneren.Loyalty.Processing.Domain.Benefits
+{
+    public enum BenefitType
+    {
+        Discount,
+        ChargeBonus,
+        AllowBonusPayment,
+        FixedPrice
+    }
+}

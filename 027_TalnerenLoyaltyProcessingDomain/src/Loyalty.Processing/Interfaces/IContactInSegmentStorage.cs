@@ -1,0 +1,7 @@
+namespace Talneren.Loyalty.Processing.Domain
+{
+    public interface IContactInSegmentStorage
+    {
+        bool ContactExistInSegment(Contact contact, ContactSegment segment);
+    }
+}

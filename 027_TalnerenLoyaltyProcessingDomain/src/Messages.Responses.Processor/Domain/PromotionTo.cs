@@ -1,0 +1,25 @@
+using System;
+
+namespace Talneren.Loyalty.Processing.Domain.Model
+{
+    public class PromotionTo : BaseEntity
+    {
+        public string Data { get; set; }
+
+        public ReferralProgram Promo { get; set; }
+
+        protected PromotionTo()
+        {
+        }
+
+        public PromotionTo(
+            Guid id,
+            string data,
+            ReferralProgram promo)
+        {
+            this.Id = id;
+            this.Data = data;
+            this.Promo = promo;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Talneren.Loyalty.Processing.Domain.Benefits.ChargeBonusBenefit
+{
+    public enum ActivateType
+    {
+        Date,
+        Period,
+        Now,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Talneren.Loyalty.Processing.Domain.Benefits.ChargeBonusBenefit
+{
+    public enum DateType
+    {
+        Purchase,
+        Shipment
+    }
+}

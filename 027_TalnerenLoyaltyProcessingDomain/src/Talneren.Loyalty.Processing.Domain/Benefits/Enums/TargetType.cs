@@ -1,0 +1,8 @@
+namespace Talneren.Loyalty.Processing.Domain.Benefits
+{
+    public enum TargetType
+    {
+        ForPurchase,
+        ForSegment
+    }
+}

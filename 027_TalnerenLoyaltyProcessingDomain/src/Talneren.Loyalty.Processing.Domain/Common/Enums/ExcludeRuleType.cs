@@ -1,0 +1,8 @@
+namespace Talneren.Loyalty.Processing.Domain
+{
+    public enum ExcludeRuleType
+    {
+        ByProduct,
+        OnPurchase
+    }
+}

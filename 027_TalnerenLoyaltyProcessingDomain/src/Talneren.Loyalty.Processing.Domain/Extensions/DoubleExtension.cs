@@ -1,0 +1,17 @@
+using System;
+
+namespace Talneren.Loyalty.Processing.Domain.Extensions
+{
+    public static class DoubleExtension
+    {
+        public static double RoundDown(this double d)
+        {
+            return Math.Floor(d * 100) / 100;
+        }
+
+        public static double RoundUp(this double d)
+        {
+            return Math.Ceiling(d * 100) / 100;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Talneren.Loyalty.Processing.Domain.Interfaces
+{
+    public interface IHasId
+    {
+        int Id { get; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Talneren.Loyalty.Processing.Domain.Services
+{
+    public class AllowBonusPercents
+    {
+        public int Min { get; set; }
+        public int Max { get; set; }
+
+        public AllowBonusPercents()
+        {}
+    }
+}

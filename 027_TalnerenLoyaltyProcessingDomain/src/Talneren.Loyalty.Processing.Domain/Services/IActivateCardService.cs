@@ -1,0 +1,7 @@
+namespace Talneren.Loyalty.Processing.Domain.Services
+{
+    public interface IActivateCardService
+    {
+        void ActivateCard(Contact contact, Card card);
+    }
+}

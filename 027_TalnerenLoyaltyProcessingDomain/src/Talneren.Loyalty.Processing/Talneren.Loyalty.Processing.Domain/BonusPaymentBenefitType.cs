@@ -1,0 +1,17 @@
+namespace Talneren.Loyalty.Processing.Domain.AllowBonusPaymentBenefit
+{
+    /// <summary>
+    /// Тип списания бонусов
+    /// </summary>
+    public enum BonusPaymentBenefitType
+    {
+        /// <summary>
+        /// Процент покупки
+        /// </summary>
+        PercentOfPurchase,
+        /// <summary>
+        /// Определенное кол-во бонусов
+        /// </summary>
+        FixedCount
+    }
+}

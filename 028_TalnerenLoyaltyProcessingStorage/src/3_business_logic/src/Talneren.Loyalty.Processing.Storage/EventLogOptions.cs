@@ -1,0 +1,7 @@
+namespace Talneren.Loyalty.Processing.Storage
+{
+    public class EventLogOptions
+    {
+        public string SenderName { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using Talneren.Push.Domain;
+
+namespace Talneren.Push.Application.Services
+{
+    public interface IPushService
+    {
+        SendPushResult SendPush(string login,
+            string password, PushInfo pushInfo);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Talneren.Sms.Zagruzka.Client
+{
+    public interface IWebClient
+    {
+        string SendRequest(string url);
+    }
+}
