@@ -3,6 +3,7 @@ namespace Talneren.Loyalty.IntegrationEvents.Promo
     public enum AmountType
     {
         Percent,
-        Const
+        Const,
+        Absolute = Const
     }
 }

@@ -3,6 +3,7 @@ namespace Talneren.Loyalty.IntegrationEvents.Promo
     public enum SetUsingType
     {
         OnceForPurchase,
-        ForEverySet
+        ForEverySet,
+        AndCombinationsAllowed = OnceForPurchase
     }
 }

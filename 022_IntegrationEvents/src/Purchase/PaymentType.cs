@@ -5,6 +5,7 @@ namespace Talneren.Loyalty.IntegrationEvents.Purchase
         Cash,
         CreditCard,
         Bonus,
+        Bonuses = Bonus,
         GiftCard,
         PromoGiftCard,
         PaymentOrder

@@ -1,7 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using Talneren.Common.Events.EventBus;
+using Talneren.Common.Events;
 using Talneren.Common.EventBusRabbitMq;
 
 namespace Talneren.Common.WebApi.EventBusRabbitMQ

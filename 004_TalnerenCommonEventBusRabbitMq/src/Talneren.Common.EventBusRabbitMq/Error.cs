@@ -1,0 +1,10 @@
+namespace Talneren.Common.EventBusRabbitMq
+{
+    public enum Error
+    {
+        ItemUnknown,
+        ErrorHost,
+        ErrorUserOrPassword,
+        ErrorPort
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Talneren.Loyalty.IntegrationEvents.Product
+{
+    public class ProductUpdatedEvent : EntityIntegrationEvent
+    {
+        public Guid ProductId { get; set; }
+        public string Code { get; set; }
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+using Talneren.Common.Events;
+
+namespace Talneren.Loyalty.IntegrationEvents
+{
+    public class WorkspaceDeletedEvent : IntegrationEvent
+    {
+    }
+}

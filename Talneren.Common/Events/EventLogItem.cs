@@ -1,0 +1,11 @@
+namespace Talneren.Common.Events
+{
+    public class EventLogItem
+    {
+        public long Id { get; set; }
+
+        public string Type { get; set; }
+
+        public string Body { get; set; }
+    }
+}

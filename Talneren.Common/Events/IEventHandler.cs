@@ -1,0 +1,7 @@
+namespace Talneren.Common.Events
+{
+    public interface IEventHandler
+    {
+        void Handle<T>(T @event) where T : IntegrationEvent;
+    }
+}

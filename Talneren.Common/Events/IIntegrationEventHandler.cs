@@ -1,0 +1,7 @@
+namespace Talneren.Common.Events
+{
+    public interface IIntegrationEventHandler<in T> where T : IntegrationEvent
+    {
+        void Handle(T @event);
+    }
+}
