@@ -9,6 +9,8 @@ namespace Talneren.Loyalty.Processing.Workspaces.Application
     {
         void AddWorkspace(Guid workspaceId, IMigrator storage);
 
+        void DeleteWorkspace(Guid workspaceId);
+
         void CreateSendToEventBusTasks(CancellationToken stoppingToken);
     }
 }

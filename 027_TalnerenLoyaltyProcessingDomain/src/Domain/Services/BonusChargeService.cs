@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Talneren.Loyalty.Processing.Domain.Benefits;
 using Talneren.Loyalty.Processing.Domain.Interfaces;
+using ChargeBonusBenefit = Talneren.Loyalty.Processing.Domain.Benefits.ChargeBonusBenefit;
 
 namespace Talneren.Loyalty.Processing.Domain.Services
 {
@@ -110,7 +111,7 @@ namespace Talneren.Loyalty.Processing.Domain.Services
                 }
                 else
                 {
-                    if (purchaseBenefit.ChargeBonus.PercentCharge.Type == CalculationBase.Amount)
+                    if (purchaseBenefit.ChargeBonus.PercentCharge.Type == TargetType.ForPurchase)
                     {
                         amount = purchaseBenefit.ChargeBonus.Amount * (purchase.Amount / 100);
                     }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Talneren.Loyalty.Processing.Domain.Benefits;
 using Talneren.Loyalty.Processing.Domain.Benefits.Conditions;
@@ -8,6 +9,13 @@ namespace Talneren.Loyalty.Processing.Domain.Services
     public static class SetCounterService
 
     {
+        public static int CountSets(Purchase purchase, IList<BenefitCondition> conditions, SetUsingType setUsingType, IProductInSegmentStorage productInSegmentStorage)
+        {
+            if (conditions == null || conditions.Count == 0) return 1;
+            var sets = conditions.Min(c => CountConditionSets(c, purchase, productInSegmentStorage));
+            return setUsingType == SetUsingType.OnceForPurchase ? System.Math.Min(sets, 1) : sets;
+        }
+
         private static int CountConditionSets(BenefitCondition condition, Purchase purchase, IProductInSegmentStorage productInSegmentStorage)
         {
             switch (condition.Type)

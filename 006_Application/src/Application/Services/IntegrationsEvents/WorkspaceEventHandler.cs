@@ -1,6 +1,6 @@
 using System.Linq;
 
-using Pushka.IntegrationEvents;
+using Talneren.Loyalty.IntegrationEvents;
 
 using Talneren.Common.Events;
 using Talneren.Loyalty.Processing.Workspaces.Domain;

@@ -5,6 +5,7 @@ namespace Talneren.Loyalty.Processing.Domain
         New = 0,
         PartiallyPaid = 1,
         Completed = 2,
-        Canceled = 3
+        Canceled = 3,
+        UnCompleted = New
     }
 }

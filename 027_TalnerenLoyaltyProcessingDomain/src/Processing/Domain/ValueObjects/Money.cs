@@ -28,7 +28,7 @@ namespace Talneren.Loyalty.Processing.Domain
             return _value.CompareTo(otherMoney._value);
         }
 
-        public static explicit operator double(Money money)
+        public static implicit operator double(Money money)
         {
             return money._value;
         }

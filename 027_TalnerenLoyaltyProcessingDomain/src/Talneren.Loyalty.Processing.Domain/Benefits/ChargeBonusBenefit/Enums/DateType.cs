@@ -3,6 +3,7 @@ namespace Talneren.Loyalty.Processing.Domain.Benefits.ChargeBonusBenefit
     public enum DateType
     {
         Purchase,
-        Shipment
+        Shipment,
+        PaymentDate = Purchase
     }
 }

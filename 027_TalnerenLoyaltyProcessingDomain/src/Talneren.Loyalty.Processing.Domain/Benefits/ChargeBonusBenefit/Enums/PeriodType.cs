@@ -3,6 +3,7 @@ namespace Talneren.Loyalty.Processing.Domain.Benefits.ChargeBonusBenefit
     public enum PeriodType
     {
         Months,
-        Days
+        Days,
+        Month = Months
     }
 }

@@ -1,0 +1,6 @@
+namespace Talneren.Loyalty.Processing.Domain
+{
+    public interface IValueObject
+    {
+    }
+}
