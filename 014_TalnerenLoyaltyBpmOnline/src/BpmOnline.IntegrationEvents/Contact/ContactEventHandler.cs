@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Terrasoft.Core;
 using Terrasoft.Core.DB;
 using Terrasoft.Core.Entities;
-using Terrasoft.Core.Factories;
 using Common.Logging;
 using Talneren.Common.Events;
 using Talneren.Loyalty.IntegrationEvents.Contact;

@@ -4,7 +4,6 @@ using System.Data;
 using Terrasoft.Core;
 using Terrasoft.Core.DB;
 using Terrasoft.Core.Entities;
-using Terrasoft.Core.Factories;
 using Talneren.Common.Events;
 using Talneren.Loyalty.IntegrationEvents.Contact;
 using Talneren.Loyalty.BpmOnline.Services.Subscription;

@@ -3,7 +3,6 @@ using System;
 using Terrasoft.Core;
 using Terrasoft.Core.DB;
 using Terrasoft.Core.Entities;
-using Terrasoft.Core.Factories;
 using Talneren.Common.Events;
 using Talneren.Loyalty.IntegrationEvents.Product;
 using Talneren.Loyalty.BpmOnline.Services.EntityStorage;

@@ -1,7 +1,5 @@
 using Common.Logging;
-using Talneren.Common.EventBus.Abstractions;
 using Talneren.Loyalty.Achievements;
-using Talneren.Loyalty.IntegrationEvents.RFM;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -112,7 +112,7 @@ namespace Talneren.Loyalty.BpmOnline.ReferralProgramCharging
 		
 		#region Обработка покупок
 		
-		public void HandlePurchaseByReferral (IntegrationEvents.Purchase.PurchaseCreatedEvent purchaseCreatedEvent) {
+		public void HandlePurchaseByReferral (global::Talneren.Loyalty.IntegrationEvents.Purchase.PurchaseCreatedEvent purchaseCreatedEvent) {
 			if (!HasActiveReferralProgramm()) {
 				return;
 			}

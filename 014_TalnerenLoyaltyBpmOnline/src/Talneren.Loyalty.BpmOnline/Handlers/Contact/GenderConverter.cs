@@ -5,12 +5,12 @@ namespace Talneren.Loyalty.BpmOnline.Handlers.Contact
 {
     public static class GenderConverter
     {
-        public static IntegrationEvents.Contact.Gender? FromId(Guid genderId)
+        public static global::Talneren.Loyalty.IntegrationEvents.Contact.Gender? FromId(Guid genderId)
         {
             if (genderId == Constants.Gender.Female)
-                return IntegrationEvents.Contact.Gender.Female;
+                return global::Talneren.Loyalty.IntegrationEvents.Contact.Gender.Female;
             else if (genderId == Constants.Gender.Male)
-                return IntegrationEvents.Contact.Gender.Male;
+                return global::Talneren.Loyalty.IntegrationEvents.Contact.Gender.Male;
             else
                 return null;
         }

@@ -1,7 +1,6 @@
 using System;
 using Talneren.Common.Events;
 using Talneren.Loyalty.BpmOnline.Services.SendPriceListService;
-using Talneren.Loyalty.IntegrationEvents.ProductPrice;
 using Terrasoft.Core.Entities;
 
 namespace Talneren.Loyalty.BpmOnline.Handlers.ProductPrice

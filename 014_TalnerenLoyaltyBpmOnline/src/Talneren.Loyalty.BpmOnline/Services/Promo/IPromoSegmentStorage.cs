@@ -1,4 +1,3 @@
-using Talneren.Loyalty.BpmOnline.Dtos;
 using System;
 using System.Collections.Generic;
 

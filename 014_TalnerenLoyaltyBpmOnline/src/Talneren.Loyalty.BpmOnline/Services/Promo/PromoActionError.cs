@@ -1,4 +1,3 @@
-using Talneren.Loyalty.BpmOnline.Services.Feed.FeedMessages;
 
 namespace Talneren.Loyalty.BpmOnline.Services.Promo
 {

@@ -1,5 +1,6 @@
 using Talneren.Loyalty.Achievements;
 using Talneren.Loyalty.BpmOnline.Services.Promocodes;
+using IPromocodeStorage = Talneren.Loyalty.BpmOnline.Services.Promocodes.IPromocodeStorage;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,5 @@
 using System;
-using Constants;
+using static Talneren.Loyalty.BpmOnline.Constants;
 using Talneren.Common.Events;
 using Talneren.Loyalty.IntegrationEvents.ChargeBonus;
 using Talneren.Loyalty.IntegrationEvents.ExpenseBonus;

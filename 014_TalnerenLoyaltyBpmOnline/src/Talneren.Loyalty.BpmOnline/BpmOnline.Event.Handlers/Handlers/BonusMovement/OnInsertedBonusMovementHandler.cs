@@ -6,7 +6,7 @@ using Talneren.Loyalty.IntegrationEvents.BonusType;
 using Talneren.Loyalty.IntegrationEvents.ChargeBonus;
 using Talneren.Loyalty.IntegrationEvents.ExpenseBonus;
 using Terrasoft.Core.Entities;
-using Constants;
+using static Talneren.Loyalty.BpmOnline.Constants;
 
 namespace Talneren.Loyalty.BpmOnline.Handlers.BonusMovement
 {

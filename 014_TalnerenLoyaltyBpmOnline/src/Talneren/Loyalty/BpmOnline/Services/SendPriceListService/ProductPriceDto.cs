@@ -4,7 +4,7 @@ namespace Talneren.Loyalty.BpmOnline.Services.SendPriceListService
 
     using Talneren.Loyalty.IntegrationEvents.PriceList;
 
-    public class ProductPriceDto : IntegrationEvents.PriceList.ProductPriceDto
+    public class ProductPriceDto : global::Talneren.Loyalty.IntegrationEvents.PriceList.ProductPriceDto
     {
         public Guid Id { get; set; }
     }
