@@ -3,7 +3,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
-using Talneren.Loyalty.PersonalArea.Storage.EntityFrameworkCore;
 
 namespace Talneren.Loyalty.PersonalArea.Storage.Migrations
 {

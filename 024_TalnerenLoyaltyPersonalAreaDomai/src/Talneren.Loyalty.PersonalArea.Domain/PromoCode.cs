@@ -8,11 +8,11 @@ namespace Talneren.Loyalty.PersonalArea.Domain
 
         public PromoCodePool Pool { get; set; }
 
-        public Guid PoolId { get; set; }
+        public Guid? PoolId { get; set; }
 
         public Contact Contact { get; set; }
 
-        public Guid ContactId { get; set; }
+        public Guid? ContactId { get; set; }
 
         public bool IsUsed { get; protected set; }
 

@@ -25,14 +25,13 @@ namespace Talneren.Loyalty.PersonalArea.WebApi.Infrastructure
         {
             var connectionString = GetDatabaseConnectionString(configuration);
             
+            services.AddMemoryCache();
             services.AddEntityFrameworkNpgsql().AddDbContextPool<IStorage, DbStorage>((serviceProvider, options) =>
             {
                 options.UseNpgsql(connectionString);
                 options.UseInternalServiceProvider(serviceProvider);
             }, 64);
 
-            services.AddMemoryCache();
-            
             services.AddScoped<IContactStorage, ContactStorage>();
             services.AddScoped<IBrandStorage, BrandStorage>();
 

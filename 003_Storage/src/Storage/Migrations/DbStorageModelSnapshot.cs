@@ -20,8 +20,6 @@ using Promotion = Talneren.Loyalty.PersonalArea.Domain.Promotion;
 using Purchase = Talneren.Loyalty.PersonalArea.Domain.Purchase;
 using PurchaseProduct = Talneren.Loyalty.PersonalArea.Domain.PurchaseProduct;
 using Shop = Talneren.Loyalty.PersonalArea.Domain.Shop;
-using Subscription = Talneren.Loyalty.PersonalArea.Domain.Subscription;
-using UnsubscribeReason = Talneren.Loyalty.PersonalArea.Domain.UnsubscribeReason;
 
 
 namespace Talneren.Loyalty.PersonalArea.Storage.Migrations

@@ -33,7 +33,7 @@ namespace Talneren.Loyalty.Core.Application.IntegrationEvents.ReferralProgram
 
         public void Handle(ReferralProgramCreatedEvent @event)
         {
-            var id = @event.Id != Guid.Empty ? @event.Id : @event.Id;
+            var id = @event.RecordId != Guid.Empty ? @event.RecordId : @event.Id;
 
             if (_storage.ReferralProgram.Any(c => c.Id == id))
             {

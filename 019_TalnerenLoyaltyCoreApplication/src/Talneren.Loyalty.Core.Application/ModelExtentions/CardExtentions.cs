@@ -14,7 +14,7 @@ namespace Talneren.Loyalty.Core.Application.ModelExtentions
         public static void ActivateBy(this Card card, Contact contact)
         {
             card.Contact = contact;
-            card.State = CardState.Active;
+            card.State = CardState.Activated;
         }
         public static void UpdateContact(this Card card, Contact contact)
         {

@@ -2,6 +2,7 @@ using System.Linq;
 using Talneren.Loyalty.Core.Application.Interfaces;
 using Talneren.Loyalty.Core.DB.Benefits;
 using Talneren.Loyalty.Core.DB.Model;
+using DiscountBenefit = Talneren.Loyalty.Core.DB.Benefits.DiscountBenefit;
 
 namespace Talneren.Loyalty.Core.Application.ModelExtentions
 {
@@ -48,7 +49,7 @@ namespace Talneren.Loyalty.Core.Application.ModelExtentions
             
             switch (discount.TargetType)
             {
-                case TargetType.Product:
+                case TargetType.ForPurchase:
                     if (discount.OnAllProducts())
                     {
                         return true;
@@ -57,7 +58,7 @@ namespace Talneren.Loyalty.Core.Application.ModelExtentions
                     var totalProductQuantity = purchase.Products.Sum(p => p.Quantity);
 
                     return totalProductQuantity >= discount.ProductQuantity;
-                case TargetType.Segment:
+                case TargetType.ForSegment:
                     if (discount.OnAllProducts())
                     {
                         foreach (var product in purchase.Products)

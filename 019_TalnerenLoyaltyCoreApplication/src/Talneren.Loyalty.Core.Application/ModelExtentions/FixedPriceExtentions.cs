@@ -18,7 +18,7 @@ namespace Talneren.Loyalty.Core.Application.ModelExtentions
             IProductPriceStorage productPriceStorage)
         {
             var criteria = purchase.Products.Any(p => fixedPrice.Segment.ContainsProduct(p.Product, productInSegmentStorage))
-                && (fixedPrice.Type != FixedPriceType.SetSegmentPriceList || purchase.Products.Any(p => p.Product.ExistPrice(fixedPrice.PriceList, productPriceStorage)));
+                && (fixedPrice.Type != FixedPriceType.FromPriceList || purchase.Products.Any(p => p.Product.ExistPrice(fixedPrice.PriceList, productPriceStorage)));
             return criteria;
         }
     }

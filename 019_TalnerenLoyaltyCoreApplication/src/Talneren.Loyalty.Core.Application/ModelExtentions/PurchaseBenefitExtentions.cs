@@ -13,9 +13,9 @@ namespace Talneren.Loyalty.Core.Application.ModelExtentions
             return purchaseBenefit.Type == BenefitType.Discount
                    && Math.Abs(purchaseBenefit.Discount.Amount - 100) < 0.01
                    && !purchaseBenefit.Discount.OnAllProducts()
-                   && purchaseBenefit.Discount.TargetType == TargetType.Segment
+                   && purchaseBenefit.Discount.TargetType == TargetType.ForSegment
                    && purchaseBenefit.Conditions.Count > 0
-                   && purchaseBenefit.Conditions[0].TargetType == TargetType.Segment;
+                   && purchaseBenefit.Conditions[0].TargetType == TargetType.ForSegment;
         }
     }
 }

@@ -24,12 +24,12 @@ namespace Talneren.Loyalty.Core.Application.ModelExtentions
         public static void UpdatePayments(this Purchase purchase, IList<Payment> payments)
         {
             purchase.Payments = payments;
-            purchase.Status = payments.Count > 0 ? PurchaseStatus.Paid : PurchaseStatus.Reserved;
+            purchase.Status = payments.Count > 0 ? PurchaseStatus.PartiallyPaid : PurchaseStatus.New;
         }
 
         public static void Shipment(this Purchase purchase, DateTime shipmentDate)
         {
-            purchase.Status = PurchaseStatus.Shipped;
+            purchase.Status = PurchaseStatus.Completed;
             purchase.ShipmentDate = shipmentDate;
         }
 
@@ -130,9 +130,9 @@ namespace Talneren.Loyalty.Core.Application.ModelExtentions
         {
             switch (condition.TargetType)
             {
-                case TargetType.Product:
+                case TargetType.ForPurchase:
                     return CheckConditionForPurchase(purchase, condition);
-                case TargetType.Segment:
+                case TargetType.ForSegment:
                     return CheckConditionForSegment(purchase, condition, productInSegmentStorage);
                 default:
                     return false;
@@ -146,9 +146,9 @@ namespace Talneren.Loyalty.Core.Application.ModelExtentions
         {
             switch (condition.Type)
             {
-                case ConditionType.PurchaseSum:
+                case ConditionType.Amount:
                     return CheckAmount(purchase, condition, purchase.Amount);
-                case ConditionType.ProductQuantity:
+                case ConditionType.Quantity:
                     var quantity = purchase.Products.Sum(p => p.Quantity);
 
                     return CheckAmount(purchase, condition, quantity);
@@ -164,7 +164,7 @@ namespace Talneren.Loyalty.Core.Application.ModelExtentions
         {
             switch (condition.Type)
             {
-                case ConditionType.PurchaseSum:
+                case ConditionType.Amount:
                     var sum = 0d;
                     foreach (var product in purchase.Products)
                     {
@@ -175,7 +175,7 @@ namespace Talneren.Loyalty.Core.Application.ModelExtentions
                     }
 
                     return CheckAmount(purchase, condition, sum);
-                case ConditionType.ProductQuantity:
+                case ConditionType.Quantity:
                     var quantity = 0d;
                     foreach (var purchaseProduct in purchase.Products)
                     {

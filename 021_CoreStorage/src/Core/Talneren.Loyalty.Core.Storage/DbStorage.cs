@@ -229,18 +229,18 @@ namespace Talneren.Loyalty.Core.Storage
             builder.Entity<Promotion>()
                 .OwnsMany(p => p.ShopSegments, s =>
                 {
-                    s.HasKey(nameof(ShopSegmentInPromotion.PromotionId), nameof(ShopSegmentInPromotion.ShopSegmentId));
+                    s.HasKey("PromotionId", nameof(ShopSegmentInPromotion.ShopSegmentId));
                 });
             builder.Entity<Promotion>()
                 .OwnsMany(p => p.Shops, s =>
                 {
-                    s.HasKey(nameof(ShopInPromotion.PromotionId), nameof(ShopInPromotion.ShopId));
+                    s.HasKey("PromotionId", nameof(ShopInPromotion.ShopId));
                     s.HasOne(p => p.Shop).WithMany().OnDelete(DeleteBehavior.Cascade);
                 });
             builder.Entity<Promotion>()
                 .OwnsMany(p => p.ContactSegments, s =>
                 {
-                    s.HasKey(nameof(ContactSegmentInPromotion.PromotionId), nameof(ContactSegmentInPromotion.ContactSegmentId));
+                    s.HasKey("PromotionId", nameof(ContactSegmentInPromotion.ContactSegmentId));
                 });
             builder.Entity<Promotion>().Property(b => b.PaymentForms)
                     .HasConversion(
@@ -270,14 +270,14 @@ namespace Talneren.Loyalty.Core.Storage
             builder.Entity<Purchase>()
                 .OwnsMany(p => p.PromoCodes, s =>
                 {
-                    s.HasKey(nameof(PromoCodeInPurchase.PurchaseId), nameof(PromoCodeInPurchase.PromoCodeId));
+                    s.HasKey("PurchaseId", nameof(PromoCodeInPurchase.PromoCodeId));
                 });
             builder.Entity<Purchase>()
                 .Property(p => p.CustomFields)
                 .HasColumnType("jsonb")
                 .HasConversion(
-                    v => JsonSerializer.Serialize(v, null),
-                    v => JsonSerializer.Deserialize<Dictionary<string, object>>(v, null)!);
+                    v => JsonSerializer.Serialize(v, (JsonSerializerOptions)null),
+                    v => JsonSerializer.Deserialize<Dictionary<string, object>>(v, (JsonSerializerOptions)null)!);
 
             builder.Entity<Refund>().Property(e => e.Number).IsRequired(true);
             builder.Entity<Refund>().Property(e => e.Date).IsRequired(true);
@@ -301,7 +301,7 @@ namespace Talneren.Loyalty.Core.Storage
             builder.Entity<Promotion>()
                     .OwnsMany(p => p.PromoCodePools, s =>
                     {
-                        s.HasKey(nameof(PromoCodePoolInPromotion.PromotionId), nameof(PromoCodePoolInPromotion.PoolId));
+                        s.HasKey("PromotionId", nameof(PromoCodePoolInPromotion.PoolId));
                     });
 
 
@@ -345,8 +345,8 @@ namespace Talneren.Loyalty.Core.Storage
             builder.Entity<Contact>().Property(p => p.CustomFields)
                 .HasColumnType("jsonb")
                 .HasConversion(
-                v => JsonSerializer.Serialize(v, null),
-                v => JsonSerializer.Deserialize<Dictionary<string, object>>(v, null)!);
+                v => JsonSerializer.Serialize(v, (JsonSerializerOptions)null),
+                v => JsonSerializer.Deserialize<Dictionary<string, object>>(v, (JsonSerializerOptions)null)!);
 
             builder.Entity<Contact>()
                 .OwnsMany(c => c.ExternalIds, e =>
@@ -385,15 +385,15 @@ namespace Talneren.Loyalty.Core.Storage
             builder.Entity<Purchase>()
                 .OwnsMany(p => p.Payments, payment =>
                 {
-                    payment.WithOwner().HasForeignKey(nameof(Payment.PurchaseId));
-                    payment.HasKey(nameof(Payment.PurchaseId), nameof(Payment.Id));
+                    payment.WithOwner().HasForeignKey("PurchaseId");
+                    payment.HasKey("PurchaseId", nameof(Payment.Id));
                     payment.HasOne(p => p.BonusType).WithMany().OnDelete(DeleteBehavior.Cascade);
                 });
             builder.Entity<Purchase>()
                 .OwnsMany(p => p.Products, product =>
                 {
-                    product.WithOwner().HasForeignKey(nameof(PurchaseProduct.PurchaseId));
-                    product.HasKey(nameof(PurchaseProduct.PurchaseId), nameof(PurchaseProduct.Id));
+                    product.WithOwner().HasForeignKey("PurchaseId");
+                    product.HasKey("PurchaseId", nameof(PurchaseProduct.Id));
 
                 });
             builder.Entity<BonusType>().HasIndex(e => e.Code).IsUnique(true);
@@ -411,8 +411,8 @@ namespace Talneren.Loyalty.Core.Storage
             builder.Entity<Promotion>()
                 .OwnsMany(p => p.PromoCodePools, s =>
                 {
-                    s.WithOwner().HasForeignKey(nameof(PromoCodePoolInPromotion.PromotionId));
-                    s.HasKey(nameof(PromoCodePoolInPromotion.PromotionId), nameof(PromoCodePoolInPromotion.PoolId));
+                    s.WithOwner().HasForeignKey("PromotionId");
+                    s.HasKey("PromotionId", nameof(PromoCodePoolInPromotion.PoolId));
                 });
 
             builder.Entity<Promotion>().Property(p => p.Name).IsRequired(true);
@@ -522,8 +522,8 @@ namespace Talneren.Loyalty.Core.Storage
                 .Property(p => p.Data)
                 .HasColumnType("jsonb")
                 .HasConversion(
-                    v => JsonSerializer.Serialize(v, null),
-                    v => JsonSerializer.Deserialize<Dictionary<string, object>>(v, null)!);
+                    v => JsonSerializer.Serialize(v, (JsonSerializerOptions)null),
+                    v => JsonSerializer.Deserialize<Dictionary<string, object>>(v, (JsonSerializerOptions)null)!);
 
             builder.Entity<BonusCharge>().HasOne(p => p.Contact).WithMany().OnDelete(DeleteBehavior.Cascade);
             builder.Entity<BonusExpense>().HasOne(p => p.Contact).WithMany().OnDelete(DeleteBehavior.Cascade);
@@ -610,7 +610,7 @@ namespace Talneren.Loyalty.Core.Storage
 
         public void ApplyMigrations()
         {
-            Database.Migrate();
+            Database.EnsureCreated();
         }
 
         #endregion

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
-using Talneren.Loyalty.PersonalArea.Application.Constants;
+using static Talneren.Loyalty.PersonalArea.Application.Constants;
 using Swashbuckle.AspNetCore.Annotations;
 
 namespace Talneren.Loyalty.PersonalArea.Application.SharedDto

@@ -30,7 +30,7 @@ public class CardEventHandler :
             return;
         }
 
-        Contact? contact = null;
+        DB.Model.Contact? contact = null;
         if (@event.ContactId != Guid.Empty)
         {
             contact = _storage.Contact.Find(@event.ContactId);
@@ -45,7 +45,7 @@ public class CardEventHandler :
     {
         var id = @event.RecordId != Guid.Empty ? @event.RecordId : @event.CardId;
 
-        Contact? contact = null;
+        DB.Model.Contact? contact = null;
         if (@event.ContactId != Guid.Empty)
         {
             contact = _storage.Contact.Find(@event.ContactId);
@@ -57,7 +57,7 @@ public class CardEventHandler :
 
         if (entity != null)
         {
-            entity.Update(@event.Number, contact, @event.State);
+            entity.Update(@event.Number, contact, (DB.Enums.CardState)@event.State);
             _storage.SaveChanges();
             return;
         }

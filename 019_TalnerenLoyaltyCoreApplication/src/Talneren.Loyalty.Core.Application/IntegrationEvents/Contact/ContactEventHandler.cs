@@ -71,7 +71,7 @@ namespace Talneren.Loyalty.Core.Application.IntegrationEvents.Contact
             return ids.Select(e => new DB.Model.ExternalId(e.Name, e.Value)).ToList();
         }
 
-        private Shop GetShop(Guid shopId)
+        private DB.Model.Shop GetShop(Guid shopId)
         {
             return _storage.Shop.Find(shopId);
         }
@@ -90,12 +90,12 @@ namespace Talneren.Loyalty.Core.Application.IntegrationEvents.Contact
             return subscriptions.Select(s =>
             {
                 var type = _storage.SubscriptionType.Find(s.TypeId);
-                UnsubscribeReason reason = null;
+                DB.Model.UnsubscribeReason reason = null;
                 if (s.UnsubscribeReasonId.HasValue)
                 {
                     reason = _storage.UnsubscribeReason.Find(s.UnsubscribeReasonId.Value);
                 }
-                return new Subscription(s.Id, s.Channel, s.Status, s.Category, s.Source, type, reason);
+                return new Subscription(s.Id, (DB.Enums.Channel)s.Channel, (DB.Enums.SubscriptionStatus)s.Status, s.Category, s.Source, type, reason);
             }).ToList();
         }
 
@@ -171,7 +171,7 @@ namespace Talneren.Loyalty.Core.Application.IntegrationEvents.Contact
                 {
                     var subscriptionEntity = contact.Subscriptions.FirstOrDefault(s => s.Id == subscription.Id);
                     var type = _storage.SubscriptionType.Find(subscription.TypeId);
-                    UnsubscribeReason reason = null;
+                    DB.Model.UnsubscribeReason reason = null;
                     if (subscription.UnsubscribeReasonId.HasValue)
                     {
                         reason = _storage.UnsubscribeReason.Find(subscription.UnsubscribeReasonId.Value);
@@ -179,8 +179,8 @@ namespace Talneren.Loyalty.Core.Application.IntegrationEvents.Contact
 
                     if (subscriptionEntity != null)
                     {
-                        subscriptionEntity.Channel = subscription.Channel;
-                        subscriptionEntity.Status = subscription.Status;
+                        subscriptionEntity.Channel = (DB.Enums.Channel)subscription.Channel;
+                        subscriptionEntity.Status = (DB.Enums.SubscriptionStatus)subscription.Status;
                         subscriptionEntity.Category = subscription.Category;
                         subscriptionEntity.Source = subscription.Source;
                         subscriptionEntity.Type = type;
@@ -188,7 +188,7 @@ namespace Talneren.Loyalty.Core.Application.IntegrationEvents.Contact
                     }
                     else
                     {
-                        subscriptionEntity = new Subscription(subscription.Id, subscription.Channel, subscription.Status, subscription.Category, subscription.Source, type, reason);
+                        subscriptionEntity = new Subscription(subscription.Id, (DB.Enums.Channel)subscription.Channel, (DB.Enums.SubscriptionStatus)subscription.Status, subscription.Category, subscription.Source, type, reason);
                     }
 
                     newSubscriptions.Add(subscriptionEntity);

@@ -85,30 +85,17 @@ namespace Talneren.Loyalty.Core.Application.IntegrationEvents.PromoGroup
 
         private static BonusRule GetBonusRule(Loyalty.IntegrationEvents.PromoGroup.BonusRule rule)
         {
-            switch (rule)
-            {
-                case Loyalty.IntegrationEvents.PromoGroup.BonusRule.Item: return BonusRule.Item;
-                case Loyalty.IntegrationEvents.PromoGroup.BonusRule.ItemList: return BonusRule.ItemList;
-                default: return BonusRule.UnassignRule;
-            }
+            return (BonusRule)rule;
         }
 
         private static DiscountRule GetDiscountRule(Loyalty.IntegrationEvents.PromoGroup.DiscountRule rule)
         {
-            switch (rule)
-            {
-                case Loyalty.IntegrationEvents.PromoGroup.DiscountRule.Item: return DiscountRule.Item;
-                case Loyalty.IntegrationEvents.PromoGroup.DiscountRule.ItemList: return DiscountRule.ItemList;
-                case Loyalty.IntegrationEvents.PromoGroup.DiscountRule.NotSpecified: return DiscountRule.NotSpecified;
-                default: return DiscountRule.UnassignRule;
-            }
+            return (DiscountRule)rule;
         }
 
         private static ExcludeRuleType GetExcludeRuleType(Loyalty.IntegrationEvents.PromoGroup.ExcludeRuleType type)
         {
-            return type == Loyalty.IntegrationEvents.PromoGroup.ExcludeRuleType.Item
-                ? ExcludeRuleType.Item
-                : ExcludeRuleType.ProductSegment;
+            return (ExcludeRuleType)type;
         }
     }
 }

@@ -158,16 +158,16 @@ namespace Talneren.Loyalty.Core.Application.IntegrationEvents.Promotion
                 PurchaseBenefit benefit;
                 switch (benefitDto.Type)
                 {
-                    case BenefitType.Discount:
+                    case Loyalty.IntegrationEvents.Promo.BenefitType.Discount:
                         benefit = new PurchaseBenefit(CreateDiscount(benefitDto.Discount), conditions);
                         break;
-                    case BenefitType.ChargeBonus:
+                    case Loyalty.IntegrationEvents.Promo.BenefitType.ChargeBonus:
                         benefit = new PurchaseBenefit(CreateChargeBonus(benefitDto.ChargeBonus), conditions);
                         break;
-                    case BenefitType.AllowBonusPayment:
+                    case Loyalty.IntegrationEvents.Promo.BenefitType.AllowBonusPayment:
                         benefit = new PurchaseBenefit(CreateAllowBonusPayment(benefitDto.AllowBonusPayment), conditions);
                         break;
-                    case BenefitType.FixedPrice:
+                    case Loyalty.IntegrationEvents.Promo.BenefitType.FixedPrice:
                         benefit = new PurchaseBenefit(CreateFixedPrice(benefitDto.FixedPrice), conditions);
                         break;
                     default:
@@ -185,9 +185,9 @@ namespace Talneren.Loyalty.Core.Application.IntegrationEvents.Promotion
         {
             if (benefitConditions == null) return new List<BenefitCondition>();
             return benefitConditions.Select(c =>
-                c.TargetType == Loyalty.IntegrationEvents.Promo.TargetType.All
-                    ? new BenefitCondition(c.Type, c.AmountFrom, c.AmountTo)
-                    : new BenefitCondition(c.Type, GetProductSegment(c.SegmentId), c.AmountFrom, c.AmountTo)
+                c.TargetType == Loyalty.IntegrationEvents.Promo.TargetType.ForPurchase
+                    ? new BenefitCondition((ConditionType)c.Type, c.AmountFrom, c.AmountTo)
+                    : new BenefitCondition((ConditionType)c.Type, GetProductSegment(c.SegmentId), c.AmountFrom, c.AmountTo)
             ).ToList();
         }
 
@@ -197,12 +197,12 @@ namespace Talneren.Loyalty.Core.Application.IntegrationEvents.Promotion
             var bonusType = _storage.BonusType.Find(allowBonusPaymentDto.BonusType);
             switch (allowBonusPaymentDto.TargetType)
             {
-                case Loyalty.IntegrationEvents.Promo.TargetType.All:
+                case Loyalty.IntegrationEvents.Promo.TargetType.ForPurchase:
                     return new AllowBonusPaymentParams(bonusType,
                         allowBonusPaymentDto.AmountFrom,
                         allowBonusPaymentDto.AmountTo
                     );
-                case Loyalty.IntegrationEvents.Promo.TargetType.Segment:
+                case Loyalty.IntegrationEvents.Promo.TargetType.ForSegment:
                     return new AllowBonusPaymentParams(bonusType,
                         allowBonusPaymentDto.AmountFrom,
                         allowBonusPaymentDto.AmountTo,
@@ -213,51 +213,51 @@ namespace Talneren.Loyalty.Core.Application.IntegrationEvents.Promotion
             }
         }
 
-        private ChargeBonus CreateChargeBonus(Loyalty.IntegrationEvents.Promo.ChargeBonusBenefit.ChargeBonusDto chargeBonusDto)
+        private DB.Benefits.ChargeBonusBenefit.ChargeBonus CreateChargeBonus(Loyalty.IntegrationEvents.Promo.ChargeBonusBenefit.ChargeBonusDto chargeBonusDto)
         {
             BonusActivation activation = null;
             if (chargeBonusDto.Activation != null)
             {
-                var activateType = chargeBonusDto.Activation.ValidityType;
+                var activateType = (ActivateType)chargeBonusDto.Activation.ValidityType;
                 switch (activateType)
                 {
-                    case ActivateType.Fixed:
+                    case ActivateType.Date:
                         activation =
                             BonusActivation.FromDate(chargeBonusDto.Activation.Date);
                         break;
-                    case ActivateType.RelativeDate:
+                    case ActivateType.Period:
                         activation = BonusActivation.ThroughPeriod(
-                            new Period(chargeBonusDto.Activation.PeriodType, chargeBonusDto.Activation.Period),
-                            chargeBonusDto.Activation.DateType
+                            new Period((PeriodType)chargeBonusDto.Activation.PeriodType, chargeBonusDto.Activation.Period),
+                            (DateType)chargeBonusDto.Activation.DateType
                         );
                         break;
-                    case ActivateType.SendTime:
-                        activation = BonusActivation.Now(chargeBonusDto.Activation.DateType);
+                    case ActivateType.Now:
+                        activation = BonusActivation.Now((DateType)chargeBonusDto.Activation.DateType);
                         break;
                 }
             }
             else
             {
-                activation = BonusActivation.Now(DateType.Operation);
+                activation = BonusActivation.Now(DateType.Purchase);
             }
 
             BonusExpiration expiration;
             if (chargeBonusDto.Expiration != null)
-                expiration = new BonusExpiration(chargeBonusDto.Expiration.ValidityType,
+                expiration = new BonusExpiration((ExpireType)chargeBonusDto.Expiration.ValidityType,
                     chargeBonusDto.Expiration.Date,
-                    new Period(chargeBonusDto.Expiration.PeriodType, chargeBonusDto.Expiration.Period)
+                    new Period((PeriodType)chargeBonusDto.Expiration.PeriodType, chargeBonusDto.Expiration.Period)
                 );
             else
                 expiration = BonusExpiration.NoExpire();
             var bonusType = _storage.BonusType.Find(chargeBonusDto.Type);
             switch (chargeBonusDto.AmountType)
             {
-                case Loyalty.IntegrationEvents.Promo.AmountType.Fix:
-                    return new ChargeBonus(chargeBonusDto.Amount, bonusType,
-                        CreatePercentCharge(chargeBonusDto.PercentCharge), activation, expiration);
-                case Loyalty.IntegrationEvents.Promo.AmountType.Percent:
-                    return new ChargeBonus(chargeBonusDto.Amount, bonusType,
+                case Loyalty.IntegrationEvents.Promo.AmountType.Const:
+                    return new DB.Benefits.ChargeBonusBenefit.ChargeBonus(chargeBonusDto.Amount, bonusType,
                         CreateConstCharge(chargeBonusDto.ConstCharge), activation, expiration);
+                case Loyalty.IntegrationEvents.Promo.AmountType.Percent:
+                    return new DB.Benefits.ChargeBonusBenefit.ChargeBonus(chargeBonusDto.Amount, bonusType,
+                        CreatePercentCharge(chargeBonusDto.PercentCharge), activation, expiration);
                 default:
                     throw new ArgumentOutOfRangeException();
             }
@@ -266,7 +266,7 @@ namespace Talneren.Loyalty.Core.Application.IntegrationEvents.Promotion
         private ConstCharge CreateConstCharge(
             Loyalty.IntegrationEvents.Promo.ChargeBonusBenefit.ConstChargeDto constCharge)
         {
-            return new ConstCharge(constCharge.Type);
+            return new ConstCharge((DB.Benefits.SetUsingType)constCharge.Type);
         }
 
         private PercentCharge CreatePercentCharge(
@@ -274,9 +274,9 @@ namespace Talneren.Loyalty.Core.Application.IntegrationEvents.Promotion
         {
             switch (percentCharge.Type)
             {
-                case Loyalty.IntegrationEvents.Promo.TargetType.All:
+                case Loyalty.IntegrationEvents.Promo.TargetType.ForPurchase:
                     return new PercentCharge();
-                case Loyalty.IntegrationEvents.Promo.TargetType.Segment:
+                case Loyalty.IntegrationEvents.Promo.TargetType.ForSegment:
                     return new PercentCharge(GetProductSegment(percentCharge.ProductSegmentId));
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -287,16 +287,16 @@ namespace Talneren.Loyalty.Core.Application.IntegrationEvents.Promotion
         {
             switch (discountDto.Type)
             {
-                case Loyalty.IntegrationEvents.Promo.TargetType.All:
-                    return new Discount(discountDto.Amount, discountDto.AmountType,
+                case Loyalty.IntegrationEvents.Promo.TargetType.ForPurchase:
+                    return new Discount(discountDto.Amount, (DB.Benefits.AmountType)discountDto.AmountType,
                         discountDto.ProductQuantity, discountDto.DistributeGiftAmount,
-                        discountDto.SetUsingType
+                        (DB.Benefits.SetUsingType)discountDto.SetUsingType
                     );
-                case Loyalty.IntegrationEvents.Promo.TargetType.Segment:
-                    return new Discount(discountDto.Amount, discountDto.AmountType,
+                case Loyalty.IntegrationEvents.Promo.TargetType.ForSegment:
+                    return new Discount(discountDto.Amount, (DB.Benefits.AmountType)discountDto.AmountType,
                         GetProductSegment(discountDto.ProductSegmentId),
                         discountDto.ProductQuantity, discountDto.DistributeGiftAmount,
-                        discountDto.SetUsingType
+                        (DB.Benefits.SetUsingType)discountDto.SetUsingType
                     );
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -307,9 +307,9 @@ namespace Talneren.Loyalty.Core.Application.IntegrationEvents.Promotion
         {
             switch (fixedPriceDto.Type)
             {
-                case Loyalty.IntegrationEvents.Promo.FixedPriceBenefit.FixedPriceType.Segment:
+                case Loyalty.IntegrationEvents.Promo.FixedPriceBenefit.FixedPriceType.Const:
                     return new FixedPrice(fixedPriceDto.Amount, GetProductSegment(fixedPriceDto.ProductSegmentId));
-                case Loyalty.IntegrationEvents.Promo.FixedPriceBenefit.FixedPriceType.PriceList:
+                case Loyalty.IntegrationEvents.Promo.FixedPriceBenefit.FixedPriceType.FromPriceList:
                     return new FixedPrice(GetPriceList(fixedPriceDto.PriceListId),
                         GetProductSegment(fixedPriceDto.ProductSegmentId));
                 default:
@@ -317,12 +317,12 @@ namespace Talneren.Loyalty.Core.Application.IntegrationEvents.Promotion
             }
         }
 
-        private ProductSegment GetProductSegment(Guid productSegmentId)
+        private DB.Model.ProductSegment GetProductSegment(Guid productSegmentId)
         {
             return _storage.ProductSegment.Find(productSegmentId);
         }
 
-        private PriceList GetPriceList(Guid priceListId)
+        private DB.Model.PriceList GetPriceList(Guid priceListId)
         {
             return _storage.PriceList.Find(priceListId);
         }

@@ -53,7 +53,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.IntegrationEvents.Card
             var card = _storage.Card.Include(c => c.Contact).FirstOrDefault(c => c.Id == cardId);
             if (card != null)
             {
-                card.Update(@event.Number, contact, @event.State, @event.IsMain);
+                card.Update(@event.Number, contact, (Domain.CardState)@event.State, @event.IsMain);
 
                 _storage.SaveChanges();
                 return;

@@ -66,7 +66,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.IntegrationEvents.Purchase
                 foreach (var eventExpences in @event.Expenses)
                 {
                     var type = _storage.BonusType.Find(eventExpences.BonusTypeId);
-                    var expence = new BonusExpense(eventExpences.Id, purchase.Contact, eventExpences.Amount, purchase.Date, type, purchase);
+                    var expence = new Domain.BonusExpense(eventExpences.Id, purchase.Contact, eventExpences.Amount, purchase.Date, type, purchase);
                     _storage.BonusExpense.Add(expence);
                 }
             }
@@ -80,7 +80,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.IntegrationEvents.Purchase
                 {
                     var type = _storage.BonusType.Find(eventCharge.BonusTypeId);
                     var promo = _storage.Promotion.Find(eventCharge.PromotionId);
-                    var charge = new BonusCharge(eventCharge.Id, purchase.Contact, eventCharge.Amount, eventCharge.StartDate, eventCharge.FinishDate, type, purchase, promo);
+                    var charge = new Domain.BonusCharge(eventCharge.Id, purchase.Contact, eventCharge.Amount, eventCharge.StartDate, eventCharge.FinishDate, type, purchase, promo);
                     _storage.BonusCharge.Add(charge);
                 }
             }
@@ -114,14 +114,14 @@ namespace Talneren.Loyalty.PersonalArea.Application.IntegrationEvents.Purchase
 
             foreach (var eventPayment in eventPayments)
             {
-                if (eventPayment.Type == Domain.PaymentType.BonusPayment)
+                if ((Domain.PaymentType)eventPayment.Type == Domain.PaymentType.Bonus)
                 {
                     var type = _storage.BonusType.Find(eventPayment.BonusTypeId);
-                    payments.Add(new Domain.Payment(eventPayment.Id, eventPayment.Type, eventPayment.Amount, type));
+                    payments.Add(new Domain.Payment(eventPayment.Id, (Domain.PaymentType)eventPayment.Type, eventPayment.Amount, type));
                 }
                 else
                 {
-                    payments.Add(new Domain.Payment(eventPayment.Id, eventPayment.Type, eventPayment.Amount));
+                    payments.Add(new Domain.Payment(eventPayment.Id, (Domain.PaymentType)eventPayment.Type, eventPayment.Amount, null));
                 }
             }
 
@@ -189,7 +189,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.IntegrationEvents.Purchase
             foreach (var eventExpences in @event.Expenses)
             {
                 var type = _storage.BonusType.Find(eventExpences.BonusTypeId);
-                var expence = new BonusExpense(eventExpences.Id, purchase.Contact, eventExpences.Amount, purchase.Date, type, purchase);
+                var expence = new Domain.BonusExpense(eventExpences.Id, purchase.Contact, eventExpences.Amount, purchase.Date, type, purchase);
                 _storage.BonusExpense.Add(expence);
             }
         }
@@ -200,7 +200,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.IntegrationEvents.Purchase
             {
                 var promo = _storage.Promotion.Find(eventCharge.PromotionId);
                 var type = _storage.BonusType.Find(eventCharge.BonusTypeId);
-                var charge = new BonusCharge(eventCharge.Id, purchase.Contact, eventCharge.Amount, eventCharge.StartDate, eventCharge.FinishDate, type, purchase, promo);
+                var charge = new Domain.BonusCharge(eventCharge.Id, purchase.Contact, eventCharge.Amount, eventCharge.StartDate, eventCharge.FinishDate, type, purchase, promo);
                 _storage.BonusCharge.Add(charge);
             }
         }

@@ -28,7 +28,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.IntegrationEvents.Refund
                 foreach (BonusChargeDto charge in @event.Charges)
                 {
                     var type = _storage.BonusType.Find(charge.BonusTypeId);
-                    _storage.BonusCharge.Add(new BonusCharge(charge.Id, purchase.Contact, charge.Amount, charge.StartDate, charge.FinishDate, type));
+                    _storage.BonusCharge.Add(new Domain.BonusCharge(charge.Id, purchase.Contact, charge.Amount, charge.StartDate, charge.FinishDate, type));
                 }
                 
                 foreach (var removedExpenseId in @event.RemovedExpenseIds)
@@ -42,7 +42,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.IntegrationEvents.Refund
                 foreach (var newExpense in @event.NewExpenses)
                 {
                     var type = _storage.BonusType.Find(newExpense.BonusTypeId);
-                    var expense = new BonusExpense(newExpense.Id, purchase.Contact, newExpense.Amount, newExpense.Date,
+                    var expense = new Domain.BonusExpense(newExpense.Id, purchase.Contact, newExpense.Amount, newExpense.Date,
                         type, purchase);
                     _storage.BonusExpense.Add(expense);
                 }

@@ -4,7 +4,6 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
-using Talneren.Loyalty.PersonalArea.Application.Settings;
 using Talneren.Loyalty.PersonalArea.Domain;
 
 namespace Talneren.Loyalty.PersonalArea.Storage.Migrations

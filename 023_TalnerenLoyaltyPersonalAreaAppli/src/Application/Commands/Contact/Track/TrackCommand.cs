@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using Talneren.Common.CQRS;
+using Talneren.Loyalty.PersonalArea.Application.SharedDto;
 using Talneren.Loyalty.PersonalArea.Application.Commands.Contact.Edit;
 using Swashbuckle.AspNetCore.Annotations;
 

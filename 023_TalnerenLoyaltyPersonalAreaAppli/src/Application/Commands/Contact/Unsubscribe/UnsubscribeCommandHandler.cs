@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Talneren.Common;
 using Talneren.Common.CQRS;
 using Talneren.Loyalty.IntegrationEvents.Contact;
 using Talneren.Loyalty.PersonalArea.Application.SharedDto;
@@ -51,7 +50,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.Unsubscribe
                 return Result.Fail("contact_not_found");
             }
 
-            SubscriptionType type;
+            Domain.Subscriptions.SubscriptionType type;
             if (string.IsNullOrEmpty(command.Type))
             {
                 type = _storage.SubscriptionType.Find(Constants.DefaultSubscriptionType.Id);
@@ -59,8 +58,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.Unsubscribe
             else
             {
                 // Проверяем тип
-                type = _storage.SubscriptionType.FirstOrDefault(t => t.Code.Equals(command.Type,
-                                                                                   StringComparison.InvariantCultureIgnoreCase));
+                type = _storage.SubscriptionType.FirstOrDefault(t => t.Code.ToLower() == command.Type.ToLower());
                 if (type == null)
                 {
                     return Result.Fail("subscription_type_not_found");
@@ -71,7 +69,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.Unsubscribe
             var subscription = FindSubscription(contact, type, command.Channel, command.Source,
                                                 command.Category);
 
-            UnsubscribeReason reason = null;
+            Domain.Subscriptions.UnsubscribeReason reason = null;
             if (!string.IsNullOrEmpty(command.Reason))
             {
                 reason = _storage.UnsubscribeReason.FirstOrDefault(r => r.Code == command.Reason);
@@ -104,8 +102,8 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.Unsubscribe
             return Result.Success();
         }
 
-        private Domain.Subscriptions.Subscription FindSubscription(Domain.Contact contact, SubscriptionType type,
-                                                                   Channel channel, string source,
+        private Domain.Subscriptions.Subscription FindSubscription(Domain.Contact contact, Domain.Subscriptions.SubscriptionType type,
+                                                                   Domain.Channel channel, string source,
                                                                    string category) =>
             contact.Subscriptions?.FirstOrDefault(s => s.TypeId == type.Id && s.Channel == channel && s.Source == source
                                                       && s.Category == category);
@@ -115,13 +113,13 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.Unsubscribe
             var @event = new ContactSubscriptionsUpdatedEvent();
             @event.RecordId = contact.Id;
             @event.ContactId = contact.Id;
-            @event.Subscriptions = new List<SubscriptionDto>
+            @event.Subscriptions = new List<Talneren.Loyalty.IntegrationEvents.Contact.SubscriptionDto>
             {
                 new()
                 {
                     Id = subscription.Id,
-                    Channel = subscription.Channel,
-                    Status = subscription.Status,
+                    Channel = (Talneren.Loyalty.IntegrationEvents.Contact.Channel)subscription.Channel,
+                    Status = (Talneren.Loyalty.IntegrationEvents.Contact.SubscriptionStatus)subscription.Status,
                     TypeId = subscription.TypeId,
                     Category = subscription.Category,
                     Source = subscription.Source,

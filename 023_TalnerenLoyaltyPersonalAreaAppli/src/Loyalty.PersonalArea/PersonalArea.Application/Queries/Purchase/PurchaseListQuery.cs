@@ -66,7 +66,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.Queries.Purchase
                     Payments = p.Payments.Select(pay => new PaymentDto
                     {
                         Amount = pay.Amount,
-                        Type = pay.Type,
+                        Type = (PaymentType)pay.Type,
                         BonusType = pay.BonusType != null ? pay.BonusType.Code : null,
                     }).ToList()
                 },

@@ -62,7 +62,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.IntegrationEvents.Contact
             return ids.Select(e => new Domain.ExternalId(e.Name, e.Value)).ToList();
         }
 
-        private Shop GetShop(Guid shopId)
+        private Domain.Shop GetShop(Guid shopId)
         {
             return _storage.Shop.Find(shopId);
         }
@@ -146,7 +146,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.IntegrationEvents.Contact
                     var s = contact.Subscriptions.FirstOrDefault(s => s.Id == subscription.Id);
                     var subscriptionType = _storage.SubscriptionType.Find(subscription.TypeId);
 
-                    UnsubscribeReason reason = null;
+                    Domain.Subscriptions.UnsubscribeReason reason = null;
                     if (subscription.UnsubscribeReasonId.HasValue)
                     {
                         reason = _storage.UnsubscribeReason.Find(subscription.UnsubscribeReasonId.Value);
@@ -154,8 +154,8 @@ namespace Talneren.Loyalty.PersonalArea.Application.IntegrationEvents.Contact
 
                     if (s != null)
                     {
-                        s.Channel = subscription.Channel;
-                        s.Status = subscription.Status;
+                        s.Channel = (Domain.Channel)subscription.Channel;
+                        s.Status = (Domain.Subscriptions.SubscriptionStatus)subscription.Status;
                         s.Category = subscription.Category;
                         s.Source = subscription.Source;
 
@@ -166,8 +166,8 @@ namespace Talneren.Loyalty.PersonalArea.Application.IntegrationEvents.Contact
                     {
                         s = new Subscription(
                             subscription.Id,
-                            subscription.Channel,
-                            subscription.Status,
+                            (Domain.Channel)subscription.Channel,
+                            (Domain.Subscriptions.SubscriptionStatus)subscription.Status,
                             subscription.Category,
                             subscription.Source,
                             subscriptionType,
@@ -265,7 +265,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.IntegrationEvents.Contact
         {
             var subscriptionType = _storage.SubscriptionType.Find(s.TypeId);
 
-            UnsubscribeReason reason = null;
+            Domain.Subscriptions.UnsubscribeReason reason = null;
             if (s.UnsubscribeReasonId.HasValue)
             {
                 reason = _storage.UnsubscribeReason.Find(s.UnsubscribeReasonId.Value);
@@ -273,8 +273,8 @@ namespace Talneren.Loyalty.PersonalArea.Application.IntegrationEvents.Contact
 
             return new Subscription(
                 s.Id,
-                s.Channel,
-                s.Status,
+                (Domain.Channel)s.Channel,
+                (Domain.Subscriptions.SubscriptionStatus)s.Status,
                 s.Category,
                 s.Source,
                 subscriptionType,

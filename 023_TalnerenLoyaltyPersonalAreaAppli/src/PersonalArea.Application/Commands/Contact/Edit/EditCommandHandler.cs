@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Talneren.Common.CQRS;
 using Talneren.Loyalty.IntegrationEvents.Contact;
-using Talneren.Loyalty.PersonalArea.Application.Contracts;
 using Talneren.Loyalty.PersonalArea.Application.SharedDto;
 using Talneren.Loyalty.PersonalArea.Domain;
 using Talneren.Loyalty.PersonalArea.Domain.Service;
@@ -163,7 +162,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.Edit
 			{
 				foreach (var subscription in subscriptions)
 				{
-					SubscriptionType type;
+					Domain.Subscriptions.SubscriptionType type;
 					if (string.IsNullOrEmpty(subscription.Type ))
 					{
 						type = _storage.SubscriptionType.Find(Constants.DefaultSubscriptionType.Id);
@@ -171,7 +170,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.Edit
 					else
 					{
 						type = _storage.SubscriptionType.FirstOrDefault(t => 
-							t.Code.Equals(subscription.Type, System.StringComparison.InvariantCultureIgnoreCase));
+							t.Code.ToLower() == subscription.Type.ToLower());
 						
 						if (type == null)
 						{
@@ -279,16 +278,16 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.Edit
 				Email = contact.Email, FirstName = contact.Name.FirstName, Surname = contact.Name.Surname,
 				MiddleName = contact.Name.MiddleName, Name = contact.Name.ToString(), Birthday = contact.Birthday,
 				City = contact.Address.City, Address = contact.Address.Address, Phone = contact.Phone,
-				Gender = (IntegrationEvents.Contact.Gender?) contact.Gender, 
+				Gender = (Talneren.Loyalty.IntegrationEvents.Contact.Gender?) contact.Gender, 
 				Country = contact.Address.Country,
 				CustomFields = contact.CustomFields,
 				RegistrationShopId = contact.RegistrationPlace?.Id ?? System.Guid.Empty,
-				Subscriptions = !subscriptionsUpdated ? (List<IntegrationEvents.Contact.SubscriptionDto>)null : contact.Subscriptions
-					.Select(s => new IntegrationEvents.Contact.SubscriptionDto
+				Subscriptions = !subscriptionsUpdated ? (List<Talneren.Loyalty.IntegrationEvents.Contact.SubscriptionDto>)null : contact.Subscriptions
+					.Select(s => new Talneren.Loyalty.IntegrationEvents.Contact.SubscriptionDto
 					{
 						Id = s.Id,
-						Channel = s.Channel,
-						Status = s.Status,
+						Channel = (Talneren.Loyalty.IntegrationEvents.Contact.Channel)s.Channel,
+						Status = (Talneren.Loyalty.IntegrationEvents.Contact.SubscriptionStatus)s.Status,
 						TypeId = s.TypeId,
 						Category = s.Category,
 						Source = s.Source,

@@ -5,7 +5,6 @@ using Talneren.Common.CQRS;
 using Talneren.Loyalty.IntegrationEvents.Contact;
 using Talneren.Loyalty.IntegrationEvents.Push;
 using Talneren.Loyalty.IntegrationEvents.Sms;
-using Talneren.Loyalty.PersonalArea.Application.Contracts;
 using Talneren.Loyalty.PersonalArea.Application.Services.GenerateNumberService;
 using Talneren.Loyalty.PersonalArea.Application.SharedDto;
 using Talneren.Loyalty.PersonalArea.Domain;
@@ -79,7 +78,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.SendCode
 		
 			switch (command.Channel)
 			{
-				case Channel.SMS:
+				case Domain.Channel.Sms:
 					var eventData = new NeedSendSmsEvent
 					{
 						MobilePhone = mobilePhone, 
@@ -89,7 +88,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.SendCode
 					
 					_storage.SaveEvent("NeedSendSms", eventData);
 					break;
-				case Channel.PUSH:
+				case Domain.Channel.Push:
 					var eventDataPush = new NeedSendPushEvent
 					{
 						Type = "SERVICE", 
@@ -161,8 +160,8 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.SendCode
 				return Result<FindOrCreateContactResult>.Fail("contact_not_found");
 			}
 				
-			contact = new Domain.Contact(Guid.NewGuid(), null, new Name(), email, phone,
-				new ContactAddress(), brand, null, new List<Subscription>(), null, DateTime.UtcNow);
+			contact = new Domain.Contact(Guid.NewGuid(), null, new Name(null, null, null), email, phone,
+				new ContactAddress(null, null, null), brand, null, new List<Subscription>(), null, DateTime.UtcNow);
 			_storage.Contact.Add(contact);
 			var resultFindOrCreate = new FindOrCreateContactResult
 			{
@@ -181,9 +180,9 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.SendCode
 				Email = contact.Email, FirstName = contact.Name.FirstName, Surname = contact.Name.Surname,
 				MiddleName = contact.Name.MiddleName, Name = contact.Name.ToString(), Birthday = contact.Birthday,
 				City = contact.Address.City, Address = contact.Address.Address, Phone = contact.Phone,
-				Gender = (IntegrationEvents.Contact.Gender?)contact.Gender,
+				Gender = (Talneren.Loyalty.IntegrationEvents.Contact.Gender?)contact.Gender,
 				RegistrationDate = contact.RegistrationDate, Country = contact.Address.Country,
-				Subscriptions = new List<IntegrationEvents.Contact.SubscriptionDto>(), CustomFields = contact.CustomFields,
+				Subscriptions = new List<Talneren.Loyalty.IntegrationEvents.Contact.SubscriptionDto>(), CustomFields = contact.CustomFields,
 				RegistrationShopId = contact.RegistrationPlace?.Id ?? Guid.Empty
 			};
 			return eventData;

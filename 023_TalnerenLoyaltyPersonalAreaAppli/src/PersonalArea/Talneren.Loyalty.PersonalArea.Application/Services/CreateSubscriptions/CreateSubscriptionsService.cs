@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Talneren.Loyalty.PersonalArea.Application.Constants;
+using static Talneren.Loyalty.PersonalArea.Application.Constants;
 using Talneren.Loyalty.PersonalArea.Application.SharedDto;
 using Talneren.Loyalty.PersonalArea.Domain.Subscriptions;
 
@@ -38,7 +38,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.Services.CreateSubscriptions
 					}
 					else
 					{
-						type = _storage.SubscriptionType.FirstOrDefault(t => t.Code.Equals(s.Type, System.StringComparison.InvariantCultureIgnoreCase));
+						type = _storage.SubscriptionType.FirstOrDefault(t => t.Code.ToLower() == s.Type.ToLower());
 						if (type == null)
 						{
 							return null;

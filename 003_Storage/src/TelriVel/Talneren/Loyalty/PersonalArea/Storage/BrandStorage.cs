@@ -6,7 +6,7 @@ namespace Talneren.Loyalty.PersonalArea.Storage
 
 	using Talneren.Loyalty.PersonalArea.Application;
 	using Talneren.Loyalty.PersonalArea.Domain;
-	using Talneren.Loyalty.PersonalArea.Application.Constants;
+	using static Talneren.Loyalty.PersonalArea.Application.Constants;
 
 	public class BrandStorage : IBrandStorage
 	{

@@ -94,7 +94,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Card.Assign
                 var subscriptions = _createSubscriptionsService.CreateSubscriptions(command.Contact.Subscriptions);
                 
                 var contactId = Guid.NewGuid();
-                contact = new Contact(
+                contact = new Domain.Contact(
                     contactId, 
                     command.Contact.Id, 
                     new Name(command.Contact.FirstName, command.Contact.Surname,
@@ -131,12 +131,12 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Card.Assign
                 CardId = card.Id,
                 ContactId = card.Contact.Id,
                 Number = card.Number,
-                State = card.State
+                State = (Talneren.Loyalty.IntegrationEvents.Card.CardState)card.State
             };
             return @event;
         }
         
-        private static ContactCreatedEvent CreateEvent(Contact contact)
+        private static ContactCreatedEvent CreateEvent(Domain.Contact contact)
         {
             var @event = new ContactCreatedEvent
             {
@@ -152,14 +152,14 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Card.Assign
                 City = contact.Address.City,
                 Address = contact.Address.Address,
                 Phone = contact.Phone,
-                Gender = (IntegrationEvents.Contact.Gender?) contact.Gender,
+                Gender = (Talneren.Loyalty.IntegrationEvents.Contact.Gender?) contact.Gender,
                 RegistrationDate = contact.RegistrationDate,
                 Country = contact.Address.Country,
-                Subscriptions = contact.Subscriptions.Select(s => new IntegrationEvents.Contact.SubscriptionDto()
+                Subscriptions = contact.Subscriptions.Select(s => new Talneren.Loyalty.IntegrationEvents.Contact.SubscriptionDto()
                 {
                     Id = s.Id,
-                    Channel = s.Channel,
-                    Status = s.Status,
+                    Channel = (Talneren.Loyalty.IntegrationEvents.Contact.Channel)s.Channel,
+                    Status = (Talneren.Loyalty.IntegrationEvents.Contact.SubscriptionStatus)s.Status,
                     TypeId = s.TypeId,
                     Category = s.Category,
                     Source = s.Source,

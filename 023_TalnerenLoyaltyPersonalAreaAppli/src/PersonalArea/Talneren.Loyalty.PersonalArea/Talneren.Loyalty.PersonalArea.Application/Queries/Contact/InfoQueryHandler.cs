@@ -116,7 +116,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.Queries.Contact
                 RegistrationDate = c.RegistrationDate,
                 CustomFields = c.CustomFields,
                 PhoneConfirmed = c.PhoneConfirmed,
-                Ids = c.ExternalIds.ToDictionary(x => x.Name, x => x.Value)
+                Ids = new Dictionary<string, string>(c.ExternalIds.Select(x => new KeyValuePair<string, string>(x.Name, x.Value)))
             }).FirstOrDefault();
 
             if (contactDto == null)

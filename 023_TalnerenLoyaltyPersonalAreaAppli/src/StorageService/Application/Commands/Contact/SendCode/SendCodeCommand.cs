@@ -15,6 +15,6 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.SendCode
         public string From { get; set; }
 
         [SwaggerSchema("Канал отправки")]
-        public Channel Channel { get; set; } = Channel.SMS;
+        public Channel Channel { get; set; } = Channel.Sms;
     }
 }

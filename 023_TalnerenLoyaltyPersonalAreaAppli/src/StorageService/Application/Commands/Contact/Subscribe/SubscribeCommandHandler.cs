@@ -57,7 +57,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.Subscribe
             else
             {
                 type = _storage.SubscriptionType.FirstOrDefault(t =>
-                    t.Code.Equals(command.Type, StringComparison.InvariantCultureIgnoreCase));
+                    t.Code.ToLower() == command.Type.ToLower());
                 if (type == null)
                     return Result.Fail("subscription_type_not_found");
             }
@@ -113,8 +113,8 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.Subscribe
                     new SubscriptionDto()
                     {
                         Id = subscription.Id,
-                        Channel = subscription.Channel,
-                        Status = subscription.Status,
+                        Channel = (Talneren.Loyalty.IntegrationEvents.Contact.Channel)subscription.Channel,
+                        Status = (Talneren.Loyalty.IntegrationEvents.Contact.SubscriptionStatus)subscription.Status,
                         TypeId = subscription.TypeId,
                         Category = subscription.Category,
                         Source = subscription.Source,

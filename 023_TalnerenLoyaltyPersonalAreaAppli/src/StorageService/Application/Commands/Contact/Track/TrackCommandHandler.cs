@@ -147,8 +147,8 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.Track
                 Subscriptions = contact.Subscriptions.Select(s => new SubscriptionDto
                 {
                     Id = s.Id,
-                    Channel = s.Channel,
-                    Status = s.Status,
+                    Channel = (Talneren.Loyalty.IntegrationEvents.Contact.Channel)s.Channel,
+                    Status = (Talneren.Loyalty.IntegrationEvents.Contact.SubscriptionStatus)s.Status,
                     TypeId = s.TypeId,
                     Category = s.Category,
                     Source = s.Source,

@@ -161,7 +161,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.Create
                 CardId = card.Id,
                 ContactId = card.Contact.Id,
                 Number = card.Number,
-                State = card.State
+                State = (Talneren.Loyalty.IntegrationEvents.Card.CardState)card.State
             };
 
             return cardUpdatedEvent;
@@ -183,15 +183,15 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.Create
                 City = contact.Address.City,
                 Address = contact.Address.Address,
                 Phone = contact.Phone,
-                Gender = (IntegrationEvents.Contact.Gender?) contact.Gender,
+                Gender = (Talneren.Loyalty.IntegrationEvents.Contact.Gender?) contact.Gender,
                 RegistrationDate = contact.RegistrationDate,
                 Country = contact.Address.Country,
                 Subscriptions = contact.Subscriptions
-                    .Select(s => new IntegrationEvents.Contact.SubscriptionDto
+                    .Select(s => new Talneren.Loyalty.IntegrationEvents.Contact.SubscriptionDto
                     {
                         Id = s.Id,
-                        Channel = s.Channel,
-                        Status = s.Status,
+                        Channel = (Talneren.Loyalty.IntegrationEvents.Contact.Channel)s.Channel,
+                        Status = (Talneren.Loyalty.IntegrationEvents.Contact.SubscriptionStatus)s.Status,
                         TypeId = s.TypeId,
                         Category = s.Category,
                         Source = s.Source,
@@ -201,7 +201,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.Create
                 BrandId = contact.Brand.Id,
                 CustomFields = contact.CustomFields,
                 RegistrationShopId = contact.RegistrationPlace?.Id ?? Guid.Empty,
-                ExternalIds = contact.ExternalIds.Select(i => new IntegrationEvents.Contact.ExternalId{ Name = i.Name, Value = i.Value}).ToList(),
+                ExternalIds = contact.ExternalIds.Select(i => new Talneren.Loyalty.IntegrationEvents.Contact.ExternalId{ Name = i.Name, Value = i.Value}).ToList(),
             };
 
             return contactCreatedEvent;

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Talneren.Loyalty.PersonalArea.Modules.Interfaces
+{
+    public interface IModuleConfigurationManager
+    {
+        IEnumerable<ModuleInfo> GetModules();
+    }
+}
