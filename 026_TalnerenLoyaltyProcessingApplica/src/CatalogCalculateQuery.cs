@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
+using Talneren.Common;
 using Talneren.Common.CQRS;
 using Talneren.Loyalty.Processing.Application.SharedDto;
 using Talneren.Loyalty.Processing.Domain;

@@ -1,11 +1,13 @@
+using System;
+
 namespace Talneren.Loyalty.Processing.Application
 {
     public class ContactInSegment
     {
-        public int ContactId { get; set; }
-        public int SegmentId { get; set; }
+        public Guid ContactId { get; set; }
+        public Guid SegmentId { get; set; }
 
-        public ContactInSegment(int contactId, int segmentId)
+        public ContactInSegment(Guid contactId, Guid segmentId)
         {
             ContactId = contactId;
             SegmentId = segmentId;

@@ -1,11 +1,13 @@
+using System;
+
 namespace Talneren.Loyalty.Processing.Application
 {
     public class ProductInSegment
     {
-        public long ProductId { get; set; }
-        public int SegmentId { get; set; }
+        public Guid ProductId { get; set; }
+        public Guid SegmentId { get; set; }
 
-        public ProductInSegment(long productId, int segmentId)
+        public ProductInSegment(Guid productId, Guid segmentId)
         {
             ProductId = productId;
             SegmentId = segmentId;

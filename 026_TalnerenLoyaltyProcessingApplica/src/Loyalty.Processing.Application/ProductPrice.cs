@@ -1,12 +1,14 @@
+using System;
+
 namespace Talneren.Loyalty.Processing.Application
 {
     public class ProductPrice
     {
-        public long ProductId { get; set; }
-        public int PriceListId { get; set; }
+        public Guid ProductId { get; set; }
+        public Guid PriceListId { get; set; }
         public double Price { get; set; }
 
-        public ProductPrice(long productId, int priceListId, double price)
+        public ProductPrice(Guid productId, Guid priceListId, double price)
         {
             ProductId = productId;
             PriceListId = priceListId;

@@ -19,6 +19,7 @@ namespace Talneren.Loyalty.Processing.Application
         DbSet<ContactSegment> ContactSegment { get; set; }
         DbSet<ShopSegment> ShopSegment { get; set; }
         DbSet<Promotion> Promotion { get; set; }
+        DbSet<PromoGroup> PromoGroup { get; set; }
         DbSet<BonusType> BonusType { get; set; }
         DbSet<BonusCharge> BonusCharge { get; set; }
         DbSet<BonusExpense> BonusExpense { get; set; }

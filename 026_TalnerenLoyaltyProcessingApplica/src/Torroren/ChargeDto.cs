@@ -7,6 +7,6 @@ namespace Talneren.Loyalty.Processing.Application.Services.BonusBalance
         public double Amount { get; set; }
         public DateTime StartDate { get; set; }
         public DateTime FinishDate { get; set; }
-        public int TypeId { get; set; }
+        public Guid TypeId { get; set; }
     }
 }

@@ -59,17 +59,13 @@ namespace Talneren.Loyalty.Processing.Storage
 
         private EventLogOptions EventLogOptions { get; }
 
+        public Guid WorkspaceId { get; set; }
+
         public DbStorage(DbContextOptions<DbStorage> options)
             : base(options)
         {
-            if (!IsInMemory())
-            {
-                EventLogOptions = ((IInfrastructure<IServiceProvider>)this).GetService<IOptions<EventLogOptions>>().Value;
-            }
-            else
-            {
-                EventLogOptions = new EventLogOptions { SenderName = "loyalty" };
-            }
+            EventLogOptions = (((IInfrastructure<IServiceProvider>)this).Instance.GetService(typeof(IOptions<EventLogOptions>)) as IOptions<EventLogOptions>)?.Value
+                ?? new EventLogOptions { SenderName = "loyalty" };
         }
 
         public override int SaveChanges()
@@ -129,7 +125,7 @@ namespace Talneren.Loyalty.Processing.Storage
             builder.Entity<PromoGroup>().Property(p => p.Name).IsRequired();
             builder.Entity<PromoGroup>().Ignore(p => p.Nodes);
 
-            builder.Entity<PromoGroup>().HasData(PromoGroup.Root);
+            builder.Entity<PromoGroup>().HasData(Domain.PromoGroup.Root);
 
             // Promotion
             builder.Entity<Promotion>().Property(p => p.Name).IsRequired();
@@ -137,7 +133,7 @@ namespace Talneren.Loyalty.Processing.Storage
                 .Entity<Promotion>()
                 .Property(p => p.GroupId)
                     .IsRequired()
-                    .HasDefaultValue(PromoGroup.Root.Id);
+                    .HasDefaultValue(Domain.PromoGroup.Root.Id);
 
             builder.Entity<Promotion>()
                 .HasOne(p => p.Group)
@@ -188,18 +184,18 @@ namespace Talneren.Loyalty.Processing.Storage
 
             builder.Entity<Promotion>().OwnsMany(p => p.ShopSegments, s =>
             {
-                s.HasKey(nameof(ShopSegmentInPromotion.PromotionId), nameof(ShopSegmentInPromotion.ShopSegmentId));
+                s.HasKey("PromotionId", nameof(ShopSegmentInPromotion.ShopSegmentId));
             });
 
             builder.Entity<Promotion>().OwnsMany(p => p.Shops, s =>
             {
-                s.HasKey(nameof(ShopInPromotion.PromotionId), nameof(ShopInPromotion.ShopId));
+                s.HasKey("PromotionId", nameof(ShopInPromotion.ShopId));
                 s.HasOne(p => p.Shop).WithMany().OnDelete(DeleteBehavior.Restrict);
             });
 
             builder.Entity<Promotion>().OwnsMany(p => p.ContactSegments, s =>
             {
-                s.HasKey(nameof(ContactSegmentInPromotion.PromotionId), nameof(ContactSegmentInPromotion.ContactSegmentId));
+                s.HasKey("PromotionId", nameof(ContactSegmentInPromotion.ContactSegmentId));
             });
 
             builder.Entity<Promotion>().Property(b => b.PaymentForms)
@@ -263,15 +259,15 @@ namespace Talneren.Loyalty.Processing.Storage
 
             builder.Entity<Purchase>().OwnsMany(p => p.PromoCodes, s =>
             {
-                s.HasKey(nameof(PromoCodeInPurchase.PurchaseId), nameof(PromoCodeInPurchase.PromoCodeId));
+                s.HasKey("PurchaseId", nameof(PromoCodeInPurchase.PromoCodeId));
             });
 
             builder.Entity<Purchase>()
                 .Property(p => p.CustomFields)
                 .HasColumnType("jsonb")
                 .HasConversion(
-                v => JsonSerializer.Serialize(v, null),
-                v => JsonSerializer.Deserialize<Dictionary<string, object>>(v, null));
+                v => JsonSerializer.Serialize(v, (JsonSerializerOptions)null),
+                v => JsonSerializer.Deserialize<Dictionary<string, object>>(v, (JsonSerializerOptions)null));
 
             builder.Entity<Refund>()
                 .Property(e => e.Number).IsRequired();
@@ -301,18 +297,18 @@ namespace Talneren.Loyalty.Processing.Storage
 
             builder.Entity<Promotion>().OwnsMany(p => p.PromoCodePools, s =>
             {
-                s.HasKey(nameof(PromoCodePoolInPromotion.PromotionId), nameof(PromoCodePoolInPromotion.PoolId));
+                s.HasKey("PromotionId", nameof(PromoCodePoolInPromotion.PoolId));
             });
 
             builder.Entity<BonusType>().HasData(
                 new BonusType(Constants.DefaultBonusType.Id, "main",false)
             );
 
-            builder.Entity<ContactInSegment>().HasKey(nameof(ContactInSegment.ContactId), nameof(ContactInSegment.SegmentId));
-            builder.Entity<ProductInSegment>().HasKey(nameof(ProductInSegment.ProductId), nameof(ProductInSegment.SegmentId));
-            builder.Entity<ProductInSegment>().HasIndex(nameof(ProductInSegment.SegmentId));
+            builder.Entity<ContactInSegment>().HasKey(nameof(Application.ContactInSegment.ContactId), nameof(Application.ContactInSegment.SegmentId));
+            builder.Entity<ProductInSegment>().HasKey(nameof(Application.ProductInSegment.ProductId), nameof(Application.ProductInSegment.SegmentId));
+            builder.Entity<ProductInSegment>().HasIndex(nameof(Application.ProductInSegment.SegmentId));
             builder.Entity<PriceList>().Property(e => e.Name).IsRequired();
-            builder.Entity<ProductPrice>().HasKey(nameof(ProductPrice.ProductId), nameof(ProductPrice.PriceListId));
+            builder.Entity<ProductPrice>().HasKey(nameof(Application.ProductPrice.ProductId), nameof(Application.ProductPrice.PriceListId));
 
 
             builder.Entity<Contact>().HasOne(p => p.Brand).WithMany().OnDelete(DeleteBehavior.Restrict);
@@ -377,7 +373,12 @@ namespace Talneren.Loyalty.Processing.Storage
 
         public void ApplyMigrations()
         {
-            Database.Migrate();
+            Database.EnsureCreated();
+        }
+
+        public void DeleteWorkspace()
+        {
+            Database.EnsureDeleted();
         }
 
         public void SaveEvent<T>(string eventName, T @event) where T : IntegrationEvent

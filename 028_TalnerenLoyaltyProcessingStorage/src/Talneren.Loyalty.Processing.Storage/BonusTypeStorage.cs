@@ -11,7 +11,7 @@ namespace Talneren.Loyalty.Processing.Storage
     {
         private readonly IStorage _storage;
         private readonly IMemoryCache _memoryCache;
-        private const string KeyPrefix = "BonusType_";
+        private string KeyPrefix => $"{_storage.WorkspaceId}_BonusType_";
         public BonusTypeStorage(IStorage storage, IMemoryCache memoryCache)
         {
             _storage = storage;

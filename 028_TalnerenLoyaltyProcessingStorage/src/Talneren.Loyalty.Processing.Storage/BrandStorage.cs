@@ -19,9 +19,9 @@ namespace Talneren.Loyalty.Processing.Storage
 
         public Brand GetByCode(string code)
         {
-            string key="Brand_" + code;
+            string key=$"{_storage.WorkspaceId}_Brand_" + code;
             if (string.IsNullOrEmpty(code))
-                key = "Brand_" + Application.Constants.DefaultBrand.Id;
+                key = $"{_storage.WorkspaceId}_Brand_" + Application.Constants.DefaultBrand.Id;
             var res = _memoryCache.Get<Brand>(key);
             if (res == null)
             {

@@ -19,7 +19,7 @@ namespace Talneren.Loyalty.Processing.Storage
 
         public Cashdesk GetByCode(string code)
         {
-            string key="Cashdesk_" + code;
+            string key=$"{_storage.WorkspaceId}_Cashdesk_" + code;
             var res = _memoryCache.Get<Cashdesk>(key);
             if (res == null)
             {

@@ -19,7 +19,7 @@ namespace Talneren.Loyalty.Processing.Storage
 
         public ContactSegment GetById(Guid id)
         {
-            var key = "ContactSegment_" + id;
+            var key = $"{_storage.WorkspaceId}_ContactSegment_" + id;
             var res = _memoryCache.Get<ContactSegment>(key);
             if (res == null)
             {

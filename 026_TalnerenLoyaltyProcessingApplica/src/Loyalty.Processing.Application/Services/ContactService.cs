@@ -27,14 +27,14 @@ namespace Talneren.Loyalty.Processing.Application.Services
             }
             else if (client.Id.HasValue)
             {
-                contact = query.FirstOrDefault(c => c.Code == client.Id.Value);
+                contact = query.FirstOrDefault(c => c.Id == client.Id.Value);
             }
             else if (!string.IsNullOrEmpty(client.CardNumber))
             {
                 var card = _storage.Card.AsNoTracking().Include(c => c.Contact).FirstOrDefault(c => c.Number == client.CardNumber);
                 if (card != null)
                 {
-                    if (card.State == CardState.Block)
+                    if (card.State == CardState.Blocked)
                     {
                         return Result.Fail<Contact>("card_blocked");
                     }
@@ -67,14 +67,14 @@ namespace Talneren.Loyalty.Processing.Application.Services
             }
             else if (client.Id.HasValue)
             {
-                contact = query.FirstOrDefault(c => c.Code == client.Id.Value);
+                contact = query.FirstOrDefault(c => c.Id == client.Id.Value);
             }
             else if (!string.IsNullOrEmpty(client.CardNumber))
             {
                 var card = _storage.Card.Include(c => c.Contact).FirstOrDefault(c => c.Number == client.CardNumber);
                 if (card != null)
                 {
-                    if (card.State == CardState.Block)
+                    if (card.State == CardState.Blocked)
                     {
                         return Result.Fail<Contact>("card_blocked");
                     }
@@ -112,14 +112,14 @@ namespace Talneren.Loyalty.Processing.Application.Services
                         }
                     }
 
-                    var ev = new Pushka.IntegrationEvents.Contact.ContactCreatedEvent
+                    var ev = new Talneren.Loyalty.IntegrationEvents.Contact.ContactCreatedEvent
                     {
-                        Code = contact.Code,
-                        RegistrationShopCode = shop.Code,
+                        ContactId = contact.Id,
+                        RegistrationShopId = shop.Id,
                         RegistrationDate = DateTime.UtcNow,
-                        BrandCode = brand.Code,
+                        BrandId = brand.Id,
                         Phone = contact.Phone,
-                        Name = contact.Name,
+                        Name = contact.GetNameString(),
                         FirstName = firstName,
                         Surname = middleName,
                         MiddleName = lastName

@@ -1,3 +1,4 @@
+using System;
 using Swashbuckle.AspNetCore.Annotations;
 
 namespace Talneren.Loyalty.Processing.Application.SharedDto
@@ -6,7 +7,7 @@ namespace Talneren.Loyalty.Processing.Application.SharedDto
     public class PromoDto
     {
         [SwaggerSchema("Id акции")]
-        public int? Id { get; set; }
+        public Guid? Id { get; set; }
         
         [SwaggerSchema("Название")]
         public string Name { get; set; }

@@ -1,4 +1,4 @@
-using Pushka.IntegrationEvents.ExpenseBonus;
+using Talneren.Loyalty.IntegrationEvents.ExpenseBonus;
 using Talneren.Common.Events;
 using Talneren.Loyalty.Processing.Domain;
 using System.Linq;
@@ -16,22 +16,22 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.ExpenseBonus
 
         public void Handle(BonusExpensedEvent @event)
         {
-            var exists = _storage.BonusExpense.Any(c => c.Id == @event.Code);
+            var exists = _storage.BonusExpense.Any(c => c.Id == @event.Id);
 
             if (exists)
             {
                 return;
             }
 
-            var customer = _storage.Contact.FirstOrDefault(c => c.Code == @event.CustomerCode);
+            var customer = _storage.Contact.FirstOrDefault(c => c.Id == @event.ContactId);
 
             if (customer != null)
             {
-                var bonusType = _storage.BonusType.FirstOrDefault(t => t.Code == @event.BonusTypeCode);
+                var bonusType = _storage.BonusType.FirstOrDefault(t => t.Id == @event.TypeId);
 
                 if (bonusType != null)
                 {
-                    var bonusExpense = new Domain.BonusExpense(@event.Code, customer, Domain.Money.FromDouble(@event.Amount), @event.Date, bonusType);
+                    var bonusExpense = new Domain.BonusExpense(@event.Id, customer, Domain.Money.FromDouble(@event.Amount), @event.Date, bonusType);
                     _storage.BonusExpense.Add(bonusExpense);
 
                     _storage.SaveChanges();
@@ -41,7 +41,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.ExpenseBonus
 
         public void Handle(BonusExpenseDeletedEvent @event)
         {
-            var bonusExpense = _storage.BonusExpense.Find(@event.Code);
+            var bonusExpense = _storage.BonusExpense.Find(@event.RecordId);
 
             if (bonusExpense != null)
             {

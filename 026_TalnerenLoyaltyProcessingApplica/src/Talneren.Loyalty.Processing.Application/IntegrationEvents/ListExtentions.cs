@@ -1,14 +1,15 @@
+using System;
 using System.Collections.Generic;
 
 namespace Talneren.Loyalty.Processing.Application.IntegrationEvents
 {
     public static class ListExtentions
     {
-        public static void AddUnique(this List<int> target, int[] forAdd)
+        public static void AddUnique(this List<Guid> target, Guid[] forAdd)
         {
             foreach (var l in forAdd)
             {
-                if(target.BinarySearch(l) >= 0) continue;
+                if(target.Contains(l)) continue;
             
                 target.Add(l);
             }

@@ -1,4 +1,4 @@
-using Pushka.IntegrationEvents.PriceList;
+using Talneren.Loyalty.IntegrationEvents.PriceList;
 using Talneren.Common.Events;
 using Talneren.Loyalty.Processing.Domain;
 using System.Linq;
@@ -16,7 +16,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.PriceList
 
         public void Handle(PriceListUpdatedEvent @event)
         {
-            var priceList = _storage.PriceList.FirstOrDefault(l => l.Code == @event.Code);
+            var priceList = _storage.PriceList.FirstOrDefault(l => l.Id == @event.RecordId);
 
             if(priceList != null)
             {
@@ -26,7 +26,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.PriceList
                 {
                     foreach(var productPrice in @event.ChangedPrices)
                     {
-                        var product = _storage.Product.FirstOrDefault(p => p.Code == productPrice.ProductCode);
+                        var product = _storage.Product.FirstOrDefault(p => p.Id == productPrice.ProductId);
 
                         if(product != null)
                         {
@@ -49,12 +49,12 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.PriceList
                 return;
             }
 
-            priceList = new Domain.PriceList(@event.Code, @event.Name);
+            priceList = new Domain.PriceList(@event.RecordId, @event.Name);
             _storage.PriceList.Add(priceList);
 
             foreach(var productPrice in @event.ChangedPrices)
             {
-                var product = _storage.Product.FirstOrDefault(p => p.Code == productPrice.ProductCode);
+                var product = _storage.Product.FirstOrDefault(p => p.Id == productPrice.ProductId);
 
                 if(product != null)
                 {
@@ -67,11 +67,11 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.PriceList
 
         public void Handle(ProductPriceDeletedEvent @event)
         {
-            var priceList = _storage.PriceList.FirstOrDefault(l => l.Code == @event.PriceListCode);
+            var priceList = _storage.PriceList.FirstOrDefault(l => l.Id == @event.PriceListId);
 
             if(priceList != null)
             {
-                var product = _storage.Product.FirstOrDefault(p => p.Code == @event.ProductCode);
+                var product = _storage.Product.FirstOrDefault(p => p.Id == @event.ProductId);
 
                 if(product != null)
                 {

@@ -1,4 +1,4 @@
-using Pushka.IntegrationEvents.Product;
+using Talneren.Loyalty.IntegrationEvents.Product;
 using Talneren.Common.Events;
 using Talneren.Loyalty.Processing.Domain;
 using System.Linq;
@@ -23,7 +23,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Product
                 return;
             }
 
-            var product = new Domain.Product(@event.Code);
+            var product = new Domain.Product(@event.ProductId, @event.Code);
             _storage.Product.Add(product);
             _storage.SaveChanges();
         }
@@ -37,7 +37,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Product
                 return;
             }
 
-            var product = new Domain.Product(@event.Code);
+            var product = new Domain.Product(@event.ProductId, @event.Code);
             _storage.Product.Add(product);
             _storage.SaveChanges();
         }

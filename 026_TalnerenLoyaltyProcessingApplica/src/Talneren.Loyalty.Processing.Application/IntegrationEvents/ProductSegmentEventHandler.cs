@@ -1,5 +1,5 @@
 using Microsoft.EntityFrameworkCore;
-using Pushka.IntegrationEvents.Segments.ProductSegment;
+using Talneren.Loyalty.IntegrationEvents.Segments.ProductSegment;
 using Talneren.Common.Events;
 using Talneren.Loyalty.Processing.Domain;
 using System.Linq;
@@ -40,11 +40,11 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.ProductSegme
 
                 if (!@event.All)
                 {
-                    if (@event.RemovedCodes.Length > 0)
+                    if (@event.RemovedIds.Length > 0)
                     {
                         var removedIds = _storage.Product
                             .AsNoTracking()
-                            .Where(c => @event.RemovedCodes.Contains(c.Code))
+                            .Where(c => @event.RemovedIds.Contains(c.Id))
                             .Select(c => c.Id)
                             .ToList();
 
@@ -54,11 +54,11 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.ProductSegme
                         _storage.ProductInSegment.RemoveRange(removedProducts);
                     }
 
-                    if (@event.AddedCodes.Length > 0)
+                    if (@event.AddedIds.Length > 0)
                     {
                         var addedIds = _storage.Product
                             .AsNoTracking()
-                            .Where(c => @event.AddedCodes.Contains(c.Code))
+                            .Where(c => @event.AddedIds.Contains(c.Id))
                             .Select(c => c.Id)
                             .ToList();
 
@@ -89,7 +89,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.ProductSegme
 
             var existingIds = _storage.Product
                 .AsNoTracking()
-                .Where(c => @event.AddedCodes.Contains(c.Code))
+                .Where(c => @event.AddedIds.Contains(c.Id))
                 .Select(c => c.Id)
                 .ToList();
 

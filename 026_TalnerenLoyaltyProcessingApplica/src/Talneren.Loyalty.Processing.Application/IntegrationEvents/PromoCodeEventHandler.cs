@@ -1,4 +1,4 @@
-using Pushka.IntegrationEvents.PromoCode;
+using Talneren.Loyalty.IntegrationEvents.PromoCode;
 using Talneren.Common.Events;
 using Talneren.Loyalty.Processing.Domain;
 using System.Linq;
@@ -23,19 +23,19 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.PromoCode
                 return;
             }
 
-            Contact byContact = null;
+            Domain.Contact byContact = null;
 
-            if (@event.CustomerCode != null)
+            if (@event.ContactId != null)
             {
                 byContact = _storage.Contact
-                    .FirstOrDefault(c => c.Code == @event.CustomerCode.Value);
+                    .FirstOrDefault(c => c.Id == @event.ContactId.Value);
             }
 
-            var pool = _storage.PromoCodePool.FirstOrDefault(p => p.Code == @event.PoolCode);
+            var pool = _storage.PromoCodePool.FirstOrDefault(p => p.Id == @event.PoolId);
 
             if (pool != null)
             {
-                var newCode = new Domain.PromoCode(@event.Code, pool, byContact, @event.StartDate, @event.FinishDate);
+                var newCode = new Domain.PromoCode(@event.PromoCodeId, @event.Code, pool, byContact, @event.StartDate, @event.FinishDate);
                 _storage.PromoCode.Add(newCode);
                 _storage.SaveChanges();
             }
@@ -43,16 +43,16 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.PromoCode
 
         public void Handle(PromoCodeUpdatedEvent @event)
         {
-            Contact byContact = null;
+            Domain.Contact byContact = null;
 
-            if (@event.CustomerCode != null)
+            if (@event.ContactId != null)
             {
                 byContact = _storage.Contact
-                    .FirstOrDefault(c => c.Code == @event.CustomerCode.Value);
+                    .FirstOrDefault(c => c.Id == @event.ContactId.Value);
             }
 
             var code = _storage.PromoCode.FirstOrDefault(c => c.Code == @event.Code);
-            var pool = _storage.PromoCodePool.FirstOrDefault(p => p.Code == @event.PoolCode);
+            var pool = _storage.PromoCodePool.FirstOrDefault(p => p.Id == @event.PoolId);
 
             if (code != null)
             {
@@ -72,7 +72,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.PromoCode
 
             if (pool != null)
             {
-                code = new Domain.PromoCode(@event.Code, pool, byContact, @event.StartDate, @event.FinishDate);
+                code = new Domain.PromoCode(@event.PromoCodeId, @event.Code, pool, byContact, @event.StartDate, @event.FinishDate);
                 _storage.PromoCode.Add(code);
                 _storage.SaveChanges();
             }

@@ -1,4 +1,4 @@
-using Pushka.IntegrationEvents.PromoCodePool;
+using Talneren.Loyalty.IntegrationEvents.PromoCodePool;
 using Talneren.Common.Events;
 using Talneren.Loyalty.Processing.Domain;
 using System.Linq;
@@ -16,21 +16,21 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.PromoCodePoo
 
         public void Handle(PromoCodePoolCreatedEvent @event)
         {
-            var poolExists = _storage.PromoCodePool.Any(c => c.Code == @event.Code);
+            var poolExists = _storage.PromoCodePool.Any(c => c.Id == @event.PoolId);
 
             if (poolExists)
             {
                 return;
             }
 
-            var newPool = new Domain.PromoCodePool(@event.Code, @event.CanUseManyTimes, @event.IsLimitValidity);
+            var newPool = new Domain.PromoCodePool(@event.PoolId, @event.CanUseManyTimes, @event.IsLimitValidity);
             _storage.PromoCodePool.Add(newPool);
             _storage.SaveChanges();
         }
 
         public void Handle(PromoCodePoolUpdatedEvent @event)
         {
-            var pool = _storage.PromoCodePool!.FirstOrDefault(p => p.Code == @event.Code);
+            var pool = _storage.PromoCodePool!.FirstOrDefault(p => p.Id == @event.PoolId);
             
             if(pool != null)
             {
@@ -41,7 +41,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.PromoCodePoo
                 return;
             }
 
-            pool = new Domain.PromoCodePool(@event.Code, @event.CanUseManyTimes, @event.IsLimitValidity);
+            pool = new Domain.PromoCodePool(@event.PoolId, @event.CanUseManyTimes, @event.IsLimitValidity);
             _storage.PromoCodePool.Add(pool);
             _storage.SaveChanges();
         }

@@ -1,5 +1,5 @@
 using Microsoft.Extensions.Logging;
-using Pushka.IntegrationEvents;
+using Talneren.Loyalty.IntegrationEvents;
 using Talneren.Common;
 using Talneren.Common.Events;
 using Talneren.Loyalty.Processing.Workspaces.Application;

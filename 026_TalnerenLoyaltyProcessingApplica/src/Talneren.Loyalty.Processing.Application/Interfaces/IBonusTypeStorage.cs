@@ -1,3 +1,4 @@
+using System;
 using Talneren.Loyalty.Processing.Domain;
 
 namespace Talneren.Loyalty.Processing.Application
@@ -5,7 +6,7 @@ namespace Talneren.Loyalty.Processing.Application
     public interface IBonusTypeStorage
     {
         BonusType GetByCode(string code);
-        BonusType GetById(int id);
+        BonusType GetById(Guid id);
     }
    
 }

@@ -1,9 +1,10 @@
+using System;
 using Talneren.Loyalty.Processing.Domain;
 
 namespace Talneren.Loyalty.Processing.Application
 {
     public interface IContactSegmentStorage
     {
-        ContactSegment GetById(int id);
+        ContactSegment GetById(Guid id);
     }
 }

@@ -1,10 +1,11 @@
+using System;
 using Talneren.Loyalty.Processing.Domain;
 
 namespace Talneren.Loyalty.Processing.Application
 {
     public interface IPriceListStorage
     {
-        PriceList GetById(int id);
+        PriceList GetById(Guid id);
     }
    
 }

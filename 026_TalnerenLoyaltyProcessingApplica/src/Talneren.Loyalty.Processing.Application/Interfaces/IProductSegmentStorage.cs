@@ -1,10 +1,11 @@
+using System;
 using Talneren.Loyalty.Processing.Domain;
 
 namespace Talneren.Loyalty.Processing.Application
 {
     public interface IProductSegmentStorage
     {
-        ProductSegment GetById(int id);
+        ProductSegment GetById(Guid id);
     }
    
 }

@@ -5,6 +5,8 @@ namespace Talneren.Loyalty.Processing.Application
 
     public interface IPromotionStorage
     {
-        ActiveBenefits GetBenefitsForPurchase(Purchase purchase);
+        PromoGroupWithActiveBenefits GetRootPromoGroup(Purchase purchase, bool confirmed = false);
+
+        void AttachRootPromoGroup(PromoGroup root);
     }
 }

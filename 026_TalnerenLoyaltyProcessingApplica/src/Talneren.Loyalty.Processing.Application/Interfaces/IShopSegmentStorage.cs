@@ -1,10 +1,11 @@
+using System;
 using Talneren.Loyalty.Processing.Domain;
 
 namespace Talneren.Loyalty.Processing.Application
 {
     public interface IShopSegmentStorage
     {
-        ShopSegment GetById(int id);
+        ShopSegment GetById(Guid id);
     }
    
 }

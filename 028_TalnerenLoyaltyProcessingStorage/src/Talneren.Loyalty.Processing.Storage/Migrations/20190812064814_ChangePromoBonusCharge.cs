@@ -3,7 +3,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Migrations;
-using Talneren.Loyalty.Processing.Domain.ChargeBonusBenefit;
 using Talneren.Loyalty.Processing.Storage;
 
 namespace Talneren.Loyalty.Processing.Storage.Migrations

@@ -56,7 +56,8 @@ namespace Talneren.Loyalty.Processing.Storage
 
         private IList<PromoGroup> GetPromoGroups(bool confirmed = true)
         {
-            var result = _memoryCache.Get<IList<PromoGroup>>("PromoGroups");
+            var key = $"PromoGroups_{_storage.WorkspaceId}";
+            var result = _memoryCache.Get<IList<PromoGroup>>(key);
 
             if (result == null)
             {
@@ -65,7 +66,7 @@ namespace Talneren.Loyalty.Processing.Storage
 
                 if (result.Count > 0)
                 {
-                    _memoryCache.Set("PromoGroups", result, new MemoryCacheEntryOptions
+                    _memoryCache.Set(key, result, new MemoryCacheEntryOptions
                     {
                         AbsoluteExpirationRelativeToNow = TimeSpan.FromMinutes(2)
                     });
@@ -73,7 +74,7 @@ namespace Talneren.Loyalty.Processing.Storage
             }
             else if (confirmed)
             {
-                _memoryCache.Remove("PromoGroups");
+                _memoryCache.Remove(key);
             }
 
             return result;
@@ -88,6 +89,7 @@ namespace Talneren.Loyalty.Processing.Storage
             if (root == null)
             {
                 activeBenefits.Root = PromoGroup.Root;
+                PromoGroup.Root.Nodes ??= new List<IPromoNode>();
                 return activeBenefits;
             }
 
@@ -160,7 +162,7 @@ namespace Talneren.Loyalty.Processing.Storage
                 {
                     switch (benefit.Type)
                     {
-                        case BenefitType.AddDiscount:
+                        case BenefitType.Discount:
                             LoadDiscountSegment(benefit);
 
                             if (benefit.Discount.CanApplyForPurchase(purchase, _productInSegmentStorage))
@@ -169,20 +171,19 @@ namespace Talneren.Loyalty.Processing.Storage
                                 applied = true;
                             }
 
-                            if (discountRule == DiscountRule.MaxFirst)
+                            if (discountRule == DiscountRule.MaximumProfit)
                             {
                                 possibleDiscountBenefits.Add(benefit);
                             }
 
-                            if (discountRule == DiscountRule.Recheck)
+                            if (discountRule == DiscountRule.OneByOne)
                             {
-                                if (benefit.Conditions.Any(c => c.TargetType == TargetType.Purchase && c.Type == Amount))
+                                if (benefit.Conditions.Any(c => c.TargetType == TargetType.ForPurchase && c.Type == Amount))
                                 {
-                                    var condition = benefit.Conditions.FirstOrDefault(c => c.TargetType == TargetType.Purchase && c.Type == Amount);
+                                    var condition = benefit.Conditions.FirstOrDefault(c => c.TargetType == TargetType.ForPurchase && c.Type == Amount);
 
-                                    _calculateReCheckerStore.AddItem(purchase.Id, new ReCheckerItem
+                                    _calculateReCheckerStore.AddItem(purchase.Id, promotion.Id, new ReCheckerItem
                                     { 
-                                        PromotionId = promotion.Id, 
                                         AmountFrom = condition.AmountFrom,
                                         AmountTo = condition.AmountTo
                                     });
@@ -230,7 +231,7 @@ namespace Talneren.Loyalty.Processing.Storage
                 benefit.AllowBonusPaymentParams.BonusType = _bonusTypeStorage.GetById(benefit.AllowBonusPaymentParams.BonusTypeId.Value);
             }
 
-            if (benefit.AllowBonusPaymentParams.TargetType == Product)
+            if (benefit.AllowBonusPaymentParams.TargetType == ForSegment)
             {
                 if (benefit.AllowBonusPaymentParams.ProductSegmentId.HasValue)
                 {
@@ -246,7 +247,7 @@ namespace Talneren.Loyalty.Processing.Storage
                 benefit.ChargeBonus.BonusType = _bonusTypeStorage.GetById(benefit.ChargeBonus.BonusTypeId.Value);
             }
 
-            if (benefit.ChargeBonus.AmountType == AmountType.Percentage)
+            if (benefit.ChargeBonus.AmountType == AmountType.Percent)
             {
                 if (benefit.ChargeBonus.PercentCharge.ProductSegmentId.HasValue)
                 {
@@ -258,7 +259,7 @@ namespace Talneren.Loyalty.Processing.Storage
 
         private void LoadDiscountSegment(PurchaseBenefit benefit)
         {
-            if (benefit.Discount.TargetType == Product)
+            if (benefit.Discount.TargetType == ForSegment)
             {
                 if (benefit.Discount.SegmentId.HasValue)
                 {
@@ -271,7 +272,7 @@ namespace Talneren.Loyalty.Processing.Storage
         {
             foreach (var condition in benefit.Conditions)
             {
-                if (condition.TargetType == Product)
+                if (condition.TargetType == ForSegment)
                 {
                     if (condition.SegmentId.HasValue)
                     {

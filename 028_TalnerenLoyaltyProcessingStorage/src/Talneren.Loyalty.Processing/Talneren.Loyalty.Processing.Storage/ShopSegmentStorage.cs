@@ -20,7 +20,7 @@ namespace Talneren.Loyalty.Processing.Storage
 
         public ShopSegment GetById(Guid id)
         {
-            var key = $"ShopSegment_{id}";
+            var key = $"{_storage.WorkspaceId}_ShopSegment_{id}";
             var shopSegment = _memoryCache.Get<ShopSegment>(key);
 
             if (shopSegment == null)

@@ -20,7 +20,7 @@ namespace Talneren.Loyalty.Processing.Storage
 
         public Shop GetByCode(string code)
         {
-            var key = $"Shop_{code}";
+            var key = $"{_storage.WorkspaceId}_Shop_{code}";
             var shop = _memoryCache.Get<Shop>(key);
 
             if (shop == null)

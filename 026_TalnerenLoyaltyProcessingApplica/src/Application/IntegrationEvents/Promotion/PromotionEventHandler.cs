@@ -1,19 +1,20 @@
 using System;
-using Pushka.IntegrationEvents.Promo;
+using Talneren.Loyalty.IntegrationEvents.Promo;
 using Talneren.Common.Events;
 using System.Linq;
 using System.Collections.Generic;
-using Pushka.IntegrationEvents.Promo.Conditions;
+using Talneren.Loyalty.IntegrationEvents.Promo.Conditions;
 using Talneren.Loyalty.Processing.Domain.Benefits;
-using Pushka.IntegrationEvents.Promo.DiscountBenefit;
+using Talneren.Loyalty.IntegrationEvents.Promo.DiscountBenefit;
 using Talneren.Loyalty.Processing.Domain.Benefits.Conditions;
-using Pushka.IntegrationEvents.Promo.FixedPriceBenefit;
-using Pushka.IntegrationEvents.Promo.ChargeBonusBenefit;
+using Talneren.Loyalty.IntegrationEvents.Promo.FixedPriceBenefit;
+using Talneren.Loyalty.IntegrationEvents.Promo.ChargeBonusBenefit;
 using Talneren.Loyalty.Processing.Domain.Benefits.ChargeBonusBenefit;
-using Pushka.IntegrationEvents.Promo.AllowBonusPaymentBenefit;
+using Talneren.Loyalty.IntegrationEvents.Promo.AllowBonusPaymentBenefit;
 using Talneren.Loyalty.Processing.Domain.Benefits.AllowBonusPaymentBenefit;
 using Talneren.Loyalty.Processing.Domain;
-using Pushka.IntegrationEvents.Purchase;
+using Talneren.Loyalty.IntegrationEvents.Purchase;
+using Promo = Talneren.Loyalty.IntegrationEvents.Promo;
 
 namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
 {
@@ -30,23 +31,12 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
 
         public void Handle(PromoLaunchedEvent @event)
         {
-            var promotionId = @event.Id;
-            var arbitration = new Arbitration(
-                @event.Arbitration.Priority,
-                @event.Arbitration.ExcludeAll,
-                @event.Arbitration.ExcludedPromos
-                );
+            var promotionId = @event.RecordId != Guid.Empty ? @event.RecordId : @event.PromoId;
             var validityPeriod = new PromoValidityPeriod(@event.ValidityPeriod.StartDate,
                 @event.ValidityPeriod.FinishDate,
+                @event.ValidityPeriod.DayOfWeeks,
                 @event.ValidityPeriod.StartTime,
-                @event.ValidityPeriod.FinishTime,
-                @event.ValidityPeriod.Monday,
-                @event.ValidityPeriod.Tuesday,
-                @event.ValidityPeriod.Wednesday,
-                @event.ValidityPeriod.Thursday,
-                @event.ValidityPeriod.Friday,
-                @event.ValidityPeriod.Saturday,
-                @event.ValidityPeriod.Sunday
+                @event.ValidityPeriod.FinishTime
                 );
             var shopSegments = CreateShopSegments(@event.ShopSegments);
             var shops = CreateShops(@event.Shops);
@@ -60,13 +50,14 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
             if (promotion != null)
             {
                 promotion.Launch(
+                    @event.PromoGroupId,
                     @event.Name,
                     @event.Description,
                     validityPeriod,
                     contactSegments,
                     shops,
                     shopSegments,
-                    arbitration,
+                    @event.Priority,
                     purchaseBenefits,
                     promoCodes,
                     paymentForms,
@@ -76,13 +67,14 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
             else
             {
                 promotion = new Domain.Promotion(promotionId,
+                    @event.PromoGroupId,
                     @event.Name, 
                     @event.Description, 
                     validityPeriod,
                     contactSegments,
                     shops,
                     shopSegments, 
-                    arbitration, 
+                    @event.Priority, 
                     purchaseBenefits, 
                     promoCodes, 
                     paymentForms, 
@@ -93,20 +85,20 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
             _storage.SaveChanges();
         }
 
-        private IList<ShopInPromotion> CreateShops(string[] shopCodes)
+        private IList<ShopInPromotion> CreateShops(Guid[] shopIds)
         {
             return _storage.Shop
-                .Where(s => shopCodes.Contains(s.Code))
+                .Where(s => shopIds.Contains(s.Id))
                 .ToList()
                 .Select(s => new ShopInPromotion(s))
                 .ToList();
         }
 
-        private static IList<Domain.PaymentForm> CreatePaymentForms(IList<Pushka.IntegrationEvents.Purchase.PaymentForm> paymentForms)
+        private static IList<Domain.PaymentForm> CreatePaymentForms(IList<Talneren.Loyalty.IntegrationEvents.Purchase.PaymentForm> paymentForms)
         {
             return paymentForms.Select(p => (Domain.PaymentForm)p).ToList();
         }
-        private static IList<Domain.DeliveryMethod> CreateDeliveryMethods(IList<Pushka.IntegrationEvents.Purchase.DeliveryMethod> deliveryMethods)
+        private static IList<Domain.DeliveryMethod> CreateDeliveryMethods(IList<Talneren.Loyalty.IntegrationEvents.Purchase.DeliveryMethod> deliveryMethods)
         {
             return deliveryMethods?.Select(p => (Domain.DeliveryMethod)p).ToList();
         }
@@ -118,13 +110,13 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
                 return new List<PromoCodePoolInPromotion>();
             }
             return _storage.PromoCodePool
-                .Where(s => promoCodePoolCodes.Contains(s.Code))
+                .Where(s => promoCodePoolCodes.Contains(s.Id))
                 .ToList()
                 .Select(s => new PromoCodePoolInPromotion(s))
                 .ToList();
         }
 
-        private IList<ShopSegmentInPromotion> CreateShopSegments(int[] segmentIds)
+        private IList<ShopSegmentInPromotion> CreateShopSegments(Guid[] segmentIds)
         {
             return _storage.ShopSegment
                 .Where(s => segmentIds.Contains(s.Id))
@@ -133,7 +125,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
                 .ToList();
         }
 
-        private IList<ContactSegmentInPromotion> CreateContactSegments(int[] segmentIds)
+        private IList<ContactSegmentInPromotion> CreateContactSegments(Guid[] segmentIds)
         {
             return _storage.ContactSegment
                 .Where(s => segmentIds.Contains(s.Id))
@@ -144,7 +136,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
 
         public void Handle(PromoStoppedEvent @event)
         {
-            var promotion = _storage.Promotion.Find(@event.Id);
+            var promotion = _storage.Promotion.Find(@event.RecordId != Guid.Empty ? @event.RecordId : @event.PromoId);
             if (promotion != null)
             {
                 promotion.Stop();
@@ -161,17 +153,17 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
                 PurchaseBenefit purchaseBenefit;
                 switch (benefit.Type)
                 {
-                    case BenefitType.Discount:
+                    case Promo.BenefitType.Discount:
                         purchaseBenefit = new PurchaseBenefit(CreateDiscount(benefit.Discount), conditions);
                         break;
-                    case BenefitType.ChargeBonus:
+                    case Promo.BenefitType.ChargeBonus:
                         purchaseBenefit = new PurchaseBenefit(CreateChargeBonus(benefit.ChargeBonus), conditions);
                         break;
-                    case BenefitType.AllowBonusPayment:
+                    case Promo.BenefitType.AllowBonusPayment:
                         purchaseBenefit = new PurchaseBenefit(
                             CreateAllowBonusPayment(benefit.AllowBonusPayment), conditions);
                         break;
-                    case BenefitType.FixedPrice:
+                    case Promo.BenefitType.FixedPrice:
                         purchaseBenefit = new PurchaseBenefit(
                             CreateFixedPrice(benefit.FixedPrice), conditions);
                         break;
@@ -193,23 +185,23 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
             }
             return benefitConditions.Select(c =>
             {
-                return c.TargetType == TargetType.Selected
-                    ? new BenefitCondition(c.Type, GetProductSegment(c.SegmentId), c.AmountFrom, c.AmountTo)
-                    : new BenefitCondition(c.Type, c.AmountFrom, c.AmountTo);
+                return c.TargetType == Promo.TargetType.ForSegment
+                    ? new BenefitCondition((Domain.Benefits.Conditions.ConditionType)c.Type, GetProductSegment(c.SegmentId), c.AmountFrom, c.AmountTo)
+                    : new BenefitCondition((Domain.Benefits.Conditions.ConditionType)c.Type, c.AmountFrom, c.AmountTo);
             }).ToList();
         }
 
         private Domain.Benefits.AllowBonusPaymentBenefit.AllowBonusPaymentParams CreateAllowBonusPayment(
             AllowBonusPaymentDto allowBonusPaymentDto)
         {
-            var bonusType = _storage.BonusType.FirstOrDefault(t => t.Code == allowBonusPaymentDto.BonusTypeCode);
+            var bonusType = _storage.BonusType.Find(allowBonusPaymentDto.BonusType);
             switch (allowBonusPaymentDto.TargetType)
             {
-                case TargetType.All:
+                case Promo.TargetType.ForPurchase:
                     return new Domain.Benefits.AllowBonusPaymentBenefit.AllowBonusPaymentParams(bonusType,
                         allowBonusPaymentDto.AmountFrom,
                         allowBonusPaymentDto.AmountTo);
-                case TargetType.Selected:
+                case Promo.TargetType.ForSegment:
                     return new Domain.Benefits.AllowBonusPaymentBenefit.AllowBonusPaymentParams(bonusType,
                         allowBonusPaymentDto.AmountFrom,
                         allowBonusPaymentDto.AmountTo,
@@ -224,45 +216,45 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
             BonusActivation activation = null;
             if (chargeBonusDto.Activation != null)
             {
-                switch (chargeBonusDto.Activation.ValidityType)
+                switch ((ActivateType)chargeBonusDto.Activation.ValidityType)
                 {
-                    case ActivateType.FromDate:
+                    case ActivateType.Date:
                         activation = BonusActivation.FromDate(chargeBonusDto.Activation.Date);
                         break;
-                    case ActivateType.ThroughPeriod:
+                    case ActivateType.Period:
                         activation = BonusActivation.ThroughPeriod(
-                            new Period(chargeBonusDto.Activation.PeriodType, chargeBonusDto.Activation.Period),
-                            chargeBonusDto.Activation.DateType);
+                            new Period((Domain.Benefits.ChargeBonusBenefit.PeriodType)chargeBonusDto.Activation.PeriodType, chargeBonusDto.Activation.Period),
+                            (Domain.Benefits.ChargeBonusBenefit.DateType)chargeBonusDto.Activation.DateType);
                         break;
                     case ActivateType.Now:
-                        activation = BonusActivation.Now(chargeBonusDto.Activation.DateType);
+                        activation = BonusActivation.Now((Domain.Benefits.ChargeBonusBenefit.DateType)chargeBonusDto.Activation.DateType);
                         break;
                 }
             }
             else
             {
-                activation = BonusActivation.Now(DateType.PurchaseDate);
+                activation = BonusActivation.Now(Domain.Benefits.ChargeBonusBenefit.DateType.Purchase);
             }
 
             BonusExpiration expiration;
             if (chargeBonusDto.Expiration != null)
             {
-                expiration = new BonusExpiration(chargeBonusDto.Expiration.ValidityType,
+                expiration = new BonusExpiration((ExpireType)chargeBonusDto.Expiration.ValidityType,
                     chargeBonusDto.Expiration.Date,
-                    new Period(chargeBonusDto.Expiration.PeriodType, chargeBonusDto.Expiration.Period));
+                    new Period((Domain.Benefits.ChargeBonusBenefit.PeriodType)chargeBonusDto.Expiration.PeriodType, chargeBonusDto.Expiration.Period));
             }
             else
             {
                 expiration = BonusExpiration.NoExpire();
             }
 
-            var bonusType = _storage.BonusType.FirstOrDefault(t => t.Code == chargeBonusDto.BonusTypeCode);
+            var bonusType = _storage.BonusType.Find(chargeBonusDto.Type);
             switch (chargeBonusDto.AmountType)
             {
-                case AmountType.Percent:
+                case Promo.AmountType.Percent:
                     return new Domain.Benefits.ChargeBonusBenefit.ChargeBonus(chargeBonusDto.Amount, bonusType,
                         CreatePercentCharge(chargeBonusDto.PercentCharge), activation, expiration);
-                case AmountType.Constant:
+                case Promo.AmountType.Const:
                     return new Domain.Benefits.ChargeBonusBenefit.ChargeBonus(chargeBonusDto.Amount, bonusType,
                         CreateConstCharge(chargeBonusDto.ConstCharge), activation, expiration);
                 default:
@@ -272,16 +264,16 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
 
         private static Domain.Benefits.ChargeBonusBenefit.ConstCharge CreateConstCharge(ConstChargeDto constCharge)
         {
-            return new Domain.Benefits.ChargeBonusBenefit.ConstCharge(constCharge.Type);
+            return new Domain.Benefits.ChargeBonusBenefit.ConstCharge((Domain.Benefits.SetUsingType)constCharge.Type);
         }
 
         private Domain.Benefits.ChargeBonusBenefit.PercentCharge CreatePercentCharge(PercentChargeDto percentCharge)
         {
             switch (percentCharge.Type)
             {
-                case TargetType.All:
+                case Promo.TargetType.ForPurchase:
                     return new Domain.Benefits.ChargeBonusBenefit.PercentCharge();
-                case TargetType.Selected:
+                case Promo.TargetType.ForSegment:
                     return new Domain.Benefits.ChargeBonusBenefit.PercentCharge(GetProductSegment(percentCharge.ProductSegmentId));
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -292,13 +284,13 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
         {
             switch (discountDto.Type)
             {
-                case TargetType.All:
-                    return new Domain.Benefits.DiscountBenefit.Discount(discountDto.Amount, discountDto.AmountType,
-                        discountDto.ProductQuantity, discountDto.DistributeGiftAmount, discountDto.SetUsingType);
-                case TargetType.Selected:
-                    return new Domain.Benefits.DiscountBenefit.Discount(discountDto.Amount, discountDto.AmountType,
+                case Promo.TargetType.ForPurchase:
+                    return new Domain.Benefits.DiscountBenefit.Discount(discountDto.Amount, (Domain.Benefits.AmountType)discountDto.AmountType,
+                        discountDto.ProductQuantity, discountDto.DistributeGiftAmount, (Domain.Benefits.SetUsingType)discountDto.SetUsingType);
+                case Promo.TargetType.ForSegment:
+                    return new Domain.Benefits.DiscountBenefit.Discount(discountDto.Amount, (Domain.Benefits.AmountType)discountDto.AmountType,
                         GetProductSegment(discountDto.ProductSegmentId),
-                        discountDto.ProductQuantity, discountDto.DistributeGiftAmount, discountDto.SetUsingType);
+                        discountDto.ProductQuantity, discountDto.DistributeGiftAmount, (Domain.Benefits.SetUsingType)discountDto.SetUsingType);
                 default:
                     throw new ArgumentOutOfRangeException();
             }
@@ -308,25 +300,25 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
         {
             switch (fixedPriceDto.Type)
             {
-                case FixedPriceType.Plain:
+                case FixedPriceType.Const:
                     return new Domain.Benefits.FixedPriceBenefit.FixedPrice(fixedPriceDto.Amount,
                         GetProductSegment(fixedPriceDto.ProductSegmentId));
                 case FixedPriceType.FromPriceList:
-                    return new Domain.Benefits.FixedPriceBenefit.FixedPrice(GetPriceList(fixedPriceDto.PriceListCode),
+                    return new Domain.Benefits.FixedPriceBenefit.FixedPrice(GetPriceList(fixedPriceDto.PriceListId),
                         GetProductSegment(fixedPriceDto.ProductSegmentId));
                 default:
                     throw new ArgumentOutOfRangeException();
             }
         }
 
-        private ProductSegment GetProductSegment(int productSegmentId)
+        private Domain.ProductSegment GetProductSegment(Guid productSegmentId)
         {
             return _storage.ProductSegment.Find(productSegmentId);
         }
 
-        private PriceList GetPriceList(string priceListCode)
+        private Domain.PriceList GetPriceList(Guid priceListId)
         {
-            return _storage.PriceList.FirstOrDefault(l => l.Code == priceListCode);
+            return _storage.PriceList.Find(priceListId);
         }
     }
 }

@@ -1,5 +1,5 @@
 using System.Linq;
-using Pushka.IntegrationEvents.Purchase;
+using Talneren.Loyalty.IntegrationEvents.Purchase;
 using Talneren.Common.Events;
 
 namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Purchase
@@ -17,7 +17,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Purchase
         public void Handle(PurchaseDeletedEvent @event)
         {
             var purchase = _storage.Purchase.FirstOrDefault(i =>
-                i.Code == @event.PurchaseCode
+                i.Id == @event.RecordId
                 );
 
             if (purchase != null)

@@ -1,4 +1,4 @@
-using Pushka.IntegrationEvents.Shop;
+using Talneren.Loyalty.IntegrationEvents.Shop;
 using Talneren.Common.Events;
 using System.Linq;
 using Talneren.Loyalty.Processing.Domain;
@@ -25,7 +25,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Shop
                 return;
             }
 
-            var shop = new Domain.Shop(@event.Code, @event.Name);
+            var shop = new Domain.Shop(@event.ShopId, @event.Code, @event.Name);
 
             _storage.Shop.Add(shop);
 
@@ -46,7 +46,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Shop
             }
 
             // create a new
-            shop = new Domain.Shop(@event.Code, @event.Name);
+            shop = new Domain.Shop(@event.ShopId, @event.Code, @event.Name);
             _storage.Shop.Add(shop);
             _storage.SaveChanges();
         }
@@ -54,7 +54,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Shop
         public void Handle(ShopDeletedEvent @event)
         {
             var shop = _storage.Shop.FirstOrDefault(i =>
-                i.Code == @event.Code
+                i.Id == @event.RecordId
                 );
 
             if (shop != null)

@@ -121,7 +121,7 @@ namespace Talneren.Loyalty.Processing.Application.Services
 
         private static DomainProduct CreateProduct(SharedProduct productDto)
         {
-            return new DomainProduct(productDto.Code);
+            return new DomainProduct(Guid.NewGuid(), productDto.Code);
         }
 
         private Domain.PurchaseProduct CreatePurchaseProduct(SharedProduct productDto, DomainProduct product)
@@ -130,7 +130,8 @@ namespace Talneren.Loyalty.Processing.Application.Services
                 productDto.Index,
                 product,
                 productDto.Price,
-                productDto.Quantity
+                productDto.Quantity,
+                productDto.Price * productDto.Quantity
             );
         }
 
@@ -141,8 +142,10 @@ namespace Talneren.Loyalty.Processing.Application.Services
                 product,
                 productDto.Price,
                 productDto.Quantity,
+                productDto.Price * productDto.Quantity,
                 productDto.Discounts?.Select(
-                    d => new ProductDiscount(d.Discount, d.Type, d.Promotion?.Id, d.PromoCode?.Code)).ToList(),
+                    d => new ProductDiscount(d.Discount, d.Type, d.Promotion?.Id,
+                        d.PromoCode == null ? null : _storage.PromoCode.FirstOrDefault(p => p.Code == d.PromoCode.Code)?.Id)).ToList(),
                 customFields: productDto.CustomFields
             );
         }
@@ -154,6 +157,7 @@ namespace Talneren.Loyalty.Processing.Application.Services
                 product,
                 productDto.Price,
                 productDto.Quantity,
+                productDto.Price * productDto.Quantity,
                 minPrice: productDto.MinPrice
             );
         }

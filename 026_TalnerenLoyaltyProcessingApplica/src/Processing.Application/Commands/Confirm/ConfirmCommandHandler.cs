@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Pushka.IntegrationEvents.Product;
+using Talneren.Loyalty.IntegrationEvents.Product;
 using Talneren.Common;
 using Talneren.Common.CQRS;
 using Talneren.Loyalty.Processing.Application.Services;
@@ -11,7 +11,7 @@ using Talneren.Loyalty.Processing.Domain;
 using Talneren.Loyalty.Processing.Domain.Benefits;
 using Talneren.Loyalty.Processing.Domain.Services;
 using Swashbuckle.AspNetCore.Annotations;
-using PurchaseEvents = Pushka.IntegrationEvents.Purchase;
+using PurchaseEvents = Talneren.Loyalty.IntegrationEvents.Purchase;
 
 namespace Talneren.Loyalty.Processing.Application.Commands.Confirm
 {
@@ -88,7 +88,7 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Confirm
                 return Result.Fail<ConfirmResultDto>(brandResult.Error);
             }
 
-            var existedPurchase = _storage.Purchase.Any(p => p.Code == command.Code);
+            var existedPurchase = _storage.Purchase.Any(p => p.ExternalId == command.Code);
             if (existedPurchase)
             {
                 return Result.Fail<ConfirmResultDto>("purchase_already_confirmed");
@@ -144,7 +144,7 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Confirm
                             Description = c.Promotion.Description,
                         },
                         Amount = c.Amount,
-                        Type = c.BonusType.Code
+                        Type = c.Type.Code
                     }).ToArray()
             };
         }
@@ -194,21 +194,20 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Confirm
             _storage.SaveChanges();
         }
 
-        private IList<PurchaseBenefit> GetBenefits(Purchase purchase)
+        private PromoGroup GetBenefits(Purchase purchase)
         {
-            var activeBenefits = _promotionStorage.GetBenefitsForPurchase(purchase);
-            var promotions = activeBenefits.BonusCharges.Select(b => b.Promotion).Distinct().ToList();
+            var activeBenefits = _promotionStorage.GetRootPromoGroup(purchase, true);
 
             foreach (var promoCodeInPurchase in purchase.PromoCodes)
             {
                 _storage.Detach(promoCodeInPurchase.PromoCode.Pool);
             }
 
-            _storage.Promotion.AttachRange(promotions);
-            return activeBenefits.BonusCharges;
+            _promotionStorage.AttachRootPromoGroup(activeBenefits.Root);
+            return activeBenefits.Root;
         }
 
-        private IList<BonusCharge> ChargeBonuses(Purchase purchase, IList<PurchaseBenefit> benefits)
+        private IList<BonusCharge> ChargeBonuses(Purchase purchase, PromoGroup benefits)
         {
             var charges = _bonusChargeService.GetChargesForPurchase(purchase, benefits);
 
@@ -230,12 +229,13 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Confirm
         private Purchase CreatePurchase(ConfirmCommand command, Contact contact, Shop shop, Cashdesk cashdesk, IList<PurchaseProduct> products, IList<PromoCodeInPurchase> promoCodes, List<Payment> payments)
         {
             var purchase = new Purchase(
-                code: command.Code,
+                externalId: command.Code,
                 number: command.Number,
                 date: command.Date.ToUniversalTime(),
                 contact: contact,
                 shop: shop,
                 cashdesk: cashdesk,
+                amount: null,
                 payments: payments,
                 products: products,
                 promoCodes: promoCodes,
@@ -254,19 +254,21 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Confirm
         {
             var purchaseEvent = new PurchaseEvents.PurchaseCreatedEvent
             {
-                Code = purchase.Code,
+                PurchaseId = purchase.Id,
+                ExternalId = purchase.ExternalId,
                 Number = purchase.Number,
                 Date = purchase.Date,
-                CustomerCode = purchase.Contact.Code,
+                ContactId = purchase.Contact.Id,
                 PaymentForm = GetPaymentTypeForEvent(purchase.PaymentForm),
                 DeliveryMethod = GetDeliveryMethodForEvent(purchase.DeliveryMethod),
-                ShopCode = purchase.Shop.Code,
-                CashdeskCode = purchase.Cashdesk?.Code,
+                ShopId = purchase.Shop.Id,
+                CashdeskId = purchase.Cashdesk?.Id ?? Guid.Empty,
                 Amount = purchase.Amount,
                 Products = purchase.Products.Select(p => new PurchaseEvents.PurchaseProductDto
                 {
                     Amount = p.Amount,
-                    ProductCode = p.Product.Code,
+                    ProductId = p.Product.Id,
+                    Code = p.Product.Code,
                     Price = p.Price,
                     Quantity = p.Quantity,
                     Discounts = GetProductDiscountDto(p.Discounts),
@@ -276,28 +278,28 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Confirm
                 Payments = purchase.Payments.Select(p => new PurchaseEvents.PaymentDto()
                 {
                     Amount = p.Amount,
-                    Type = p.Type,
-                    BonusTypeCode = p.BonusType?.Code
+                    Type = (PurchaseEvents.PaymentType)p.Type,
+                    BonusTypeId = p.BonusType?.Id ?? default
                 })
                 .ToArray(),
                 Charges = charges.Select(c => new PurchaseEvents.BonusChargeDto
                 {
-                    Code = c.Id,
+                    Id = c.Id,
                     PromotionId = c.Promotion.Id,
                     Amount = c.Amount,
                     StartDate = c.StartDate,
                     FinishDate = c.FinishDate,
-                    BonusTypeCode = c.BonusType.Code
+                    BonusTypeId = c.TypeId
                 }).ToArray(),
                 Expenses = expenses.Select(e => new PurchaseEvents.BonusExpenseDto()
                 {
-                    Code = e.Id,
+                    Id = e.Id,
                     Amount = e.Amount,
-                    BonusTypeCode = e.BonusType.Code,
+                    BonusTypeId = e.TypeId,
                     Date = e.Date
                 }).ToArray(),
-                PromoCodes = purchase.PromoCodes.Select(p => p.PromoCode.Code).ToArray(),
-                Status = PurchaseEvents.PurchaseStatus.Paid,
+                PromoCodes = purchase.PromoCodes.Select(p => p.PromoCodeId).ToArray(),
+                Status = PurchaseEvents.PurchaseStatus.Completed,
 
                 CustomFields = (Dictionary<string, object>)purchase.CustomFields,
             };
@@ -314,8 +316,8 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Confirm
             {
                 Discount = d.Discount,
                 PromotionId = d.PromotionId,
-                PromoCode = d.PromoCode,
-                Type = d.Type
+                PromoCodeId = d.PromoCodeId,
+                Type = (PurchaseEvents.DiscountType)d.Type
             }).ToArray();
         }
 
@@ -323,6 +325,7 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Confirm
         {
             var productEvent = new ProductCreatedEvent
             {
+                ProductId = product.Id,
                 Name = "unknown product " + product.Code,
                 Code = product.Code,
             };
@@ -332,33 +335,12 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Confirm
 
         private static PurchaseEvents.PaymentForm GetPaymentTypeForEvent(Domain.PaymentForm? paymentForm)
         {
-            if (paymentForm != null)
-            {
-                switch (paymentForm)
-                {
-                    case Domain.PaymentForm.Refund:
-                        return PurchaseEvents.PaymentForm.Refund;
-                    case Domain.PaymentForm.Sale:
-                        return PurchaseEvents.PaymentForm.Sale;
-                }
-            }
-            return PurchaseEvents.PaymentForm.None;
+            return (PurchaseEvents.PaymentForm)paymentForm.GetValueOrDefault();
         }
 
         private static PurchaseEvents.DeliveryMethod GetDeliveryMethodForEvent(Domain.DeliveryMethod? deliveryMethod)
         {
-            if (deliveryMethod != null)
-            {
-                switch (deliveryMethod)
-                {
-                    case Domain.DeliveryMethod.Courier:
-                        return PurchaseEvents.DeliveryMethod.Courier;
-                    case Domain.DeliveryMethod.Pickup:
-                        return PurchaseEvents.DeliveryMethod.Pickup;
-                }
-            }
-
-            return PurchaseEvents.DeliveryMethod.None;
+            return (PurchaseEvents.DeliveryMethod)deliveryMethod.GetValueOrDefault();
         }
     }
 }

@@ -23,7 +23,7 @@ namespace Talneren.Loyalty.Processing.Application.Services.BonusBalance
             _calculateBonusBalanceService = calculateBonusBalanceService;
         }
 
-        public Dictionary<string, BonusBalanceInfo> GetBalance(DateTime date, int contactId)
+        public Dictionary<string, BonusBalanceInfo> GetBalance(DateTime date, Guid contactId)
         {
             var bonusTypes = _storage.BonusType.AsNoTracking().ToList();
             var dict = new Dictionary<string, BonusBalanceInfo>(bonusTypes.Count);
@@ -42,7 +42,7 @@ namespace Talneren.Loyalty.Processing.Application.Services.BonusBalance
                     Amount = c.Amount,
                     FinishDate = c.FinishDate,
                     StartDate = c.StartDate,
-                    TypeId = c.BonusTypeId
+                    TypeId = c.TypeId
                 })
                 .ToList();
             var expenses = _storage.BonusExpense
@@ -53,7 +53,7 @@ namespace Talneren.Loyalty.Processing.Application.Services.BonusBalance
                 {
                     Amount = e.Amount,
                     Date = e.Date,
-                    TypeId = e.BonusTypeId
+                    TypeId = e.TypeId
                 })
                 .ToList();
             foreach (var bonusType in bonusTypes)

@@ -3,7 +3,7 @@ using System.Linq;
 using Talneren.Common.Events;
 using Talneren.Loyalty.Processing.Workspaces.Application;
 using Microsoft.Extensions.Logging;
-using Pushka.IntegrationEvents;
+using Talneren.Loyalty.IntegrationEvents;
 
 namespace Talneren.Loyalty.Processing.Application.IntegrationEvents
 {

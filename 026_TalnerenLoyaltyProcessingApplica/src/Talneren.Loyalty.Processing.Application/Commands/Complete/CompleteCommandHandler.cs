@@ -1,13 +1,14 @@
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.EntityFrameworkCore;
-using Pushka.IntegrationEvents.Purchase;
+using Talneren.Loyalty.IntegrationEvents.Purchase;
 using Talneren.Common;
 using Talneren.Common.CQRS;
 using Talneren.Loyalty.Processing.Domain;
 using Talneren.Loyalty.Processing.Domain.Benefits;
 using Talneren.Loyalty.Processing.Domain.Services;
 using Talneren.Loyalty.Processing.Application.SharedDto;
+using PurchaseStatus = Talneren.Loyalty.Processing.Domain.PurchaseStatus;
 
 namespace Talneren.Loyalty.Processing.Application.Commands.Complete
 {    
@@ -32,18 +33,18 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Complete
                 .Include(c => c.Contact)
                 .Include(p => p.PromoCodes).ThenInclude(c => c.PromoCode)
                 .Include(p => p.Products).ThenInclude(p => p.Product)
-                .FirstOrDefault(p => p.Code == command.Code);
+                .FirstOrDefault(p => p.ExternalId == command.Code);
 
             if (purchase == null)
                 return Result.Fail<CompleteResultDto>("purchase_not_found");
-            if (purchase.Status == PurchaseStatus.Returned)
+            if (purchase.Status == PurchaseStatus.Canceled)
                 return Result.Fail<CompleteResultDto>("purchase_has_been_canceled");
-            if (purchase.Status == PurchaseStatus.ShipmentProcessed)
+            if (purchase.ShipmentDate != default)
                 return Result.Fail<CompleteResultDto>("purchase_already_confirmed");
             
             purchase.Shipment(command.Date.ToUniversalTime());
 
-            IList<PurchaseBenefit> bonuses = GetBenefits(purchase);
+            PromoGroup bonuses = GetBenefits(purchase);
 
             IList<BonusCharge>  charges = ChargeBonuses(purchase, bonuses);
                       
@@ -56,7 +57,7 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Complete
                 {
                     Promotion = new PromoDto { Name = c.Promotion.Name, Description = c.Promotion.Description},
                     Amount = c.Amount,
-                    Type = c.BonusType.Code
+                    Type = c.Type.Code
 
                 }).ToArray()
             };
@@ -64,16 +65,15 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Complete
         
         
 
-        private IList<PurchaseBenefit> GetBenefits(Purchase purchase)
+        private PromoGroup GetBenefits(Purchase purchase)
         {
-            var activeBenefits = _promotionStorage.GetBenefitsForPurchase(purchase);
+            var activeBenefits = _promotionStorage.GetRootPromoGroup(purchase, true);
 
-            var promotions = activeBenefits.BonusCharges.Select(b => b.Promotion).Distinct().ToList();
-            _storage.Promotion.AttachRange(promotions);
-            return activeBenefits.BonusCharges;
+            _promotionStorage.AttachRootPromoGroup(activeBenefits.Root);
+            return activeBenefits.Root;
         }
 
-        private IList<BonusCharge> ChargeBonuses(Purchase purchase, IList<PurchaseBenefit> benefits)
+        private IList<BonusCharge> ChargeBonuses(Purchase purchase, PromoGroup benefits)
         {
             if (purchase.Amount < 0.01)
                 return new List<BonusCharge>();
@@ -92,15 +92,15 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Complete
         {
             var record = new PurchaseCompletedEvent
             {
-                Code = purchase.Code,
+                PurchaseId = purchase.Id,
                 Charges = charges.Select(c => new BonusChargeDto()
                 {
-                    Code = c.Id,
+                    Id = c.Id,
                     Amount = c.Amount,
                     FinishDate = c.FinishDate,
                     StartDate = c.StartDate,
                     PromotionId = c.Promotion.Id,
-                    BonusTypeCode = c.BonusType.Code,
+                    BonusTypeId = c.TypeId,
                 }).ToArray(),
 
                 Date = purchase.ShipmentDate

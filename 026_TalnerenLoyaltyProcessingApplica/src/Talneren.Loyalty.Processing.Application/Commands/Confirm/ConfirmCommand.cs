@@ -56,9 +56,9 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Confirm
         public bool IsTesting { get; set; }
 
         [SwaggerSchema("Форма оплаты покупки")]
-        public PaymentForm? PaymentForm { get; set; } = Domain.PaymentForm.NotSelected;
+        public PaymentForm? PaymentForm { get; set; } = Domain.PaymentForm.FullPayment;
 
         [SwaggerSchema("Способ доставки")]
-        public DeliveryMethod? DeliveryMethod { get; set; } = Domain.DeliveryMethod.NotSelected;
+        public DeliveryMethod? DeliveryMethod { get; set; } = Domain.DeliveryMethod.Pickup;
     }
 }

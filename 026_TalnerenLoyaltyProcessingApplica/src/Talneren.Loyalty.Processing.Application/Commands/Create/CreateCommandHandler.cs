@@ -1,5 +1,5 @@
-using Pushka.IntegrationEvents.Product;
-using Pushka.IntegrationEvents.Purchase;
+using Talneren.Loyalty.IntegrationEvents.Product;
+using Talneren.Loyalty.IntegrationEvents.Purchase;
 using Talneren.Common;
 using Talneren.Common.CQRS;
 using Talneren.Loyalty.Processing.Application.Services;
@@ -8,8 +8,8 @@ using Talneren.Loyalty.Processing.Domain;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EventPaymentForm = Pushka.IntegrationEvents.Purchase.PaymentForm;
-using EventDeliveryMethod = Pushka.IntegrationEvents.Purchase.DeliveryMethod;
+using EventPaymentForm = Talneren.Loyalty.IntegrationEvents.Purchase.PaymentForm;
+using EventDeliveryMethod = Talneren.Loyalty.IntegrationEvents.Purchase.DeliveryMethod;
 
 namespace Talneren.Loyalty.Processing.Application.Commands.Create
 {
@@ -65,7 +65,7 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Create
                 }
             }
 
-            if (_storage.Purchase.Any(p => p.Code == command.Code))
+            if (_storage.Purchase.Any(p => p.ExternalId == command.Code))
             {
                 return Result.Fail("purchase_already_exists");
             }
@@ -153,19 +153,21 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Create
         {
             PurchaseCreatedEvent e = new PurchaseCreatedEvent()
             {
-                Code = purchase.Code,
+                PurchaseId = purchase.Id,
+                ExternalId = purchase.ExternalId,
                 Number = purchase.Number,
                 Date = purchase.Date,
-                CustomerCode = purchase.Contact.Code,
-                ShopCode = purchase.Shop.Code,
-                CashdeskCode = purchase.Cashdesk?.Code,
+                ContactId = purchase.Contact.Id,
+                ShopId = purchase.Shop.Id,
+                CashdeskId = purchase.Cashdesk?.Id ?? Guid.Empty,
                 Amount = purchase.Amount,
                 PaymentForm = GetPaymentTypeForEvent(purchase.PaymentForm),
                 DeliveryMethod = GetDeliveryMethodForEvent(purchase.DeliveryMethod),
                 Products = purchase.Products.Select(p => new PurchaseProductDto
                 {
                     Amount = p.Amount,
-                    ProductCode = p.Product.Code,
+                    ProductId = p.Product.Id,
+                    Code = p.Product.Code,
                     Price = p.Price,
                     Quantity = p.Quantity,
                     Discounts = GetProductDiscountDto(p.Discounts),
@@ -174,19 +176,19 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Create
                 Payments = purchase.Payments.Select(p => new PaymentDto()
                 {
                     Amount = p.Amount,
-                    Type = p.Type,
-                    BonusTypeCode = p.BonusType?.Code
+                    Type = (Talneren.Loyalty.IntegrationEvents.Purchase.PaymentType)p.Type,
+                    BonusTypeId = p.BonusType?.Id ?? default
                 }).ToArray(),
                 Charges = Array.Empty<BonusChargeDto>(),
                 Expenses = expenses.Select(e => new BonusExpenseDto
                 {
-                    Code = e.Id,
+                    Id = e.Id,
                     Amount = e.Amount,
-                    BonusTypeCode = e.BonusType.Code,
+                    BonusTypeId = e.TypeId,
                     Date = e.Date
                 }).ToArray(),
-                PromoCodes = purchase.PromoCodes.Select(p => p.PromoCode.Code).ToArray(),
-                Status = purchase.Status,
+                PromoCodes = purchase.PromoCodes.Select(p => p.PromoCodeId).ToArray(),
+                Status = (Talneren.Loyalty.IntegrationEvents.Purchase.PurchaseStatus)purchase.Status,
                 CustomFields = (Dictionary<string, object>)purchase.CustomFields
             };
 
@@ -203,8 +205,8 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Create
             {
                 Discount = d.Discount,
                 PromotionId = d.PromotionId,
-                PromoCode = d.PromoCode,
-                Type = d.Type
+                PromoCodeId = d.PromoCodeId,
+                Type = (DiscountType)d.Type
             }).ToArray();
         }
 
@@ -213,6 +215,7 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Create
         {
             ProductCreatedEvent e = new ProductCreatedEvent
             {
+                ProductId = product.Id,
                 Name = $"unknown product {product.Code}",
                 Code = product.Code
             };
@@ -222,7 +225,7 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Create
 
         private Purchase CreatePurchase(CreateCommand command, Contact contact, Shop shop, Cashdesk cashdesk, IList<PurchaseProduct> products, IList<PromoCodeInPurchase> promoCodes, List<Payment> payments)
         {
-            Purchase purchase = new Purchase(command.Code, command.Number, command.Date.ToUniversalTime(), contact, shop, cashdesk, payments, products, promoCodes, command.CustomFields, command.PaymentForm, command.DeliveryMethod);
+            Purchase purchase = new Purchase(command.Code, command.Number, command.Date.ToUniversalTime(), contact, shop, cashdesk, null, payments, products, promoCodes, command.CustomFields, command.PaymentForm, command.DeliveryMethod);
 
             _storage.Purchase.Add(purchase);
             return purchase;
@@ -240,34 +243,12 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Create
 
         private static EventPaymentForm GetPaymentTypeForEvent(Domain.PaymentForm? paymentForm)
         {
-            if (paymentForm.HasValue)
-            {
-                switch (paymentForm.Value)
-                {
-                    case Domain.PaymentForm.Contactless:
-                        return EventPaymentForm.Contactless;
-                    case Domain.PaymentForm.NotContactless:
-                        return EventPaymentForm.NotContactless;
-                }
-            }
-
-            return EventPaymentForm.NotSelected;
+            return (EventPaymentForm)paymentForm.GetValueOrDefault();
         }
 
         private static EventDeliveryMethod GetDeliveryMethodForEvent(Domain.DeliveryMethod? deliveryMethod)
         {
-            if (deliveryMethod.HasValue)
-            {
-                switch (deliveryMethod.Value)
-                {
-                    case Domain.DeliveryMethod.Courier:
-                        return EventDeliveryMethod.Courier;
-                    case Domain.DeliveryMethod.Pickup:
-                        return EventDeliveryMethod.Pickup;
-                }
-            }
-
-            return EventDeliveryMethod.NotSelected;
+            return (EventDeliveryMethod)deliveryMethod.GetValueOrDefault();
         }
     }
 }

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.EntityFrameworkCore;
-using Pushka.IntegrationEvents.Purchase;
-using Pushka.IntegrationEvents.Refund;
+using Talneren.Loyalty.IntegrationEvents.Purchase;
+using Talneren.Loyalty.IntegrationEvents.Refund;
 using Talneren.Common;
 using Talneren.Common.CQRS;
 using Talneren.Common.Events;
@@ -34,12 +34,12 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Refund
             var shop = GetShop(command);
             if (shop == null)
                 return Result.Fail("shop_not_found");
-            if (_storage.Refund.Any(p => p.Code == command.Code))
+            if (_storage.Refund.Any(p => p.Number == command.Code))
                 return Result.Fail("refund_already_exists");
 
             var purchase = _storage.Purchase.Include(p => p.Shop).Include(p => p.Contact).Include(p => p.Products).ThenInclude(p => p.Product)
                 .Include(p => p.PromoCodes).ThenInclude(p => p.PromoCode)
-                .FirstOrDefault(p => p.Code == command.OrderCode);
+                .FirstOrDefault(p => p.ExternalId == command.OrderCode);
             if (purchase == null)
                 return Result.Fail("purchase_not_found");
 
@@ -101,33 +101,33 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Refund
             if (amountAfterMinusOldRefunds > 0)
             {
                 var currExpenses =
-                    _storage.BonusExpense.Include(e => e.BonusType).Where(b => b.Purchase == purchase)
+                    _storage.BonusExpense.Include(e => e.Type).Where(b => b.Purchase == purchase)
                         .ToList();
                 if (currExpenses.Count > 0)
                 {
                     var coef = purchase.Amount / amountAfterMinusOldRefunds;
                     foreach (var expense in currExpenses)
                     {
-                        if (!expense.BonusType.AllowRefunds)
+                        if (!expense.Type.AllowRefunds)
                             continue;
 
                         _storage.BonusExpense.Remove(expense);
                         removedExpenses.Add(expense.Id);
 
-                        var newAmount = expense.BonusTypeId == -1
+                        var newAmount = expense.TypeId == Constants.DefaultBonusType.Id
                             ? purchase.Products.Sum(p => p.PaidBonusesAmount)
                             : Math.Truncate(coef * expense.Amount);
                         if (newAmount > 0)
                         {
                             var bonusExpense = new Domain.BonusExpense(expense.Contact,
-                                Money.FromDouble(newAmount), expense.Date, expense.BonusType,
+                                Money.FromDouble(newAmount), expense.Date, expense.Type,
                                 purchase);
                             _storage.BonusExpense.Add(bonusExpense);
 
                             newExpenses.Add(new BonusExpenseDto
                             {
-                                Code = bonusExpense.Id,
-                                BonusTypeCode = bonusExpense.BonusType.Code,
+                                Id = bonusExpense.Id,
+                                BonusTypeId = bonusExpense.TypeId,
                                 Amount = bonusExpense.Amount,
                                 Date = bonusExpense.Date
                             });
@@ -144,8 +144,8 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Refund
             return new ReCalculateBonusesResult(
                 bonusCharges.Select(c => new BonusChargeDto
                 {
-                    Code = c.Id,
-                    BonusTypeCode = c.BonusType.Code,
+                    Id = c.Id,
+                    BonusTypeId = c.TypeId,
                     Amount = c.Amount,
                     StartDate = c.StartDate,
                     FinishDate = c.FinishDate,
@@ -156,13 +156,12 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Refund
             );
         }
 
-        private IList<PurchaseBenefit> GetBenefits(Domain.Purchase purchase)
+        private PromoGroup GetBenefits(Domain.Purchase purchase)
         {
-            var benefits = _promotionStorage.GetBenefitsForPurchase(purchase);
-            var promotions = benefits.BonusCharges.Select(b => b.Promotion).Distinct().ToList();
-            _storage.Promotion.AttachRange(promotions);
+            var benefits = _promotionStorage.GetRootPromoGroup(purchase, true);
+            _promotionStorage.AttachRootPromoGroup(benefits.Root);
             
-            return benefits.BonusCharges;
+            return benefits.Root;
         }
 
         private static void FilterProductsWithoutRefunded(IList<PurchaseProduct> purchaseProducts,
@@ -185,7 +184,8 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Refund
                         else
                         {
                             pp.PaidBonusesAmount -= Math.Round(pp.PaidBonusesAmount*refundQuantity/pp.Quantity, 2);
-                            pp.SetQuantity(pp.Quantity - refundQuantity);
+                            pp.Quantity -= refundQuantity;
+                            pp.Amount = pp.Price * pp.Quantity;
                             isQuantityNotZero = false;
                         }
                     }
@@ -202,7 +202,7 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Refund
             var clonedList = new List<PurchaseProduct>();
             foreach (var pp in purchaseProducts)
             {
-                clonedList.Add(new PurchaseProduct(pp.Index, pp.Product, pp.Price, pp.Quantity,pp.PaidBonusesAmount));
+                clonedList.Add(new PurchaseProduct(pp.Index, pp.Product, pp.Price, pp.Quantity, pp.Amount, pp.PaidBonusesAmount));
             }
 
             return clonedList;
@@ -221,7 +221,7 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Refund
                 var product = products.FirstOrDefault(p => p.Code == productDto.Code);
                 if (product != null)
                 {
-                    refundProducts.Add(new Domain.RefundProduct(productDto.Index, product, productDto.Quantity, productDto.Price));
+                    refundProducts.Add(new Domain.RefundProduct(productDto.Index, product, productDto.Price, productDto.Quantity, productDto.Price * productDto.Quantity));
                 }
                 else
                 {
@@ -243,21 +243,21 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Refund
         {
             RefundCreatedEvent refundCreated = new RefundCreatedEvent
             {
-                RefundCode = refund.Code,
-                PurchaseCode = refund.Purchase.Code,
-                Number = refund.Code,
+                RefundId = refund.Id,
+                PurchaseId = refund.Purchase.Id,
+                Number = refund.Number,
                 Date = refund.Date,
-                ShopCode = refund.Shop.Code,
+                ShopId = refund.Shop.Id,
                 Products = refund.Products.Select(p => new RefundProductDto
                 {
-                    ProductCode = p.Product.Code,
+                    ProductId = p.ProductId,
                     Quantity = p.Quantity,
                     Price = p.Price,
                     Amount = p.Price * p.Quantity
                 }).ToArray(),
                 Charges = newBonuses.NewCharges.ToArray(),
                 NewExpenses = newBonuses.NewExpenses.ToArray(),
-                RemovedExpenseCodes = newBonuses.RemovedExpenses.ToArray()
+                RemovedExpenseIds = newBonuses.RemovedExpenses.ToArray()
             };
             _storage.SaveEvent("RefundCreated", refundCreated);
         }

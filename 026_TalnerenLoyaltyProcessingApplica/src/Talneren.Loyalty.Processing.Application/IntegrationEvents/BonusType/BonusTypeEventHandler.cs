@@ -1,5 +1,5 @@
 using System.Linq;
-using Pushka.IntegrationEvents.BonusType;
+using Talneren.Loyalty.IntegrationEvents.BonusType;
 using Talneren.Common;
 using Talneren.Common.Events;
 
@@ -22,7 +22,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.BonusType
                 return;
             }
 
-            var item = new Domain.BonusType(@event.Code, @event.AllowRefunds);
+            var item = new Domain.BonusType(@event.BonusTypeId, @event.Code, @event.AllowRefunds);
             _storage.BonusType.Add(item);
             _storage.SaveChanges();
         }
@@ -39,7 +39,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.BonusType
             }
             else
             {
-                item = new Domain.BonusType(@event.Code, @event.AllowRefunds);
+                item = new Domain.BonusType(@event.BonusTypeId, @event.Code, @event.AllowRefunds);
                 _storage.BonusType.Add(item);
                 _storage.SaveChanges();
             }
@@ -47,7 +47,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.BonusType
 
         public void Handle(BonusTypeDeletedEvent @event)
         {
-            var item = _storage.BonusType.FirstOrDefault(t => t.Code == @event.Code);
+            var item = _storage.BonusType.FirstOrDefault(t => t.Id == @event.RecordId);
             
             if (item != null)
             {

@@ -1,5 +1,5 @@
 using System.Linq;
-using Pushka.IntegrationEvents.Brand;
+using Talneren.Loyalty.IntegrationEvents.Brand;
 using Talneren.Common;
 using Talneren.Common.Events;
 
@@ -22,7 +22,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Brand
                 return;
             }
 
-            var item = new Domain.Brand(@event.Code, @event.CashBoxSmsSenderName, @event.CashBoxSmsTemplate, @event.NeedSendSmsFromCashBox);
+            var item = new Domain.Brand(@event.BrandId, @event.Code, @event.CashBoxSmsSenderName, @event.CashBoxSmsTemplate, @event.NeedSendSmsFromCashBox);
             _storage.Brand.Add(item);
             _storage.SaveChanges();
         }
@@ -38,7 +38,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Brand
             }
             else
             {
-                item = new Domain.Brand(@event.Code, @event.CashBoxSmsSenderName, @event.CashBoxSmsTemplate, @event.NeedSendSmsFromCashBox);
+                item = new Domain.Brand(@event.BrandId, @event.Code, @event.CashBoxSmsSenderName, @event.CashBoxSmsTemplate, @event.NeedSendSmsFromCashBox);
                 _storage.Brand.Add(item);
                 _storage.SaveChanges();
             }
@@ -46,7 +46,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Brand
 
         public void Handle(BrandDeletedEvent @event)
         {
-            var item = _storage.Brand.FirstOrDefault(i => i.Code == @event.Code);
+            var item = _storage.Brand.FirstOrDefault(i => i.Id == @event.RecordId);
             if (item != null)
             {
                 _storage.Brand.Remove(item);

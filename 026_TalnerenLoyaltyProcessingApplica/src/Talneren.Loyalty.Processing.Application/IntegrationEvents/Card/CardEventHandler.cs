@@ -1,6 +1,7 @@
+using System;
 using System.Linq;
 using Microsoft.EntityFrameworkCore;
-using Pushka.IntegrationEvents.Card;
+using Talneren.Loyalty.IntegrationEvents.Card;
 using Talneren.Common;
 using Talneren.Common.Events;
 using Talneren.Loyalty.Processing.Domain;
@@ -26,12 +27,12 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Card
             
             Domain.Contact customer = null;
 
-            if (@event.CustomerCode.HasValue)
+            if (@event.ContactId != Guid.Empty)
             {
-                customer = _storage.Contact.FirstOrDefault(c => c.Code == @event.CustomerCode.Value);
+                customer = _storage.Contact.FirstOrDefault(c => c.Id == @event.ContactId);
             }
 
-            var item = new Domain.Card(@event.Number, customer);
+            var item = new Domain.Card(@event.CardId, @event.Number, customer);
             _storage.Card.Add(item);
             _storage.SaveChanges();
         }
@@ -40,21 +41,21 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Card
         {
             Domain.Contact customer = null;
 
-            if (@event.CustomerCode != null)
+            if (@event.ContactId != Guid.Empty)
             {
-                customer = _storage.Contact.FirstOrDefault(c => c.Code == @event.CustomerCode.Value);
+                customer = _storage.Contact.FirstOrDefault(c => c.Id == @event.ContactId);
             }
 
             var item = _storage.Card.Include(c => c.Contact).FirstOrDefault(c => c.Number == @event.Number);
 
             if (item != null)
             {
-                item.Update(@event.Number, customer, @event.State);
+                item.Update(@event.Number, customer, (Domain.CardState)@event.State);
                 _storage.SaveChanges();
             }
             else
             {
-                item = new Domain.Card(@event.Number, customer);
+                item = new Domain.Card(@event.CardId, @event.Number, customer);
                 _storage.Card.Add(item);
                 _storage.SaveChanges();
             }
@@ -62,7 +63,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Card
 
         public void Handle(CardDeletedEvent @event)
         {
-            var item = _storage.Card.FirstOrDefault(i => i.Number == @event.Number);
+            var item = _storage.Card.FirstOrDefault(i => i.Id == @event.RecordId);
             if (item != null)
             {
                 _storage.Card.Remove(item);

@@ -1,5 +1,5 @@
 using System.Linq;
-using Pushka.IntegrationEvents.Cashdesk;
+using Talneren.Loyalty.IntegrationEvents.Cashdesk;
 using Talneren.Common;
 using Talneren.Common.Events;
 using Talneren.Loyalty.Processing.Domain;
@@ -22,7 +22,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Cashdesk
                 return;
             }
             
-            var item = new Domain.Cashdesk(@event.Code);
+            var item = new Domain.Cashdesk(@event.CashdeskId, @event.Code);
             _storage.Cashdesk.Add(item);
             _storage.SaveChanges();
         }
@@ -33,7 +33,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Cashdesk
 
             if (item == null)
             {
-                item = new Domain.Cashdesk(@event.Code);
+                item = new Domain.Cashdesk(@event.CashdeskId, @event.Code);
                 _storage.Cashdesk.Add(item);
                 _storage.SaveChanges();
             }

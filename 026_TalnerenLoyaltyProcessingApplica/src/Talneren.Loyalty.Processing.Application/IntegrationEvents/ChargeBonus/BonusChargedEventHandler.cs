@@ -1,5 +1,5 @@
 using System.Linq;
-using Pushka.IntegrationEvents.ChargeBonus;
+using Talneren.Loyalty.IntegrationEvents.ChargeBonus;
 using Talneren.Common;
 using Talneren.Common.Events;
 using Talneren.Loyalty.Processing.Domain;
@@ -19,20 +19,20 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.ChargeBonus
         {
             // we will create charge only for our contacts
 
-            if (_storage.BonusCharge.Any(c => c.Id == @event.Code))
+            if (_storage.BonusCharge.Any(c => c.Id == @event.Id))
             {
                 return;
             }
 
-            var customer = _storage.Contact.FirstOrDefault(c => c.Code == @event.CustomerCode);
+            var customer = _storage.Contact.FirstOrDefault(c => c.Id == @event.ContactId);
             
             if (customer != null)
             {
-                var type = _storage.BonusType.FirstOrDefault(t => t.Code == @event.BonusTypeCode);
+                var type = _storage.BonusType.FirstOrDefault(t => t.Id == @event.TypeId);
                 
                 if (type != null)
                 {
-                    var bonusCharge = new Domain.BonusCharge(@event.Code, customer, Money.FromDouble(@event.Amount), @event.StartDate, @event.FinishDate, type);
+                    var bonusCharge = new Domain.BonusCharge(@event.Id, customer, Money.FromDouble(@event.Amount), @event.StartDate, @event.FinishDate, type);
 
                     _storage.BonusCharge.Add(bonusCharge);
                     _storage.SaveChanges();
@@ -42,7 +42,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.ChargeBonus
 
         public void Handle(BonusChargeDeletedEvent @event)
         {
-            var bonusCharge = _storage.BonusCharge.Find(@event.Code);
+            var bonusCharge = _storage.BonusCharge.Find(@event.RecordId);
 
             if (bonusCharge != null)
             {

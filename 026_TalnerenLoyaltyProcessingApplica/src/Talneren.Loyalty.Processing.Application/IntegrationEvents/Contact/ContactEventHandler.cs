@@ -1,6 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
-using Pushka.IntegrationEvents.Contact;
+using Talneren.Loyalty.IntegrationEvents.Contact;
 using Talneren.Common;
 using Talneren.Common.Events;
 using Talneren.Loyalty.Processing.Application.Services;
@@ -20,7 +21,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Contact
 
         public void Handle(ContactCreatedEvent @event)
         {
-            if (_storage.Contact.Any(c => c.Code == @event.Code))
+            if (_storage.Contact.Any(c => c.Id == @event.ContactId))
             {
                 return;
             }
@@ -31,15 +32,15 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Contact
                 phone = PhoneConverter.ConvertToUniversalFormat(@event.Phone);
             }
             
-            var brand = _storage.Brand.FirstOrDefault(b => b.Code == @event.BrandCode) ?? 
-                        new Domain.Brand(@event.BrandCode, null, null, false);
+            var brand = _storage.Brand.FirstOrDefault(b => b.Id == @event.BrandId) ?? 
+                        new Domain.Brand(@event.BrandId, @event.BrandId.ToString(), null, null, false);
 
-            var item = new Domain.Contact(@event.Code, @event.Name, phone, brand, ConvertExternalIds(@event.ExternalIds));
+            var item = new Domain.Contact(@event.ContactId, @event.Name, phone, brand, ConvertExternalIds(@event.ExternalIds));
             _storage.Contact.Add(item);
             _storage.SaveChanges();
         }
 
-        private static IList<Domain.ExternalId> ConvertExternalIds(IList<Pushka.IntegrationEvents.Contact.ExternalId> ids)
+        private static IList<Domain.ExternalId> ConvertExternalIds(IList<Talneren.Loyalty.IntegrationEvents.Contact.ExternalId> ids)
         {
             if (ids == null)
             {
@@ -51,16 +52,16 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Contact
 
         public void Handle(ContactMergedEvent @event)
         {
-            var goldenRecord = _storage.Contact.FirstOrDefault(c => c.Code == @event.GoldenRecordCode);
+            var goldenRecord = _storage.Contact.FirstOrDefault(c => c.Id == @event.GoldenRecordId);
 
             if (goldenRecord == null)
             {
                 return;
             }
 
-            foreach (var contactCode in @event.MergeRecordCodes)
+            foreach (var contactId in @event.MergeRecordIds)
             {
-                var contact = _storage.Contact.FirstOrDefault(x => x.Code == contactCode);
+                var contact = _storage.Contact.FirstOrDefault(x => x.Id == contactId);
 
                 if (contact == null)
                 {
@@ -117,7 +118,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Contact
 
         public void Handle(ContactUpdatedEvent @event)
         {
-            var item = _storage.Contact.FirstOrDefault(c => c.Code == @event.Code);
+            var item = _storage.Contact.FirstOrDefault(c => c.Id == @event.ContactId);
 
             string phone = null;
             if (!string.IsNullOrEmpty(@event.Phone))
@@ -125,11 +126,11 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Contact
                 phone = PhoneConverter.ConvertToUniversalFormat(@event.Phone);
             }
 
-            var brand = _storage.Brand.FirstOrDefault(b => b.Code == @event.BrandCode);
+            var brand = _storage.Brand.FirstOrDefault(b => b.Id == @event.BrandId);
 
             if (item != null)
             {
-                item.Name = @event.Name;
+                item.Name = new Domain.Name(@event.FirstName, @event.Surname, @event.MiddleName);
                 item.Phone = phone;
                 item.Brand = brand;
 
@@ -137,7 +138,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Contact
             }
             else
             {
-                item = new Domain.Contact(@event.Code, @event.Name, phone, brand, null);
+                item = new Domain.Contact(@event.ContactId, @event.Name, phone, brand, null);
                 _storage.Contact.Add(item);
                 _storage.SaveChanges();
             }
@@ -145,7 +146,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Contact
 
         public void Handle(ContactDeletedEvent @event)
         {
-            var item = _storage.Contact.FirstOrDefault(i => i.Code == @event.Code);
+            var item = _storage.Contact.FirstOrDefault(i => i.Id == @event.RecordId);
             if (item != null)
             {
                 DeleteContactIdFromSegments(item.Id);
@@ -155,7 +156,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Contact
             }
         }
 
-        private void DeleteContactIdFromSegments(int contactId)
+        private void DeleteContactIdFromSegments(Guid contactId)
         {
             var items = _storage.ContactInSegment.Where(c => c.ContactId == contactId);
             

@@ -67,32 +67,17 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.PromoGroup
 
         private static Domain.BonusRule GetBonusRule(BonusRule rule)
         {
-            return rule switch
-            {
-                BonusRule.AddToGroupBonus => Domain.BonusRule.AddToGroupBonus,
-                BonusRule.ApplyToPurchaseAmount => Domain.BonusRule.ApplyToPurchaseAmount,
-                _ => Domain.BonusRule.DoNotAccount
-            };
+            return (Domain.BonusRule)rule;
         }
 
         private static Domain.DiscountRule GetDiscountRule(DiscountRule rule)
         {
-            return rule switch
-            {
-                DiscountRule.Accumulate => Domain.DiscountRule.Accumulate,
-                DiscountRule.MaxAmount => Domain.DiscountRule.MaxAmount,
-                DiscountRule.MaxRatio => Domain.DiscountRule.MaxRatio,
-                _ => Domain.DiscountRule.OnlyHighest,
-            };
+            return (Domain.DiscountRule)rule;
         }
 
         private static Domain.ExcludeRuleType GetExcludeRuleType(Talneren.Loyalty.IntegrationEvents.PromoGroup.ExcludeRuleType type)
         {
-            return type switch
-            {
-                Talneren.Loyalty.IntegrationEvents.PromoGroup.ExcludeRuleType.MaxAmount => Domain.ExcludeRuleType.MaxAmount,
-                _ => Domain.ExcludeRuleType.Percent
-            };
+            return (Domain.ExcludeRuleType)type;
         }
     }
 }

@@ -1,4 +1,4 @@
-using Pushka.IntegrationEvents.Segments.ShopSegment;
+using Talneren.Loyalty.IntegrationEvents.Segments.ShopSegment;
 using Talneren.Common.Events;
 using System;
 using System.Linq;
@@ -22,7 +22,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.ShopSegment
                 return;
             }
 
-            var shopIds = _storage.Shop.Where(c => @event.AddedCodes.Contains(c.Code)).Select(c => c.Id).ToArray();
+            var shopIds = _storage.Shop.Where(c => @event.AddedIds.Contains(c.Id)).Select(c => c.Id).ToArray();
 
             var shopSegment = new Domain.ShopSegment(@event.SegmentId, @event.Name, @event.All, shopIds);
 
@@ -39,14 +39,14 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.ShopSegment
                 if (!@event.All)
                 {
                     var shopIds = existingShopSegment.ShopIds.ToList();
-                    var idsForDelete = _storage.Shop.Where(c => @event.RemovedCodes.Contains(c.Code))
+                    var idsForDelete = _storage.Shop.Where(c => @event.RemovedIds.Contains(c.Id))
                         .Select(c => c.Id).ToArray();
                     foreach (var id in idsForDelete)
                     {
                         shopIds.Remove(id);
                     }
 
-                    var idsForAdd = _storage.Shop.Where(c => @event.AddedCodes.Contains(c.Code)).Select(c => c.Id)
+                    var idsForAdd = _storage.Shop.Where(c => @event.AddedIds.Contains(c.Id)).Select(c => c.Id)
                         .ToArray();
                     shopIds.AddUnique(idsForAdd);
                     shopIds.Sort();
@@ -63,7 +63,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.ShopSegment
             else
             {
 
-                var shopIds = _storage.Shop.Where(c => @event.AddedCodes.Contains(c.Code)).Select(c => c.Id).ToArray();
+                var shopIds = _storage.Shop.Where(c => @event.AddedIds.Contains(c.Id)).Select(c => c.Id).ToArray();
 
                 existingShopSegment = new Domain.ShopSegment(@event.SegmentId, @event.Name, @event.All, shopIds);
 

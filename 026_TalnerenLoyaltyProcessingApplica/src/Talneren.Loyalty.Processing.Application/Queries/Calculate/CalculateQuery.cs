@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
+using Talneren.Common;
 using Talneren.Common.CQRS;
 using Talneren.Loyalty.Processing.Application.SharedDto;
 using Talneren.Loyalty.Processing.Domain;
@@ -31,7 +32,7 @@ namespace Talneren.Loyalty.Processing.Application.Queries.Calculate
         public bool UseMaxDiscount { get; set; }
 
         [SwaggerSchema("Форма оплаты покупки")]
-        public PaymentForm? PaymentForm { get; set; } = Domain.PaymentForm.NonCash;
+        public PaymentForm? PaymentForm { get; set; } = Domain.PaymentForm.FullPayment;
 
         [SwaggerSchema("Способ доставки")]
         public DeliveryMethod? DeliveryMethod { get; set; } = Domain.DeliveryMethod.Pickup;

@@ -5,6 +5,6 @@ namespace Talneren.Loyalty.Processing.Application.Services.BonusBalance
 
     public interface IBonusBalanceService
     {
-        Dictionary<string, Domain.BonusBalanceInfo> GetBalance(DateTime date, int contactId);
+        Dictionary<string, Domain.BonusBalanceInfo> GetBalance(DateTime date, Guid contactId);
     }
 }

@@ -6,7 +6,7 @@ namespace Talneren.Loyalty.Processing.Application.Services.BonusBalance
     {
         public double Amount { get; set; }
         public DateTime Date { get; set; }
-        public int TypeId { get; set; }
+        public Guid TypeId { get; set; }
 
     }
 }

@@ -4,6 +4,6 @@ namespace Talneren.Loyalty.Processing.Storage
 {
     public static class EntityModulesNamespacesMapper
     {
-        public static List<(string EntityTypeName, string ModuleNamespace)> ModuleEntityTypes = new List<(string, string)>();
+        public static List<(string EntityNamespace, string EntityName)> ModuleEntityTypes = new List<(string, string)>();
     }
 }

@@ -19,7 +19,7 @@ namespace Talneren.Loyalty.Processing.Storage
 
         public Domain.PriceList GetById(Guid id)
         {
-            var cacheKey = $"{nameof(Domain.PriceList)}_{id}";
+            var cacheKey = $"{_storage.WorkspaceId}_{nameof(Domain.PriceList)}_{id}";
             var priceList = _memoryCache.Get<Domain.PriceList>(cacheKey);
             if (priceList == null)
             {

@@ -19,7 +19,7 @@ namespace Talneren.Loyalty.Processing.Storage
 
         public Domain.ProductSegment GetById(Guid id)
         {
-            var cacheKey = $"{nameof(Domain.ProductSegment)}_{id}";
+            var cacheKey = $"{_storage.WorkspaceId}_{nameof(Domain.ProductSegment)}_{id}";
             var securityRole = _memoryCache.Get<Domain.ProductSegment>(cacheKey);
             if (securityRole == null)
             {

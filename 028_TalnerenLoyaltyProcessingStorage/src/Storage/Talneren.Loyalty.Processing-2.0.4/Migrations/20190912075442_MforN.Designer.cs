@@ -4,7 +4,6 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
-using Talneren.Loyalty.Processing.Application.Settings;
 using Talneren.Loyalty.Processing.Storage;
 
 namespace Talneren.Loyalty.Processing.Storage.Migrations

@@ -6,9 +6,7 @@ using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 using System;
 using Talneren.Loyalty.Processing.Storage;
 using Talneren.Loyalty.Processing.Domain;
-using Talneren.Loyalty.Processing.Domain.ChargeBonusBenefit;
 using Newtonsoft.Json;
-using Talneren.Loyalty.Processing.Domain.AllowBonusPaymentBenefit;
 
 namespace Talneren.Loyalty.Processing.Storage.Migrations
 {

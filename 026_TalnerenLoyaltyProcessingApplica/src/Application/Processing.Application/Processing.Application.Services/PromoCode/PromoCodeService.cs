@@ -74,7 +74,7 @@ namespace Talneren.Loyalty.Processing.Application.Services.PromoCodeServices
         }
 
         private static Result<PromoCodeInPurchase> CreatePromocodeInPurchase(
-            Domain.PromoCode code, int contactId, DateTime date)
+            Domain.PromoCode code, Guid contactId, DateTime date)
         {
             if (code.Contact != null && code.Contact.Id != contactId)
             {

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.EntityFrameworkCore;
-using Pushka.IntegrationEvents.Product;
-using Pushka.IntegrationEvents.Purchase;
+using Talneren.Loyalty.IntegrationEvents.Product;
+using Talneren.Loyalty.IntegrationEvents.Purchase;
 using Talneren.Common;
 using Talneren.Common.CQRS;
 using Talneren.Common.Events;
@@ -43,19 +43,19 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Update
             
             var purchase = _storage.Purchase
                 .Include(p => p.Contact)
-                .FirstOrDefault(p => p.Code == command.Code);
+                .FirstOrDefault(p => p.ExternalId == command.Code);
             
             if (purchase == null)
             {
                 return Result.Fail("purchase_not_found");
             }
 
-            if (purchase.Status == PurchaseStatus.Refunded)
+            if (purchase.Status == PurchaseStatus.Canceled)
             {
                 return Result.Fail("purchase_has_been_canceled");
             }
 
-            if (purchase.Status == PurchaseStatus.Confirmed)
+            if (purchase.ShipmentDate != default)
             {
                 return Result.Fail("purchase_already_confirmed");
             }
@@ -184,8 +184,8 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Update
         {
             var evt = new PurchaseUpdatedEvent
             {
-                Code = purchase.Code,
-                Status = purchase.Status,
+                PurchaseId = purchase.Id,
+                Status = (Talneren.Loyalty.IntegrationEvents.Purchase.PurchaseStatus)purchase.Status,
                 Number = purchase.Number,
                 PaymentForm = GetPaymentTypeForEvent(purchase.PaymentForm),
                 DeliveryMethod = GetDeliveryMethodForEvent(purchase.DeliveryMethod),
@@ -194,7 +194,8 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Update
                     .Select(p => new PurchaseProductDto
                     {
                         Amount = p.Amount,
-                        ProductCode = p.Product.Code,
+                        ProductId = p.Product.Id,
+                        Code = p.Product.Code,
                         Price = p.Price,
                         Quantity = p.Quantity,
                         Discounts = GetProductDiscountDto(p.Discounts),
@@ -205,21 +206,21 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Update
                     .Select(p => new PaymentDto
                     {
                         Amount = p.Amount,
-                        Type = p.Type,
-                        BonusTypeCode = p.BonusType?.Code,
+                        Type = (Talneren.Loyalty.IntegrationEvents.Purchase.PaymentType)p.Type,
+                        BonusTypeId = p.BonusType?.Id ?? default,
                     })
                     .ToArray() : null,
                 Expenses = expenses != null ? expenses
                     .Select(e => new BonusExpenseDto
                     {
-                        Code = e.Id,
+                        Id = e.Id,
                         Amount = e.Amount,
-                        BonusTypeCode = e.BonusType.Code,
+                        BonusTypeId = e.TypeId,
                         Date = e.Date
                     })
                     .ToArray() : null,
                 CustomFields = purchase.CustomFields,
-                PromoCodes = purchase.PromoCodes.Select(p => p.PromoCode.Code).ToArray()
+                PromoCodes = purchase.PromoCodes.Select(p => p.PromoCodeId).ToArray()
             };
             _storage.SaveEvent("PurchaseUpdated", evt);
         }
@@ -230,8 +231,8 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Update
             {
                 Discount = d.Discount,
                 PromotionId = d.PromotionId,
-                PromoCode = d.PromoCode,
-                Type = d.Type
+                PromoCodeId = d.PromoCodeId,
+                Type = (DiscountType)d.Type
             }).ToArray();
         }
 
@@ -239,30 +240,21 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Update
         {
             var evt = new ProductCreatedEvent
             {
+                ProductId = product.Id,
                 Name = "unknown product " + product.Code,
                 Code = product.Code
             };
             _storage.SaveEvent("ProductCreated", evt);
         }
         
-        static Pushka.IntegrationEvents.Purchase.PaymentForm GetPaymentTypeForEvent(PaymentForm? paymentForm)
+        static Talneren.Loyalty.IntegrationEvents.Purchase.PaymentForm GetPaymentTypeForEvent(PaymentForm? paymentForm)
         {
-            switch (paymentForm)
-            {
-                case PaymentForm.Bonus: return Pushka.IntegrationEvents.Purchase.PaymentForm.Bonus;
-                case PaymentForm.Aggregated: return Pushka.IntegrationEvents.Purchase.PaymentForm.Aggregated;
-                default: return Pushka.IntegrationEvents.Purchase.PaymentForm.Cash;
-            }
+            return (Talneren.Loyalty.IntegrationEvents.Purchase.PaymentForm)paymentForm.GetValueOrDefault();
         }
         
-        static Pushka.IntegrationEvents.Purchase.DeliveryMethod GetDeliveryMethodForEvent(DeliveryMethod? deliveryMethod)
+        static Talneren.Loyalty.IntegrationEvents.Purchase.DeliveryMethod GetDeliveryMethodForEvent(DeliveryMethod? deliveryMethod)
         {
-            switch (deliveryMethod)
-            { 
-                case DeliveryMethod.Pickup: return Pushka.IntegrationEvents.Purchase.DeliveryMethod.Pickup;
-                case DeliveryMethod.Delivery: return Pushka.IntegrationEvents.Purchase.DeliveryMethod.Delivery;
-                default: return Pushka.IntegrationEvents.Purchase.DeliveryMethod.None;
-            }
+            return (Talneren.Loyalty.IntegrationEvents.Purchase.DeliveryMethod)deliveryMethod.GetValueOrDefault();
         }
     }
 }

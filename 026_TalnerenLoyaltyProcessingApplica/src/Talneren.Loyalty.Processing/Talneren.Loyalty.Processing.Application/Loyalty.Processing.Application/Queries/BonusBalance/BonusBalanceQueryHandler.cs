@@ -1,6 +1,7 @@
 using System.Linq;
 using Microsoft.EntityFrameworkCore;
 using Talneren.Common.CQRS;
+using Talneren.Loyalty.Processing.Application.Services.BonusBalance;
 
 namespace Talneren.Loyalty.Processing.Application.Queries.BonusBalance
 {
