@@ -4,21 +4,24 @@ using Terrasoft.Common;
 using Terrasoft.Core;
 using Terrasoft.Core.DB;
 using Talneren.Common.Events;
+using Talneren.Common.EventBusRabbitMq;
 
 namespace Talneren.Loyalty.BpmOnline.Handlers
 {
     public class EventLog : IEventLog
     {
         private readonly UserConnection _userConnection;
+        private readonly RabbitMqOptions _options;
 
-        public EventLog(UserConnection userConnection)
+        public EventLog(UserConnection userConnection, RabbitMqOptions options = null)
         {
             _userConnection = userConnection;
+            _options = options;
         }
 
         private Insert CreateInsert<T>(string eventName, T @event) where T : IntegrationEvent
         {
-            @event.From = "bpm";
+            @event.From = _options?.QueueName ?? "bpm";
             var jsonData = JsonConvert.SerializeObject(@event);
             return new Insert(_userConnection)
                 .Into("SmrEventLog")

@@ -109,8 +109,8 @@ namespace Talneren.Loyalty.BpmOnline.Handlers
             _updateHandlers.Add("SmrPromotion", new OnUpdatedPromotionHandler(_eventLog));
             _updateHandlers.Add("SmrPromotionGroup", new OnUpdatedPromoGroupHandler(_eventLog, _promotionGroupStorage));
             _updateHandlers.Add("SmrReferralProgram", new OnUpdatedReferralProgramHandler(_eventLog));
-            _updateHandlers.Add("PromotionFrom", new OnUpdatedReferralProgramHandler(_eventLog));
-            _updateHandlers.Add("PromotionTo", new OnUpdatedReferralProgramHandler(_eventLog));
+            _updateHandlers.Add("PromotionFrom", new OnUpdatedReferralPromotionHandler(_eventLog));
+            _updateHandlers.Add("PromotionTo", new OnUpdatedReferralPromotionHandler(_eventLog));
 
             _deleteHandlers.Add("SmrBlackListItem", new OnDeletedBlackListItemHandler(_eventLog));
             _deleteHandlers.Add("ProductPrice", new OnDeletedProductPriceHandler(_sendPriceListService));

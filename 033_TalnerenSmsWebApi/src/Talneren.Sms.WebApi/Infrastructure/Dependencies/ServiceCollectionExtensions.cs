@@ -57,7 +57,7 @@ namespace Talneren.Sms.WebApi.Infrastructure
 
 		public static IServiceCollection AddSmsProvider(this IServiceCollection service, IConfiguration configuration)
         {
-			string providerName = (configuration["SERVICE_PROVIDER"]).ToLower();
+			string providerName = (configuration["SERVICE_PROVIDER"])?.ToLower();
 			Type? providerType = GetProviderType(providerName);
 			if (providerType != null)
 			{
