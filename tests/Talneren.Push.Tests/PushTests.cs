@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Talneren.Common.WebApi;
 using Talneren.Loyalty.IntegrationEvents.Push;
@@ -69,6 +71,23 @@ namespace Talneren.Push.Tests
 
             Assert.Equal(second.EventId.ToString(), Assert.Single(host.Get<ApiResult<PushInfoDto[]>>($"push/list?phone={phone}&limit=1").Data).Id);
             Assert.Equal(first.EventId.ToString(), Assert.Single(host.Get<ApiResult<PushInfoDto[]>>($"push/list?phone={phone}&limit=1&offset=1").Data).Id);
+        }
+
+        [Fact]
+        public void PersonalAreaSendCodeByPushReachesCardsMobileWithTheCode()
+        {
+            var hosts = new[] { Task.Run(() => _fixture.StartPush(GatewayFixture.Password)), Task.Run(GatewayFixture.StartPersonalArea) }
+                .Select(t => t.Result).ToArray();
+            using var push = hosts[0];
+            using var personalArea = hosts[1];
+            var phone = Phone();
+            Assert.Equal(HttpStatusCode.OK, personalArea.Post("contact/create", new { contact = new { phone } }).Status);
+
+            Assert.Equal(HttpStatusCode.OK, personalArea.Post("contact/sendCode", new { contact = new { phone }, channel = 2 }).Status);
+
+            var received = ServiceProcess.Poll(() => _fixture.Gateway.Messages.FirstOrDefault(m => m.Phone == phone), m => m != null);
+            var code = Assert.Single(Regex.Matches(received.Text, "^Код подтверждения операции: ([0-9]{4})\\.$")).Groups[1].Value;
+            Assert.Equal(HttpStatusCode.OK, personalArea.Post("contact/checkCode", new { contact = new { phone }, code }).Status);
         }
 
         private static NeedSendPushEvent Publish(string phone, string text)

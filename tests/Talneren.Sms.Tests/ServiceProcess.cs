@@ -77,6 +77,12 @@ namespace Talneren.Tests
             return JsonSerializer.Deserialize<T>(Http.GetStringAsync(url).Result, Json);
         }
 
+        public (HttpStatusCode Status, JsonElement Body) Post(string url, object body)
+        {
+            var response = Http.PostAsync(url, new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json")).Result;
+            return (response.StatusCode, JsonDocument.Parse(response.Content.ReadAsStringAsync().Result).RootElement);
+        }
+
         /// <summary>Asks the list route until it answers at least count items.</summary>
         public T[] List<T>(string url, int count) => Poll(() => Get<ApiResult<T[]>>(url).Data, items => items.Length >= count);
 
@@ -169,6 +175,10 @@ namespace Talneren.Tests
                 ["HTTP_PROXY"] = "http://127.0.0.1:" + Gateway.ProxyPort, ["HTTPS_PROXY"] = "http://127.0.0.1:" + Gateway.ProxyPort,
                 ["SSL_CERT_FILE"] = CaFile
             });
+
+        /// <summary>The PersonalArea service, which asks for SMS and pushes with NeedSendSms and NeedSendPush.</summary>
+        public static ServiceProcess StartPersonalArea() =>
+            new ServiceProcess("025_Controllers", "Talneren.Loyalty.PersonalArea.WebApi", "personalarea", new Dictionary<string, string>());
 
         public void Dispose() => File.Delete(CaFile);
     }

@@ -1,8 +1,10 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Talneren.Common.WebApi;
+using Talneren.Loyalty.IntegrationEvents.Brand;
 using Talneren.Loyalty.IntegrationEvents.Sms;
 using Talneren.Sms.Application.Queries.Sms;
 using Talneren.Tests;
@@ -78,11 +80,32 @@ namespace Talneren.Sms.Tests
             Assert.True(firstPage.Success);
             Assert.Equal(new[] { published[2], published[1] }, firstPage.Data.Select(s => s.Id));
             Assert.Equal(new[] { published[0] }, secondPage.Data.Select(s => s.Id));
-            Assert.Equal(4, host.Get<ApiResult<SmsInfoDto[]>>("sms/list").Data.Length);
+            // Without a phone all are listed (other services' tests may publish NeedSendSms on the same exchange meanwhile).
+            Assert.True(host.Get<ApiResult<SmsInfoDto[]>>("sms/list").Data.Length >= 4);
 
             var invalid = await host.Http.GetAsync("sms/list?limit=abc");
             Assert.Equal(HttpStatusCode.BadRequest, invalid.StatusCode);
             Assert.Contains("\"success\":false", await invalid.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
+        public void PersonalAreaSendCodeReachesTheProviderWithTheBrandTextAndTheCode()
+        {
+            var hosts = new[] { Task.Run(() => _fixture.StartSms("MTS", GatewayFixture.Password)), Task.Run(GatewayFixture.StartPersonalArea) }
+                .Select(t => t.Result).ToArray();
+            using var sms = hosts[0];
+            using var personalArea = hosts[1];
+            var phone = Phone();
+            ServiceProcess.Publish("BrandCreated", new BrandCreatedEvent { RecordId = Guid.NewGuid(), Code = "b" + phone, From = "bpm",
+                PersonalAreaSmsSenderName = "ACME", PersonalAreaSmsTemplate = "Code [#Code#]" });
+
+            ServiceProcess.Poll(() => personalArea.Post("contact/sendCode", new { contact = new { phone, brandCode = "b" + phone } }).Status,
+                status => status == HttpStatusCode.OK);
+
+            var received = ServiceProcess.Poll(() => _fixture.Gateway.Messages.FirstOrDefault(m => m.Phone == phone), m => m != null);
+            Assert.Equal(("MTS", "ACME"), (received.Provider, received.Sender));
+            var code = Assert.Single(Regex.Matches(received.Text, "^Code ([0-9]{4})$")).Groups[1].Value;
+            Assert.Equal(HttpStatusCode.OK, personalArea.Post("contact/checkCode", new { contact = new { phone, brandCode = "b" + phone }, code }).Status);
         }
 
         private static NeedSendSmsEvent Publish(string phone, string text)
