@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Talneren.Common
 {
     public class Result
@@ -5,6 +7,13 @@ namespace Talneren.Common
         public bool Success { get; protected set; }
 
         public string Error { get; protected set; }
+
+        // The names the Processing controllers read.
+        public bool IsSuccess => Success;
+
+        public string ErrorCode => Error;
+
+        public IList<string> Warnings { get; protected set; }
 
         public static Result Ok() => new Result { Success = true };
 
@@ -16,6 +25,8 @@ namespace Talneren.Common
     public class Result<T> : Result
     {
         public T Data { get; protected set; }
+
+        public T Value => Data;
 
         public static implicit operator Result<T>(T data) => new Result<T> { Success = true, Data = data };
     }

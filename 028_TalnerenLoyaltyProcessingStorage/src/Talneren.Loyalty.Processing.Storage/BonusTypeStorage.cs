@@ -32,6 +32,7 @@ namespace Talneren.Loyalty.Processing.Storage
                     res = _storage.BonusType.AsNoTracking().FirstOrDefault(s => s.Code == code);
                 if (res != null)
                 {
+                    res = GetById(res.Id);
                     _memoryCache.Set(key, res, new MemoryCacheEntryOptions
                     {
                         AbsoluteExpirationRelativeToNow = TimeSpan.FromHours(4)

@@ -2,6 +2,7 @@ using Talneren.Loyalty.IntegrationEvents.PromoCode;
 using Talneren.Common.Events;
 using Talneren.Loyalty.Processing.Domain;
 using System.Linq;
+using Microsoft.EntityFrameworkCore;
 
 namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.PromoCode
 {
@@ -51,7 +52,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.PromoCode
                     .FirstOrDefault(c => c.Id == @event.ContactId.Value);
             }
 
-            var code = _storage.PromoCode.FirstOrDefault(c => c.Code == @event.Code);
+            var code = _storage.PromoCode.Include(c => c.Contact).FirstOrDefault(c => c.Code == @event.Code);
             var pool = _storage.PromoCodePool.FirstOrDefault(p => p.Id == @event.PoolId);
 
             if (code != null)

@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Swashbuckle.AspNetCore.Annotations;
 using Talneren.Common.CQRS;
@@ -10,6 +11,7 @@ namespace Talneren.Loyalty.Processing.WebApi.Controllers
     [Produces("application/json")]
     [Consumes("application/json")]
     [ValidateModelState]
+    [Authorize]
     public class CatalogController : ControllerBase
     {
         private readonly IQueryDispatcher _queryDispatcher;

@@ -5,6 +5,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Talneren.Common.Events;
+using Talneren.Loyalty.IntegrationEvents;
 using Talneren.Loyalty.IntegrationEvents.BonusType;
 using Talneren.Loyalty.IntegrationEvents.Brand;
 using Talneren.Loyalty.IntegrationEvents.Card;
@@ -24,6 +25,7 @@ using Talneren.Loyalty.IntegrationEvents.Segments.ProductSegment;
 using Talneren.Loyalty.IntegrationEvents.Segments.ShopSegment;
 using Talneren.Loyalty.IntegrationEvents.Shop;
 using Talneren.Loyalty.Processing.Application;
+using Talneren.Loyalty.Processing.Workspaces.Application;
 
 namespace Talneren.Loyalty.Processing.WebApi.Infrastructure
 {
@@ -45,6 +47,8 @@ namespace Talneren.Loyalty.Processing.WebApi.Infrastructure
 
         protected override async Task ExecuteAsync(CancellationToken stoppingToken)
         {
+            SubscribeToEvents();
+            _services.GetService<ISendToEventBusService>().CreateSendToEventBusTasks(stoppingToken);
         }
 
         private void ApplyMigrations()
@@ -133,6 +137,8 @@ namespace Talneren.Loyalty.Processing.WebApi.Infrastructure
             config.Subscribe<PromoGroupCreatedEvent>("PromoGroupCreated", EventHandler);
             config.Subscribe<PromoGroupUpdatedEvent>("PromoGroupUpdated", EventHandler);
             config.Subscribe<PromoGroupDeletedEvent>("PromoGroupDeleted", EventHandler);
+            config.Subscribe<WorkspaceAddedEvent>("WorkspaceAdded", EventHandler);
+            config.Subscribe<WorkspaceDeletedEvent>("WorkspaceDeleted", EventHandler);
 
             _eventBus.Subscribe(config);
         }

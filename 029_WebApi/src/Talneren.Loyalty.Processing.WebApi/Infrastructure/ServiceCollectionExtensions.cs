@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Mvc.ApplicationParts;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Talneren.Common.EventBusRabbitMq;
+using Talneren.Common.EventBusRabbitMq.Extensions;
 using Talneren.Loyalty.Processing.Application;
 using Talneren.Loyalty.Processing.Storage;
 using Talneren.Loyalty.Processing.WebApi.Modules;
@@ -36,7 +37,7 @@ namespace Talneren.Loyalty.Processing.WebApi.Infrastructure
             return services;
         }
 
-        private static string GetDatabaseConnectionString(IConfiguration configuration)
+        internal static string GetDatabaseConnectionString(IConfiguration configuration)
         {
             return
                 $"Host={configuration["DB_HOST"]};Port={configuration["DB_PORT"]};Database={configuration["DB_NAME"]};Username={configuration["DB_USER"]};Password={configuration["DB_PASSWORD"]}";
@@ -58,6 +59,7 @@ namespace Talneren.Loyalty.Processing.WebApi.Infrastructure
             {
                 c.SenderName = configuration["RMQ_QUEUE"];
             });
+            services.AddRabbitMqEventBus();
 
             return services;
         }

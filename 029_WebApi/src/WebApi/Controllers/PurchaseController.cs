@@ -1,4 +1,5 @@
 using System.Net;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Talneren.Common.CQRS;
 using Talneren.Common.WebApi;
@@ -16,6 +17,7 @@ namespace Talneren.Loyalty.Processing.WebApi.Controllers
     [Produces("application/json")]
     [Consumes("application/json")]
     [ValidateModelState]
+    [Authorize]
     public class PurchaseController : ControllerBase
     {
         private readonly IQueryDispatcher _queryDispatcher;
@@ -41,7 +43,7 @@ namespace Talneren.Loyalty.Processing.WebApi.Controllers
         [ProducesResponseType(typeof(ApiResult), (int)(HttpStatusCode.Unauthorized))]
         public ApiResult<CalculateResultDto> Calculate([FromBody] CalculateQuery query)
         {
-            var result = _queryDispatcher.Ask<Application.SharedDto.Result<CalculateResultDto>>(query);
+            var result = _queryDispatcher.Ask<Talneren.Common.Result<CalculateResultDto>>(query);
 
             if (result.IsSuccess)
             {
@@ -64,7 +66,7 @@ namespace Talneren.Loyalty.Processing.WebApi.Controllers
         [ProducesResponseType(typeof(ApiResult), (int)(HttpStatusCode.Unauthorized))]
         public ApiResult<ConfirmResultDto> Confirm([FromBody] ConfirmCommand command)
         {
-            var result = _commandDispatcher.Execute<Application.SharedDto.Result<ConfirmResultDto>>(command);
+            var result = _commandDispatcher.Execute<Talneren.Common.Result<ConfirmResultDto>>(command);
 
             if (result.IsSuccess)
             {
@@ -87,7 +89,7 @@ namespace Talneren.Loyalty.Processing.WebApi.Controllers
         [ProducesResponseType(typeof(ApiResult), (int)(HttpStatusCode.Unauthorized))]
         public ApiResult Refund([FromBody] RefundCommand command)
         {
-            var result = _commandDispatcher.Execute<Application.SharedDto.Result>(command);
+            var result = _commandDispatcher.Execute<Talneren.Common.Result>(command);
 
             if (result.IsSuccess)
             {
@@ -111,7 +113,7 @@ namespace Talneren.Loyalty.Processing.WebApi.Controllers
         [ProducesResponseType(typeof(ApiResult), (int)(HttpStatusCode.Unauthorized))]
         public ApiResult Create([FromBody] CreateCommand command)
         {
-            var result = _commandDispatcher.Execute<Application.SharedDto.Result>(command);
+            var result = _commandDispatcher.Execute<Talneren.Common.Result>(command);
 
             if (result.IsSuccess)
             {
@@ -134,7 +136,7 @@ namespace Talneren.Loyalty.Processing.WebApi.Controllers
         [ProducesResponseType(typeof(ApiResult), (int)(HttpStatusCode.Unauthorized))]
         public ApiResult Update([FromBody] UpdateCommand command)
         {
-            var result = _commandDispatcher.Execute<Application.SharedDto.Result>(command);
+            var result = _commandDispatcher.Execute<Talneren.Common.Result>(command);
 
             if (result.IsSuccess)
             {
@@ -157,7 +159,7 @@ namespace Talneren.Loyalty.Processing.WebApi.Controllers
         [ProducesResponseType(typeof(ApiResult), (int)(HttpStatusCode.Unauthorized))]
         public ApiResult<CompleteResultDto> Complete([FromBody] CompleteCommand command)
         {
-            var result = _commandDispatcher.Execute<Application.SharedDto.Result<CompleteResultDto>>(command);
+            var result = _commandDispatcher.Execute<Talneren.Common.Result<CompleteResultDto>>(command);
 
             if (result.IsSuccess)
             {

@@ -12,10 +12,12 @@ namespace Talneren.Loyalty.Processing.WebApi.Infrastructure
     public class DataStorageFactory : IDataStorageFactory
     {
         private readonly IConfiguration _configuration;
+        private readonly IServiceProvider _serviceProvider;
 
-        public DataStorageFactory(IConfiguration configuration)
+        public DataStorageFactory(IConfiguration configuration, IServiceProvider serviceProvider)
         {
             _configuration = configuration;
+            _serviceProvider = serviceProvider;
         }
 
         public IMigrator GetDataStorageForWorkspace(Guid workspaceId)
@@ -23,6 +25,7 @@ namespace Talneren.Loyalty.Processing.WebApi.Infrastructure
             var connectionString = GetWorkspaceDatabaseConnectionString(_configuration, workspaceId);
             var options = new DbContextOptionsBuilder<DbStorage>()
                 .UseNpgsql(connectionString)
+                .UseInternalServiceProvider(_serviceProvider)
                 .Options;
 
             return new DbStorage(options)

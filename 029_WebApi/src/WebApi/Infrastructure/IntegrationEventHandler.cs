@@ -1,6 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using Pushka.IntegrationEvents;
+using Talneren.Loyalty.IntegrationEvents;
 using Talneren.Common.Events;
 using Talneren.Loyalty.Processing.Workspaces.Domain.Interfaces;
 using System;

@@ -31,11 +31,10 @@ namespace Talneren.Loyalty.Processing.WebApi.Infrastructure
 
         public void Remove(Guid workspaceId)
         {
-            _storages.TryRemove(
-                new System.Collections.Generic.KeyValuePair<Guid, IEventLog>(workspaceId, _storages[workspaceId]));
+            _storages.TryRemove(workspaceId, out _);
         }
 
-        public async void CreateSendToEventBusTaskAsync(CancellationToken stoppingToken)
+        public async Task CreateSendToEventBusTaskAsync(CancellationToken stoppingToken)
         {
             while (!stoppingToken.IsCancellationRequested)
             {
@@ -60,7 +59,7 @@ namespace Talneren.Loyalty.Processing.WebApi.Infrastructure
                 }
                 catch (Exception ex)
                 {
-                    _logger.LogError("SendToEventBusJob error", ex);
+                    _logger.LogError(ex, "SendToEventBusJob error");
                 }
 
                 var delay = _random.Next(1000, 2500);

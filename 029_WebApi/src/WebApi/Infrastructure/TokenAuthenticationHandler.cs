@@ -29,7 +29,8 @@ namespace Talneren.Loyalty.Processing.WebApi.Infrastructure
             {
                 return Task.FromResult(AuthenticateResult.Fail("Invalid Authorization Header"));
             }
-            if (authorizationHeader.Parameter is not null && _configuration["AUTH_KEY"] == authorizationHeader.Parameter)
+            if (authorizationHeader.Parameter is not null && _configuration["AUTH_KEY"] == authorizationHeader.Parameter
+                && System.Guid.TryParse(Request.Headers["X-Workspace"], out _))
             {
                 var workspaceIdStr = Request.Headers["X-Workspace"];
                 var claims = new[] { new Claim("workspace_id", workspaceIdStr) };
