@@ -3,18 +3,27 @@
 // IOn{Inserted,Updated,Deleted}Handler as Creatio's entity event listeners do, runs the package's jobs on its scheduler,
 // and calls the package's registered services as a CRM page or business process would.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Common.Logging;
 using Common.Logging.Simple;
+using MiniExcelLibs;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Npgsql;
 using Talneren.Loyalty.BpmOnline;
 using Talneren.Loyalty.BpmOnline.Handlers;
+using ImportResult = Talneren.Loyalty.BpmOnline.Import.ImportResult;
+using DbLogger = Talneren.Loyalty.BpmOnline.Import.DbLogger;
+using BpmRemindingService = Talneren.Loyalty.BpmOnline.Import.BpmRemindingService;
+using Talneren.Loyalty.BpmOnline.Import.Bonus;
+using Talneren.Loyalty.BpmOnline.Import.Parser;
+using Talneren.Loyalty.BpmOnline.Services;
 using Talneren.Loyalty.BpmOnline.Services.Jobs;
 using Talneren.Scheduler;
 using Terrasoft.Core;
+using Terrasoft.Core.DB;
 using Terrasoft.Core.Entities;
 using Terrasoft.Core.Entities.Events;
 
@@ -48,12 +57,18 @@ namespace CreatioHost
     {
         public const int UpdateSegmentsIntervalInSeconds = 60;
 
+        /// <summary>The caption of the reminder a bonus import ends with: {0} rows added of {1}, from file {2}.</summary>
+        public const string BonusImportCaptionTemplate = "Импорт бонусов из файла {2}: добавлено {0} из {1}";
+
         private CrmHost(UserConnection userConnection)
         {
             UserConnection = userConnection;
         }
 
         public UserConnection UserConnection { get; }
+
+        /// <summary>The user's message channel that services posting progress (RFM segmentation) are handed.</summary>
+        public NotificationChannel Notifications { get; } = new NotificationChannel();
 
         /// <summary>Creatio's start: the database, the package's services, and with <paramref name="consume"/> its bus subscriptions and jobs.</summary>
         public static CrmHost Start(HostSettings settings, bool consume)
@@ -103,16 +118,48 @@ namespace CreatioHost
             return entity.FetchFromDB(id) && entity.Delete();
         }
 
-        /// <summary>Calls a method of a service registered in the package's container; each argument is JSON or a plain string.</summary>
+        /// <summary>Calls a method of a service registered in the package's container; each argument is JSON or a plain string.
+        /// Optional parameters may be left out; a notification channel parameter gets the host's <see cref="Notifications"/>.</summary>
         public object Call(string serviceName, string methodName, params string[] args)
         {
             var serviceType = Startup.ServiceProvider.GetCurrentRegistrations().Select(r => r.ServiceType)
                 .First(t => t.Name == serviceName || t.FullName == serviceName);
-            var method = serviceType.GetMethods().Concat(serviceType.GetInterfaces().SelectMany(i => i.GetMethods()))
-                .First(m => m.Name == methodName && m.GetParameters().Length == args.Length);
-            var arguments = method.GetParameters().Select((p, i) => ParseArgument(args[i]).ToObject(p.ParameterType)).ToArray();
-            return method.Invoke(Startup.ServiceProvider.GetInstance(serviceType), arguments);
+            foreach (var method in serviceType.GetMethods().Concat(serviceType.GetInterfaces().SelectMany(i => i.GetMethods())).Where(m => m.Name == methodName))
+            {
+                var parameters = method.GetParameters().Where(p => p.ParameterType != typeof(INotificationChannel)).ToList();
+                if (args.Length > parameters.Count || args.Length < parameters.Count(p => !p.IsOptional)) continue;
+                object[] arguments;
+                try
+                {
+                    arguments = method.GetParameters().Select(p => p.ParameterType == typeof(INotificationChannel) ? Notifications
+                        : parameters.IndexOf(p) < args.Length ? ParseArgument(args[parameters.IndexOf(p)]).ToObject(p.ParameterType) : p.DefaultValue).ToArray();
+                }
+                catch (Exception)
+                {
+                    continue; // the arguments are of another overload
+                }
+                return method.Invoke(Startup.ServiceProvider.GetInstance(serviceType), arguments);
+            }
+            throw new MissingMethodException(serviceName, methodName);
         }
+
+        /// <summary>Creatio's Excel import of bonuses: the rows under the sheet's header, each cell keyed by its column letter,
+        /// go to the package's BonusImportService, which adds them in the background and ends with a reminder.</summary>
+        public ImportResult ImportBonuses(string path)
+        {
+            var fileName = Path.GetFileName(path);
+            var rows = MiniExcel.Query(path).Skip(1)
+                .Select(row => ((IDictionary<string, object>)row).Where(cell => cell.Value != null)
+                    .Select(cell => new ImportDataDto(cell.Key, Convert.ToString(cell.Value))).ToList())
+                .Where(cells => cells.Count > 0).ToList();
+            return new BonusImportService(new AddBonusService(UserConnection,
+                new BpmRemindingService(UserConnection, fileName, BonusImportCaptionTemplate), new DbLogger(UserConnection, fileName))).Import(rows);
+        }
+
+        /// <summary>The caption of the first reminder created since the time, as the user sees it when the import ends; null if none yet.</summary>
+        public string FindReminding(DateTime since) =>
+            ((Select)new Select(UserConnection).Column("Description").From("Reminding")
+                .Where("CreatedOn").IsGreaterOrEqual(Column.Parameter(since))).ExecuteScalar<string>();
 
         public void Dispose()
         {
@@ -174,6 +221,19 @@ namespace CreatioHost
 
             public override void OnDeleted(object sender, EntityAfterEventArgs e) =>
                 Startup.ServiceProvider.GetInstance<IOnDeletedHandler>().OnDeleted((Entity)sender);
+        }
+
+        /// <summary>Creatio's client message channel: what the package posts to the user's page is printed and kept.</summary>
+        public class NotificationChannel : INotificationChannel
+        {
+            public List<string> Messages { get; } = new List<string>();
+
+            public void PostMessage(string senderName, object message)
+            {
+                var text = senderName + " " + JsonConvert.SerializeObject(message);
+                lock (Messages) Messages.Add(text);
+                Console.WriteLine(text);
+            }
         }
 
         /// <summary>Creatio writes the package's "Loyalty" log to its log files; here it goes to the console.</summary>

@@ -3,6 +3,7 @@
 //   save <Schema> <Column>=<value> ...   insert an entity, or change the one whose Id is given; prints its Id
 //   delete <Schema> <Id>                 delete an entity
 //   call <Service> <Method> [arg ...]    call a method of a service the package registers; prints the result as JSON
+//   import <file.xlsx>                   import bonuses from an Excel sheet; prints the result, then the reminder the import ends with
 using System;
 using System.Linq;
 using System.Threading;
@@ -15,9 +16,9 @@ namespace CreatioHost
         public static int Main(string[] args)
         {
             var command = args.FirstOrDefault();
-            if (!new[] { "run", "save", "delete", "call" }.Contains(command) || (command != "run" && args.Length < 3))
+            if (!new[] { "run", "save", "delete", "call", "import" }.Contains(command) || (command != "run" && args.Length < (command == "import" ? 2 : 3)))
             {
-                Console.Error.WriteLine("Usage: CreatioHost run | save <Schema> <Column>=<value> ... | delete <Schema> <Id> | call <Service> <Method> [arg ...]");
+                Console.Error.WriteLine("Usage: CreatioHost run | save <Schema> <Column>=<value> ... | delete <Schema> <Id> | call <Service> <Method> [arg ...] | import <file.xlsx>");
                 return 2;
             }
             using (var host = CrmHost.Start(HostSettings.FromEnvironment(), command == "run"))
@@ -39,6 +40,14 @@ namespace CreatioHost
                         break;
                     case "call":
                         Console.WriteLine(JsonConvert.SerializeObject(host.Call(args[1], args[2], args.Skip(3).ToArray())));
+                        break;
+                    case "import":
+                        var started = DateTime.Now;
+                        var result = host.ImportBonuses(args[1]);
+                        Console.WriteLine(JsonConvert.SerializeObject(result));
+                        string reminding = null;
+                        while (result.Success && (reminding = host.FindReminding(started)) == null) Thread.Sleep(500);
+                        Console.WriteLine(reminding);
                         break;
                 }
             }

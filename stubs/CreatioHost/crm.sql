@@ -27,14 +27,22 @@ CREATE TABLE IF NOT EXISTS "SmrBrand" ("Id" uuid PRIMARY KEY, "Name" text, "Code
 CREATE TABLE IF NOT EXISTS "SmrShop" ("Id" uuid PRIMARY KEY, "Name" text, "Code" text, "Description" text, "CreatedOn" timestamp, "ModifiedOn" timestamp);
 CREATE TABLE IF NOT EXISTS "SmrCashdesk" ("Id" uuid PRIMARY KEY, "Name" text, "Code" text, "ShopId" uuid REFERENCES "SmrShop"("Id"),
     "CreatedOn" timestamp, "ModifiedOn" timestamp);
+-- RFM segments: a contact is in the one whose [From, Before) holds its value.
+CREATE TABLE IF NOT EXISTS "SmrRecencySegment" ("Id" uuid PRIMARY KEY, "Name" text, "From" integer NOT NULL DEFAULT 0,
+    "Before" integer NOT NULL DEFAULT 0, "Quantity" integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS "SmrFrequencySegment" ("Id" uuid PRIMARY KEY, "Name" text, "From" integer NOT NULL DEFAULT 0,
+    "Before" integer NOT NULL DEFAULT 0, "Quantity" integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS "SmrMonetarySegment" ("Id" uuid PRIMARY KEY, "Name" text, "From" numeric NOT NULL DEFAULT 0,
+    "Before" numeric NOT NULL DEFAULT 0, "Quantity" integer NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS "Contact" ("Id" uuid PRIMARY KEY, "Name" text, "GivenName" text, "Surname" text, "MiddleName" text,
     "Email" text, "MobilePhone" text, "BirthDate" timestamp, "GenderId" uuid REFERENCES "Gender"("Id"), "Address" text,
     "AddressTypeId" uuid REFERENCES "AddressType"("Id"), "CountryId" uuid REFERENCES "Country"("Id"), "CityId" uuid REFERENCES "City"("Id"),
     "BrandId" uuid REFERENCES "SmrBrand"("Id"), "SmrRegistrationDate" timestamp, "SmrRegistrationPlaceId" uuid REFERENCES "SmrShop"("Id"),
     "DoNotUseEmail" boolean NOT NULL DEFAULT false, "DoNotUseSms" boolean NOT NULL DEFAULT false, "PhoneConfirmed" boolean NOT NULL DEFAULT false,
     "LastPurchaseId" uuid, "InvitedByContactId" uuid REFERENCES "Contact"("Id"),
-    "SmrRecency" integer, "SmrFrequency" integer, "SmrMonetary" numeric,
-    "SmrRecencySegmentId" uuid, "SmrFrequencySegmentId" uuid, "SmrMonetarySegmentId" uuid,
+    "SmrRecency" integer NOT NULL DEFAULT 0, "SmrFrequency" integer NOT NULL DEFAULT 0, "SmrMonetary" numeric NOT NULL DEFAULT 0,
+    "SmrRecencySegmentId" uuid REFERENCES "SmrRecencySegment"("Id"), "SmrFrequencySegmentId" uuid REFERENCES "SmrFrequencySegment"("Id"),
+    "SmrMonetarySegmentId" uuid REFERENCES "SmrMonetarySegment"("Id"),
     "CreatedOn" timestamp, "ModifiedOn" timestamp);
 CREATE TABLE IF NOT EXISTS "SmrContactColumn" ("Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(), "Name" text);
 CREATE TABLE IF NOT EXISTS "SmrExternalContactId" ("Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(), "ContactId" uuid REFERENCES "Contact"("Id"),
@@ -55,9 +63,11 @@ CREATE TABLE IF NOT EXISTS "SmrBonusMovementOperation" ("Id" uuid PRIMARY KEY, "
 CREATE TABLE IF NOT EXISTS "SysSmrBonusMovementOperationLcz" ("Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(),
     "RecordId" uuid REFERENCES "SmrBonusMovementOperation"("Id"), "SysCultureId" uuid REFERENCES "SysCulture"("Id"), "Name" text);
 CREATE TABLE IF NOT EXISTS "SmrBonusSource" ("Id" uuid PRIMARY KEY, "Name" text);
+CREATE TABLE IF NOT EXISTS "Campaign" ("Id" uuid PRIMARY KEY, "Name" text);
 CREATE TABLE IF NOT EXISTS "SmrBonusMovement" ("Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(), "Name" text, "ContactId" uuid REFERENCES "Contact"("Id"),
     "TypeId" uuid REFERENCES "SmrBonusType"("Id"), "MovementOperationId" uuid REFERENCES "SmrBonusMovementOperation"("Id"),
-    "SourceId" uuid REFERENCES "SmrBonusSource"("Id"), "PurchaseId" uuid, "PromotionId" uuid, "Amount" numeric,
+    "SourceId" uuid REFERENCES "SmrBonusSource"("Id"), "PurchaseId" uuid, "PromotionId" uuid,
+    "CampaignId" uuid REFERENCES "Campaign"("Id"), "Amount" numeric,
     "StartDate" timestamp, "FinishDate" timestamp, "ExpenseDate" timestamp, "CreatedOn" timestamp, "ModifiedOn" timestamp);
 CREATE TABLE IF NOT EXISTS "SmrBonusBalance" ("Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(), "ContactId" uuid REFERENCES "Contact"("Id"),
     "TypeId" uuid REFERENCES "SmrBonusType"("Id"), "CurrentAmount" numeric, "TotalAmount" numeric);
@@ -69,7 +79,7 @@ CREATE TABLE IF NOT EXISTS "SmrPaymentMethod" ("Id" uuid PRIMARY KEY, "Name" tex
 CREATE TABLE IF NOT EXISTS "SmrDiscountType" ("Id" uuid PRIMARY KEY, "Name" text);
 CREATE TABLE IF NOT EXISTS "SmrPurchase" ("Id" uuid PRIMARY KEY, "ExternalId" text, "Number" text, "Date" timestamp, "CompleteDate" timestamp,
     "ContactId" uuid REFERENCES "Contact"("Id"), "ShopId" uuid REFERENCES "SmrShop"("Id"), "CashdeskId" uuid,
-    "Total" numeric, "TotalWithoutDiscounts" numeric, "TotalPaid" numeric, "StatusId" uuid REFERENCES "SmrPurchaseStatus"("Id"),
+    "Total" numeric NOT NULL DEFAULT 0, "TotalWithoutDiscounts" numeric, "TotalPaid" numeric, "StatusId" uuid REFERENCES "SmrPurchaseStatus"("Id"),
     "PaymentFormId" uuid REFERENCES "SmrPaymentForm"("Id"), "DeliveryMethodId" uuid REFERENCES "SmrDeliveryMethod"("Id"),
     "CreatedOn" timestamp, "ModifiedOn" timestamp);
 CREATE TABLE IF NOT EXISTS "SmrProductInPurchase" ("Id" uuid PRIMARY KEY, "SmrPurchaseId" uuid REFERENCES "SmrPurchase"("Id") ON DELETE CASCADE,
@@ -93,9 +103,12 @@ CREATE TABLE IF NOT EXISTS "SmrPromotionGroup" ("Id" uuid PRIMARY KEY, "Name" te
     "Priority" integer NOT NULL DEFAULT 0, "Data" text, "CreatedOn" timestamp, "ModifiedOn" timestamp);
 CREATE TABLE IF NOT EXISTS "SmrPromotion" ("Id" uuid PRIMARY KEY, "Name" text, "StatusId" uuid REFERENCES "SmrPromoStatus"("Id"),
     "GroupId" uuid REFERENCES "SmrPromotionGroup"("Id"), "Priority" integer NOT NULL DEFAULT 0, "StartDate" timestamp, "FinishDate" timestamp,
-    "CreatedOn" timestamp, "ModifiedOn" timestamp);
+    "StartTime" interval, "FinishTime" interval, "Description" text, "PaymentForms" text, "DeliveryMethods" text, "Monday" boolean NOT NULL DEFAULT false, "Tuesday" boolean NOT NULL DEFAULT false,
+    "Wednesday" boolean NOT NULL DEFAULT false, "Thursday" boolean NOT NULL DEFAULT false, "Friday" boolean NOT NULL DEFAULT false,
+    "Saturday" boolean NOT NULL DEFAULT false, "Sunday" boolean NOT NULL DEFAULT false, "CreatedOn" timestamp, "ModifiedOn" timestamp);
+CREATE TABLE IF NOT EXISTS "SmrPurchaseBenefit" ("Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(), "PromoId" uuid, "Data" text);
 CREATE TABLE IF NOT EXISTS "SmrPromocodePool" ("Id" uuid PRIMARY KEY, "Name" text, "CodePattern" text, "IsLimitValidity" boolean NOT NULL DEFAULT false,
-    "MaxCodesAmount" integer, "ValidityOfPromocodes" integer, "CanUseManyTimes" boolean NOT NULL DEFAULT false, "IsReferral" boolean NOT NULL DEFAULT false,
+    "MaxCodesAmount" integer NOT NULL DEFAULT 0, "ValidityOfPromocodes" integer NOT NULL DEFAULT 0, "CanUseManyTimes" boolean NOT NULL DEFAULT false, "IsReferral" boolean NOT NULL DEFAULT false,
     "CreatedOn" timestamp, "ModifiedOn" timestamp);
 CREATE TABLE IF NOT EXISTS "SmrPromocodePoolInPromo" ("Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(), "PromoId" uuid, "PoolId" uuid);
 CREATE TABLE IF NOT EXISTS "SmrAchievement" ("Id" uuid PRIMARY KEY, "Name" text, "BonusTypeId" uuid REFERENCES "SmrBonusType"("Id"),
@@ -137,6 +150,11 @@ CREATE TABLE IF NOT EXISTS "SiteEventType" ("Id" uuid PRIMARY KEY, "Name" text, 
 CREATE TABLE IF NOT EXISTS "SiteEvent" ("Id" uuid PRIMARY KEY, "SiteEventTypeId" uuid REFERENCES "SiteEventType"("Id"), "EventDate" timestamp,
     "ContactId" uuid REFERENCES "Contact"("Id"), "SmrData" text, "SmrShopId" uuid REFERENCES "SmrShop"("Id"), "CreatedOn" timestamp, "ModifiedOn" timestamp);
 
+-- A contact's last purchase (the purchase table refers to Contact, so the key is added once both exist).
+DO $$ BEGIN
+    ALTER TABLE "Contact" ADD CONSTRAINT "FK_Contact_LastPurchase" FOREIGN KEY ("LastPurchaseId") REFERENCES "SmrPurchase"("Id");
+EXCEPTION WHEN duplicate_object THEN NULL; END $$;
+
 -- Folders (segments): a dynamic folder keeps its filter in SearchData, a static one its members in {Schema}InFolder.
 CREATE TABLE IF NOT EXISTS "FolderType" ("Id" uuid PRIMARY KEY, "Name" text);
 CREATE TABLE IF NOT EXISTS "ContactFolder" ("Id" uuid PRIMARY KEY, "Name" text, "SearchData" bytea, "FolderTypeId" uuid REFERENCES "FolderType"("Id"));
@@ -149,7 +167,7 @@ CREATE TABLE IF NOT EXISTS "SmrContactSegment" ("Id" uuid, "SegmentId" uuid);
 CREATE TABLE IF NOT EXISTS "SmrShopSegment" ("Id" uuid, "SegmentId" uuid);
 CREATE TABLE IF NOT EXISTS "SmrProductSegment" ("Id" uuid, "SegmentId" uuid);
 CREATE TABLE IF NOT EXISTS "SmrContactSegmentInPromo" ("Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(), "PromoId" uuid, "GroupId" uuid);
-CREATE TABLE IF NOT EXISTS "SmrShopSegmentInPromo" ("Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(), "PromoId" uuid, "GroupId" uuid);
+CREATE TABLE IF NOT EXISTS "SmrShopSegmentInPromo" ("Id" uuid PRIMARY KEY DEFAULT gen_random_uuid(), "PromoId" uuid, "GroupId" uuid, "ShopId" uuid);
 
 -- The package's outbox, its failed incoming events and its settings.
 CREATE TABLE IF NOT EXISTS "SmrEventLog" ("id" bigserial PRIMARY KEY, "type" text, "event" text);
@@ -158,6 +176,7 @@ CREATE TABLE IF NOT EXISTS "SmrProcessingSettings" ("Id" uuid PRIMARY KEY, "Rabb
     "RabbitMqVirtualHost" text, "RabbitMqExchangeName" text, "RabbitMqQueueName" text, "ProcessingUrl" text, "AuthToken" text);
 
 -- Lookup rows named by the package's Constants.
+INSERT INTO "SmrBrand" ("Id", "Name", "Code") VALUES ('fa2e8409-c20e-464b-a034-16024a39a3d7', 'Default', 'default') ON CONFLICT DO NOTHING;
 INSERT INTO "SysCulture" VALUES ('a5420246-0a8e-e111-84a3-00155d054c03', 'ru-RU', true) ON CONFLICT DO NOTHING;
 INSERT INTO "SysAdminOperation" VALUES ('3f1e9a50-5d6c-4a51-9a6e-6b1c2a0f7c11', 'CanStartPromotion', 'Can start promotion') ON CONFLICT DO NOTHING;
 INSERT INTO "Gender" VALUES ('eeac42ee-65b6-df11-831a-001d60e938c6', 'Male'), ('fc2483f8-65b6-df11-831a-001d60e938c6', 'Female') ON CONFLICT DO NOTHING;

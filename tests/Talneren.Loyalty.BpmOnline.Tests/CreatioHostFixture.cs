@@ -103,16 +103,19 @@ namespace Talneren.Loyalty.BpmOnline.Tests
         }
 
         /// <summary>The next event of that name whose RecordId (or Id) is the given one; others are passed over.</summary>
-        public JObject Next(string eventName, Guid recordId)
+        public JObject Next(string eventName, Guid recordId) =>
+            Next(eventName, body => ((Guid?)body["RecordId"] is Guid r && r != Guid.Empty ? r : (Guid?)body["Id"]) == recordId, recordId.ToString());
+
+        /// <summary>The next event of that name that matches; others are passed over.</summary>
+        public JObject Next(string eventName, Func<JObject, bool> match, string description = "the match")
         {
             var deadline = DateTime.UtcNow + CreatioHostFixture.Timeout;
             while (DateTime.UtcNow < deadline)
             {
                 if (!_received.TryTake(out var item, TimeSpan.FromMilliseconds(200))) continue;
-                var id = (Guid?)item.Body["RecordId"] is Guid r && r != Guid.Empty ? r : (Guid?)item.Body["Id"];
-                if (item.Name == eventName && id == recordId) return item.Body;
+                if (item.Name == eventName && match(item.Body)) return item.Body;
             }
-            throw new TimeoutException($"No {eventName} for {recordId}");
+            throw new TimeoutException($"No {eventName} for {description}");
         }
 
         public void Dispose() => _channel.Dispose();

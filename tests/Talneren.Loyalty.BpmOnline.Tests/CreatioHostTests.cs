@@ -17,7 +17,7 @@ namespace Talneren.Loyalty.BpmOnline.Tests
     /// The package in stubs/CreatioHost: a save or delete in the CRM gives its event on the exchange (out), and an event
     /// published by another service leaves the rows its handler writes (in).
     /// </summary>
-    public class CreatioHostTests : IClassFixture<CreatioHostFixture>
+    public partial class CreatioHostTests : IClassFixture<CreatioHostFixture>
     {
         private readonly CreatioHostFixture _crm;
         private readonly CrmHost _host;
