@@ -234,6 +234,8 @@ namespace Talneren.Loyalty.Core.Tests
             Step("PromoCodeUpdated", new PromoCodeUpdatedEvent { RecordId = code, Code = "SUMMER", PoolId = pool, ContactId = other },
                 s => s.PromoCode.Any(p => p.Id == code && p.Code == "SUMMER" && p.Contact.Id == other));
             Assert.False(_core.Query(s => s.PromoCode.Any(p => p.Id == orphan)));
+            Step("PromoCodeUpdated", new PromoCodeUpdatedEvent { RecordId = code, Code = "SUMMER", PoolId = pool },
+                s => s.PromoCode.Any(p => p.Id == code && p.Contact == null));
         }
 
         [Fact]

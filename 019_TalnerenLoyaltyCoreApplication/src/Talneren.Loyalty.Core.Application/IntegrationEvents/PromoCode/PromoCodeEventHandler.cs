@@ -3,6 +3,7 @@ using Talneren.Loyalty.Core.Application.Interfaces;
 using Talneren.Loyalty.IntegrationEvents.PromoCode;
 using System;
 using System.Linq;
+using Microsoft.EntityFrameworkCore;
 using Model = Talneren.Loyalty.Core.DB.Model;
 
 namespace Talneren.Loyalty.Core.Application.IntegrationEvents.PromoCode
@@ -51,7 +52,7 @@ namespace Talneren.Loyalty.Core.Application.IntegrationEvents.PromoCode
             {
                 contact = _storage.Contact.Find(@event.ContactId);
             }
-            var promoCode = _storage.PromoCode.Find(promoCodeId);
+            var promoCode = _storage.PromoCode.Include(c => c.Contact).FirstOrDefault(c => c.Id == promoCodeId);
             var pool = _storage.PromoCodePool.Find(@event.PoolId);
             if (promoCode != null)
             {
