@@ -1,12 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using MiniExcelLibs;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Talneren.Common.EventBusRabbitMq;
+using Talneren.Loyalty.IntegrationEvents;
+using Talneren.Loyalty.IntegrationEvents.Contact;
+using Talneren.Loyalty.IntegrationEvents.Shop;
 using Talneren.Loyalty.BpmOnline.Services;
 using Talneren.Loyalty.BpmOnline.Services.BonusBalance;
 using Talneren.Loyalty.BpmOnline.Services.ChargeBonus;
@@ -14,6 +19,7 @@ using Talneren.Loyalty.BpmOnline.Services.CustomFieldService;
 using Talneren.Loyalty.BpmOnline.Services.Promo;
 using Talneren.Loyalty.BpmOnline.Services.ReferralProgram;
 using Talneren.Loyalty.BpmOnline.Services.Settings;
+using Talneren.Tests;
 using Xunit;
 
 namespace Talneren.Loyalty.BpmOnline.Tests
@@ -337,6 +343,47 @@ namespace Talneren.Loyalty.BpmOnline.Tests
             Assert.Equal((contact, shop, code, "FullPayment", "Pickup",
                 DateTime.SpecifyKind(DateTime.Today.AddDays(1), DateTimeKind.Utc).ToLocalTime().AddMinutes(630)),
                 (result.Data.Client.Id, result.Data.Shop.Id, result.Data.PromoCode.Id, result.Data.PaymentForm, result.Data.DeliveryMethod, result.Data.Time));
+        }
+
+        [Fact]
+        public void PromotionTesting_CreatePurchaseCalculatesAndConfirmsInTheWorkspaceOfTheProcessingUrl()
+        {
+            var (workspace, contact, key, prefix) = (Guid.NewGuid(), Guid.NewGuid(), "key-" + Tag(), "bpm_processing_" + Tag());
+            using var processing = new ServiceProcess("029_WebApi", "Talneren.Loyalty.Processing.WebApi", "bpm_processing",
+                new Dictionary<string, string> { ["DB_PREFIX_NAME"] = prefix, ["AUTH_KEY"] = key });
+            var port = ServiceProcess.FreePort();
+            using var gateway = Process.Start(new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "WorkspaceGateway.dll"))
+                { Environment = { ["PROCESSING_URL"] = processing.Http.BaseAddress.ToString(), ["ASPNETCORE_URLS"] = "http://127.0.0.1:" + port } });
+            try
+            {
+                var settings = (ProcessingSettings)Call("ProcessingSettingsStorage", "Load");
+                (settings.ProcessingUrl, settings.AuthToken) = ($"http://127.0.0.1:{port}/{workspace}", key);
+                Call("ProcessingSettingsStorage", "Save", settings);
+                var purchase = JsonConvert.SerializeObject(new
+                {
+                    client = new { id = contact }, date = DateTime.Now, shopCode = "north",
+                    products = new[] { new { index = 0, code = "P1", price = 100, quantity = 1, amount = 100 } }
+                });
+                Services.PromotionTesting.CreatePurchaseResult Create() => (Services.PromotionTesting.CreatePurchaseResult)Call("ITestingPromotionService", "CreatePurchase", JsonConvert.SerializeObject(purchase));
+
+                ServiceProcess.Publish("WorkspaceAdded", new WorkspaceAddedEvent { WorkspaceId = workspace });
+                // 500 while the workspace is unknown, then 400 while its shop and contact are
+                Assert.Equal(HttpStatusCode.BadRequest, ServiceProcess.Poll(() => Create().ErrorCode, code => code == HttpStatusCode.BadRequest));
+                ServiceProcess.Publish("ShopCreated", new ShopCreatedEvent { WorkspaceId = workspace, ShopId = Guid.NewGuid(), Code = "north", Name = "North" });
+                ServiceProcess.Publish("ContactCreated", new ContactCreatedEvent { WorkspaceId = workspace, ContactId = contact, Name = "Tester", Phone = "79990001122" });
+                var result = ServiceProcess.Poll(Create, r => r.IsSuccess);
+
+                Assert.True(result.IsSuccess, result.ErrorMessage);
+                Assert.Equal(("main", "Main", 0d), result.Data.BonusBalances.Select(b => (b.TypeCode, b.TypeName, b.Balance)).Single());
+                Assert.Equal((0, 0d), result.Data.ProductDiscounts.Select(d => (d.Index, d.Discount)).Single());
+                Assert.Empty(result.Data.ChargedBonuses);
+            }
+            finally
+            {
+                gateway.Kill();
+                ServiceProcess.Publish("WorkspaceDeleted", new WorkspaceDeletedEvent { WorkspaceId = workspace });
+                ServiceProcess.Poll(() => _crm.Scalar($"SELECT 1 FROM pg_database WHERE datname = '{prefix}_{workspace}'"), row => row == null);
+            }
         }
 
         [Fact]

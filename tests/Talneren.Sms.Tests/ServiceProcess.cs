@@ -133,7 +133,7 @@ namespace Talneren.Tests
             Password = Setting("RMQ_PASSWORD", "guest"), VirtualHost = Setting("RMQ_VIRTUAL_HOST", "/")
         };
 
-        private static int FreePort()
+        public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -1,9 +1,11 @@
 using System;
+using Newtonsoft.Json;
 
 namespace Talneren.Loyalty.BpmOnline.Services.PromotionTesting
 {
     public class ConfirmDto
     {
+        [JsonProperty("Code")] // Processing's ConfirmCommand names the purchase id Code
         public string Id { get; set; }
         public ClientInfoDto Client { get; set; }
         public DateTime Date { get; set; }
@@ -28,6 +30,7 @@ namespace Talneren.Loyalty.BpmOnline.Services.PromotionTesting
     public class ProductDto
     {
         public int Index { get; set; }
+        [JsonProperty("Code")] // and the product code Code
         public string ProductCode { get; set; }
         public double Price { get; set; }
         public double Quantity { get; set; }
