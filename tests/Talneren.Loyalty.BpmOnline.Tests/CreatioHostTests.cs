@@ -428,11 +428,15 @@ namespace Talneren.Loyalty.BpmOnline.Tests
             _crm.Publish("CardCreated", new CardCreatedEvent { RecordId = card, CardId = card, Number = "late", ContactId = contact });
             Assert.NotNull(Row($"SELECT 1 FROM \"SmrEventErrorLog\" WHERE \"RecordId\" = '{card}'"));
             Assert.Null(_crm.Scalar($"SELECT 1 FROM \"SmrCard\" WHERE \"Id\" = '{card}'"));
+            // a later event of the record waits behind it in the log
+            _crm.Publish("CardUpdated", new CardUpdatedEvent { RecordId = card, CardId = card, ContactId = contact, State = CardState.Blocked });
+            Assert.NotNull(Row($"SELECT 1 FROM \"SmrEventErrorLog\" WHERE \"RecordId\" = '{card}' HAVING COUNT(*) = 2"));
 
             _host.Save("Contact", $"Id={contact}", "GivenName=Late");
             _host.Call("IRetryEventBus", "RetryErrorEvents");
 
-            Assert.Equal("late", _crm.Scalar($"SELECT \"Number\" FROM \"SmrCard\" WHERE \"Id\" = '{card}'"));
+            Assert.Equal(("late", Constants.CardState.Blocked), ((string)_crm.Scalar($"SELECT \"Number\" FROM \"SmrCard\" WHERE \"Id\" = '{card}'"),
+                (Guid)_crm.Scalar($"SELECT \"StateId\" FROM \"SmrCard\" WHERE \"Id\" = '{card}'")));
             Assert.Null(_crm.Scalar($"SELECT 1 FROM \"SmrEventErrorLog\" WHERE \"RecordId\" = '{card}'"));
         }
     }

@@ -25,9 +25,14 @@ namespace Talneren.Loyalty.BpmOnline
 
         public void RetryErrorEvents()
         {
-            foreach (var @event in _eventErrorLog.GetAllErrorEvents())
+            // The whole log is taken out first: an event still logged for its record would send the others back to the log.
+            var events = _eventErrorLog.GetAllErrorEvents();
+            foreach (var @event in events)
             {
                 _eventErrorLog.Delete(@event);
+            }
+            foreach (var @event in events)
+            {
                 _eventHandler.Handle(@event);
             }
         }
