@@ -1,8 +1,9 @@
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Hosting;
+using Talneren.Common.EventHandler;
 using Talneren.Common.Events;
-using Talneren.Loyalty.IntegrationEvents.Sms;
+using Talneren.Sms.Application;
 
 namespace Talneren.Sms.WebApi.Infrastructure
 {
@@ -19,9 +20,7 @@ namespace Talneren.Sms.WebApi.Infrastructure
 
         protected override Task ExecuteAsync(CancellationToken stoppingToken)
         {
-            var config = new SubscriptionConfig();
-            config.Subscribe<NeedSendSmsEvent>("NeedSendSms", _eventHandler.Handle);
-            _eventBus.Subscribe(config);
+            _eventBus.Subscribe(new SubscriptionConfig().SubscribeHandlers(typeof(IStorage).Assembly, _eventHandler));
             return Task.CompletedTask;
         }
     }
