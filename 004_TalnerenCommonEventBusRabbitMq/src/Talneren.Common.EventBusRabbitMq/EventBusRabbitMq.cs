@@ -30,7 +30,7 @@ namespace Talneren.Common.EventBusRabbitMq
             _reconnectTimer = new Timer(_ => TryConnect(), null, TimeSpan.Zero, TimeSpan.FromSeconds(5));
         }
 
-        public bool IsConnected => _connection != null && _connection.IsOpen;
+        public bool IsConnected => _connection?.IsOpen == true;
 
         public void Publish(string eventName, string body)
         {
