@@ -1,20 +1,9 @@
-using System;
-using System.Reflection;
-using System.Text.Json.Serialization;
+using Talneren.Loyalty.PersonalArea.Storage;
 
 namespace Talneren.Loyalty.PersonalArea.Modules
 {
-    public class ModuleInfo
+    /// <summary>A module listed in the host's modules.json; the same members the storage reads.</summary>
+    public class ModuleInfo : DbModuleInfo
     {
-        public string Id { get; set; }
-
-        public string Name { get; set; }
-
-        public bool IsBundledWithHost { get; set; }
-
-        public Version Version { get; set; }
-
-        [JsonIgnore]
-        public Assembly Assembly { get; set; }
     }
 }
