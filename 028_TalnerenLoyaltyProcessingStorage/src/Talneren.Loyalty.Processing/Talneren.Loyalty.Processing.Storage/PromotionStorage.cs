@@ -89,7 +89,6 @@ namespace Talneren.Loyalty.Processing.Storage
             if (root == null)
             {
                 activeBenefits.Root = PromoGroup.Root;
-                PromoGroup.Root.Nodes ??= new List<IPromoNode>();
                 return activeBenefits;
             }
 

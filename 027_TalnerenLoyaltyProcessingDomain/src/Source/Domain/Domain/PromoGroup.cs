@@ -55,7 +55,7 @@ public class PromoGroup : BaseEntity, IPromoNode
     /// </summary>
     public IList<Promotion> Promotions { get; }
 
-    public List<IPromoNode> Nodes { get; set; } = null!;
+    public List<IPromoNode> Nodes { get; set; } = new();
 
     public PromoGroup(
         Guid id,
