@@ -39,6 +39,11 @@ builder.Services.AddHostedService<EventBusHostedService>();
 builder.Services.AddHealthChecks().AddDataBaseHealthCheck().AddRabbitMqHealthCheck();
 
 var app = builder.Build();
+using (var scope = app.Services.CreateScope())
+{
+    scope.ServiceProvider.GetRequiredService<IStorage>().ApplyMigrations();
+}
+
 app.UseHealthChecks();
 app.Run();
 
