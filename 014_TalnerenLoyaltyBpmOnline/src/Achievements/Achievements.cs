@@ -50,7 +50,6 @@ namespace Talneren.Loyalty.Achievements
 
     public interface IBonusBalanceStorage
     {
-        IDictionary<Guid, IList<BonusBalance>> GetAllNotNullBalancesByTypes(IList<Guid> bonusTypes);
         IList<BonusBalance> GetNotNullBalancesByTypesForContact(IList<Guid> bonusTypes, Guid contactId);
     }
 
@@ -63,7 +62,6 @@ namespace Talneren.Loyalty.Achievements
     public interface IRewardService
     {
         void GivePromocode(Promocode promocode);
-        void GivePromocodes(IDictionary<Guid, IList<Promocode>> promocodes);
         void UpPromocodeLevel(Promocode promocode, PromocodePool pool);
         void UsePromocodes(Guid[] promocodeIds, Guid purchaseId, DateTime date);
     }

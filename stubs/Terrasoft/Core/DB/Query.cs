@@ -32,12 +32,9 @@ namespace Terrasoft.Core.DB
 
         public bool CanReadUncommitedData { get; set; }
 
-        // PostgreSQL readers take no shared locks: the hint is kept and has nothing to change.
-        internal bool NoLockHints;
-
+        // PostgreSQL readers take no shared locks: the hint has nothing to change.
         public void SpecifyNoLockHints(bool enabled = true)
         {
-            NoLockHints = enabled;
         }
 
         public string GetSqlText()

@@ -28,15 +28,8 @@ namespace Terrasoft.Core.Entities
             _appConnection = appConnection;
         }
 
-        public EntitySchema FindInstanceByName(string name)
-        {
-            if (_schemas.TryGetValue(name, out var schema))
-            {
-                return schema;
-            }
-            schema = Load(name);
-            return schema == null ? null : _schemas.GetOrAdd(name, schema);
-        }
+        /// <summary>The table's schema, null when there is no such table; both are kept, as the tables don't change while a host runs.</summary>
+        public EntitySchema FindInstanceByName(string name) => _schemas.GetOrAdd(name, Load);
 
         public EntitySchema GetInstanceByName(string name) =>
             FindInstanceByName(name) ?? throw new InvalidOperationException($"Entity schema \"{name}\" not found");

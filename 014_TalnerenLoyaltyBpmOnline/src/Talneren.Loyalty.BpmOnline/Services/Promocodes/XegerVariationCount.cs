@@ -8,19 +8,23 @@ namespace Talneren.Loyalty.BpmOnline.Services.Promocodes
     public class XegerVariationCount
     {
         private readonly Xeger _xeger;
-        private readonly Automaton _automaton;
+        private readonly string _regex;
 
         public XegerVariationCount(string regex, Random random)
         {
             _xeger = new Xeger(regex, random);
-            _automaton = new RegExp(regex.TrimStart('^').TrimEnd('$'), RegExpSyntaxOptions.All).ToAutomaton();
-            _automaton.Determinize();
+            _regex = regex;
         }
 
         public string Generate() => _xeger.Generate();
 
         /// <summary>The number of strings the pattern matches; ulong.MaxValue when unbounded or past ulong.</summary>
-        public ulong CalculateVariations() => Count(_automaton.Initial, new Dictionary<State, ulong>(), new HashSet<State>());
+        public ulong CalculateVariations()
+        {
+            var automaton = new RegExp(_regex.TrimStart('^').TrimEnd('$'), RegExpSyntaxOptions.All).ToAutomaton();
+            automaton.Determinize();
+            return Count(automaton.Initial, new Dictionary<State, ulong>(), new HashSet<State>());
+        }
 
         private static ulong Count(State state, Dictionary<State, ulong> counted, HashSet<State> path)
         {
