@@ -11,6 +11,7 @@ using Npgsql;
 using RabbitMQ.Client;
 using RabbitMQ.Client.Events;
 using Talneren.Common.Events;
+using Talneren.Tests;
 
 namespace Talneren.Loyalty.BpmOnline.Tests
 {
@@ -48,16 +49,7 @@ namespace Talneren.Loyalty.BpmOnline.Tests
         }
 
         /// <summary>The first column of the query's first row once it has one (null after the timeout).</summary>
-        public object Poll(string sql)
-        {
-            var watch = Stopwatch.StartNew();
-            while (true)
-            {
-                var value = Scalar(sql);
-                if (value != null || watch.Elapsed > Timeout) return value;
-                Thread.Sleep(200);
-            }
-        }
+        public object Poll(string sql) => ServiceProcess.Poll(() => Scalar(sql), value => value != null);
 
         public object Scalar(string sql)
         {

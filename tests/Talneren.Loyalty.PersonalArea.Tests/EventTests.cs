@@ -160,11 +160,11 @@ namespace Talneren.Loyalty.PersonalArea.Tests
                 .FirstOrDefault(p => p.Id == purchaseId), p => p != null);
             Assert.Equal(("unknown product p" + productId, 2.0), (purchase.Products.Single().Product.Name, purchase.Products.Single().Quantity));
             Assert.Equal("main", purchase.Payments.Single(p => p.Type == Domain.PaymentType.Bonus).BonusType.Code);
-            Assert.Equal((30.0, 10.0), Bonuses(purchaseId));
+            Assert.Equal((30.0, 10.0), _pa.Db(s => Bonuses(s, purchaseId)));
 
             _pa.Publish("PurchaseUpdated", new PurchaseUpdatedEvent { RecordId = purchaseId, Number = "2", Expenses = new[] { new BonusExpenseDto { Id = Guid.NewGuid(), BonusTypeId = MainBonusType, Amount = 20 } } });
             _pa.Publish("PurchaseCompleted", new PurchaseCompletedEvent { RecordId = purchaseId, Charges = new[] { Charge(5) } });
-            _pa.Db(s => Bonuses(purchaseId), b => b == (20.0, 15.0));
+            _pa.Db(s => Bonuses(s, purchaseId), b => b == (20.0, 15.0));
             Assert.Equal("2", _pa.Db(s => s.Purchase.Find(purchaseId).Number));
 
             var removed = _pa.Db(s => s.BonusExpense.Single(e => e.Purchase.Id == purchaseId).Id);
@@ -177,8 +177,8 @@ namespace Talneren.Loyalty.PersonalArea.Tests
             _pa.Db(s => s.Purchase.Any(p => p.Id == purchaseId), exists => !exists);
         }
 
-        private (double Expenses, double Charges) Bonuses(Guid purchaseId)
-            => _pa.Db(s => (s.BonusExpense.Where(e => e.Purchase.Id == purchaseId).Sum(e => e.Amount),
-                s.BonusCharge.Where(c => c.Purchase.Id == purchaseId).Sum(c => c.Amount)));
+        private static (double Expenses, double Charges) Bonuses(IStorage s, Guid purchaseId)
+            => (s.BonusExpense.Where(e => e.Purchase.Id == purchaseId).Sum(e => e.Amount),
+                s.BonusCharge.Where(c => c.Purchase.Id == purchaseId).Sum(c => c.Amount));
     }
 }

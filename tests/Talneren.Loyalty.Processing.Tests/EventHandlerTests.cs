@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using Microsoft.EntityFrameworkCore;
 using Npgsql;
 using Talneren.Common.Events;
@@ -236,16 +235,11 @@ namespace Talneren.Loyalty.Processing.Tests
             return (shop, contact, everyone);
         }
 
-        private System.Text.Json.JsonElement Calculate()
+        private System.Text.Json.JsonElement Calculate() => _host.Ok(_workspace, "purchase/calculate", new
         {
-            var (status, body) = _host.Post(_workspace, "purchase/calculate", new
-            {
-                client = new { cardNumber = "CARD-1" }, date = DateTime.Now, shopCode = "S1",
-                products = new[] { new { index = 0, code = "P1", price = 100, quantity = 1 } }
-            });
-            Assert.True(status == HttpStatusCode.OK, body.ToString());
-            return body.GetProperty("data");
-        }
+            client = new { cardNumber = "CARD-1" }, date = DateTime.Now, shopCode = "S1",
+            products = new[] { new { index = 0, code = "P1", price = 100, quantity = 1 } }
+        });
 
         [Fact]
         public void A_launched_promotion_applies_until_it_is_stopped()
@@ -295,12 +289,11 @@ namespace Talneren.Loyalty.Processing.Tests
         public void A_deleted_purchase_is_removed()
         {
             CashDesk();
-            var (status, body) = _host.Post(_workspace, "purchase/create", new
+            _host.Ok(_workspace, "purchase/create", new
             {
                 code = "R-9", client = new { cardNumber = "CARD-1" }, date = DateTime.Now, shopCode = "S1",
                 products = new[] { new { index = 0, code = "P1", price = 100, quantity = 1 } }, payments = new[] { new { type = 0, amount = 100 } }
             });
-            Assert.True(status == HttpStatusCode.OK, body.ToString());
             var purchase = _host.Db(_workspace, s => s.Purchase.Single(p => p.ExternalId == "R-9").Id);
 
             Send("PurchaseDeleted", new PurchaseDeletedEvent { RecordId = purchase });

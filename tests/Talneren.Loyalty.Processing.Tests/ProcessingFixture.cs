@@ -77,6 +77,9 @@ namespace Talneren.Loyalty.Processing.Tests
         /// <summary>The service's queue, registry database and workspace database prefix.</summary>
         public string Name { get; } = "processing_tests_" + Guid.NewGuid().ToString("N")[..8];
 
+        public static string ConnectionString(string database) =>
+            $"Host={Setting("DB_HOST")};Port={Setting("DB_PORT")};Username={Setting("DB_USER")};Password={Setting("DB_PASSWORD")};Database={database}";
+
         private static string Setting(string name) => Environment.GetEnvironmentVariable(name) ?? name switch
         {
             "DB_HOST" or "RMQ_HOST" => "localhost",
@@ -141,6 +144,14 @@ namespace Talneren.Loyalty.Processing.Tests
         /// <summary>Waits until the workspace's database answers the query with true.</summary>
         public void Until(Guid workspaceId, Func<DbStorage, bool> holds, string failure) => Wait(() => Db(workspaceId, holds), failure);
 
+        /// <summary>Posts to the route and asserts a successful answer; returns its data.</summary>
+        public JsonElement Ok(Guid workspaceId, string path, object body)
+        {
+            var (status, result) = Post(workspaceId, path, body);
+            Assert.True(status == HttpStatusCode.OK && result.GetProperty("success").GetBoolean(), path + ": " + status + " " + result);
+            return result.TryGetProperty("data", out var data) ? data : default;
+        }
+
         public (HttpStatusCode Status, JsonElement Body) Post(Guid workspaceId, string path, object body, string key = AuthKey)
         {
             var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = JsonContent.Create(body) };
@@ -175,8 +186,7 @@ namespace Talneren.Loyalty.Processing.Tests
             _channel.QueueDelete(Name);
             _rabbit.Dispose();
             NpgsqlConnection.ClearAllPools();
-            using var connection = new NpgsqlConnection($"Host={Setting("DB_HOST")};Port={Setting("DB_PORT")};Username={Setting("DB_USER")};" +
-                $"Password={Setting("DB_PASSWORD")};Database=postgres");
+            using var connection = new NpgsqlConnection(ConnectionString("postgres"));
             connection.Open();
             var databases = new System.Collections.Generic.List<string>();
             using (var reader = new NpgsqlCommand($"SELECT datname FROM pg_database WHERE datname LIKE '{Name}%'", connection).ExecuteReader())

@@ -60,12 +60,7 @@ namespace Talneren.Loyalty.Processing.Tests
 
         private static readonly object[] Receipt = Lines(("P1", 100, 1), ("P2", 50, 2));
 
-        private JsonElement Ok(string path, object body)
-        {
-            var (status, result) = _host.Post(_workspace, path, body);
-            Assert.True(status == HttpStatusCode.OK && result.GetProperty("success").GetBoolean(), path + ": " + status + " " + result);
-            return result.TryGetProperty("data", out var data) ? data : default;
-        }
+        private JsonElement Ok(string path, object body) => _host.Ok(_workspace, path, body);
 
         [Fact]
         public void Calculate_answers_contact_balance_discounts_allowed_bonuses_and_promotions()

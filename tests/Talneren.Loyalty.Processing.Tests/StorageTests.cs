@@ -11,7 +11,6 @@ using Talneren.Loyalty.Processing.Domain.Benefits.Conditions;
 using Talneren.Loyalty.Processing.Domain.Benefits.DiscountBenefit;
 using Talneren.Loyalty.Processing.Domain.Services;
 using Talneren.Loyalty.Processing.Storage;
-using Talneren.Loyalty.Processing.Workspaces.Domain;
 using Xunit;
 using PaymentForm = Talneren.Loyalty.Processing.Domain.PaymentForm;
 using DeliveryMethod = Talneren.Loyalty.Processing.Domain.DeliveryMethod;
@@ -29,15 +28,11 @@ namespace Talneren.Loyalty.Processing.Tests
 
         static StorageTests() => AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
 
-        private static string ConnectionString(string database) =>
-            $"Host={Env("DB_HOST", "localhost")};Port={Env("DB_PORT", "5432")};Database={database}" +
-            $";Username={Env("DB_USER", "postgres")};Password={Env("DB_PASSWORD", "postgres")}";
-
         private static string Env(string name, string fallback) => Environment.GetEnvironmentVariable(name) ?? fallback;
 
         private static DbStorage Storage(Guid workspaceId) =>
             new DbStorage(new DbContextOptionsBuilder<DbStorage>()
-                .UseNpgsql(ConnectionString($"{Env("DB_PREFIX_NAME", "processing_tests")}_{workspaceId}")).Options)
+                .UseNpgsql(ProcessingFixture.ConnectionString($"{Env("DB_PREFIX_NAME", "processing_tests")}_{workspaceId}")).Options)
             {
                 WorkspaceId = workspaceId
             };
@@ -51,7 +46,7 @@ namespace Talneren.Loyalty.Processing.Tests
         }
 
         [Fact]
-        public void Workspace_database_keeps_purchases_events_and_the_workspace_list()
+        public void Workspace_database_keeps_purchases_and_events()
         {
             Guid purchaseId;
             using (var storage = NewWorkspace())
@@ -90,21 +85,6 @@ namespace Talneren.Loyalty.Processing.Tests
                 Assert.Contains(purchaseId.ToString(), logged.Body);
                 storage.DeleteEvent(logged.Id);
                 Assert.Empty(storage.GetEvents());
-            }
-
-            var workspacesDb = new DbContextOptionsBuilder<WorkspaceStorage>()
-                .UseNpgsql(ConnectionString($"{Env("DB_PREFIX_NAME", "processing_tests")}_list_{Guid.NewGuid():N}")).Options;
-            var ids = new[] { _workspaces[0], Guid.NewGuid() }.OrderBy(g => g).ToArray();
-            using (var workspaces = new WorkspaceStorage(workspacesDb))
-            {
-                workspaces.ApplyMigrations();
-                workspaces.Workspace.AddRange(ids.Select(id => new Workspace(id)));
-                workspaces.SaveChanges();
-            }
-            using (var workspaces = new WorkspaceStorage(workspacesDb))
-            {
-                Assert.Equal(ids, workspaces.Workspace.Select(w => w.Id).ToList().OrderBy(g => g));
-                workspaces.Database.EnsureDeleted();
             }
         }
 

@@ -11,7 +11,6 @@ using System.Text.Json;
 using System.Threading;
 using Npgsql;
 using RabbitMQ.Client;
-using ProviderGateway;
 using Talneren.Common.Events;
 using Talneren.Common.WebApi;
 
@@ -153,33 +152,5 @@ namespace Talneren.Tests
                 root = root.Parent;
             return Path.Combine(root.FullName, hostFolder, Path.GetRelativePath(project.FullName, AppContext.BaseDirectory));
         }
-    }
-
-    /// <summary>The provider gateway for a test class, and hosts started to send through it.</summary>
-    public abstract class GatewayFixture : IDisposable
-    {
-        public const string Login = "talneren", Password = "gateway-secret";
-        public readonly string CaFile = Path.GetTempFileName();
-        public readonly Gateway Gateway;
-
-        protected GatewayFixture(int socksPort)
-        {
-            Gateway = new Gateway(Login, Password, CaFile);
-            Gateway.Start(0, socksPort);
-        }
-
-        public ServiceProcess StartService(string hostFolder, string assembly, string provider, string password) =>
-            new ServiceProcess(hostFolder, assembly, assembly.Split('.')[1].ToLower() + "_" + provider.ToLower(), new Dictionary<string, string>
-            {
-                ["SERVICE_PROVIDER"] = provider, ["SERVICE_LOGIN"] = Login, ["SERVICE_PASSWORD"] = password,
-                ["HTTP_PROXY"] = "http://127.0.0.1:" + Gateway.ProxyPort, ["HTTPS_PROXY"] = "http://127.0.0.1:" + Gateway.ProxyPort,
-                ["SSL_CERT_FILE"] = CaFile
-            });
-
-        /// <summary>The PersonalArea service, which asks for SMS and pushes with NeedSendSms and NeedSendPush.</summary>
-        public static ServiceProcess StartPersonalArea() =>
-            new ServiceProcess("025_Controllers", "Talneren.Loyalty.PersonalArea.WebApi", "personalarea", new Dictionary<string, string>());
-
-        public void Dispose() => File.Delete(CaFile);
     }
 }
