@@ -150,6 +150,19 @@ namespace Talneren.Loyalty.Processing.Tests
         }
 
         [Fact]
+        public void Refunds_straight_after_confirm_and_complete_answer_their_charge_while_promo_groups_are_cached()
+        {
+            Ok("purchase/confirm", Purchase("R-5"));
+            Ok("purchase/refund", new { code = "RF-5", orderCode = "R-5", date = Now, shopCode = "S1", refundProducts = Lines(("P2", 50, 1)) });
+            Assert.Equal(8d, Bonus(Stored("R-5").Id).Charged);
+
+            Ok("purchase/create", Purchase("R-6"));
+            Ok("purchase/complete", new { code = "R-6", date = Now });
+            Ok("purchase/refund", new { code = "RF-6", orderCode = "R-6", date = Now, shopCode = "S1", refundProducts = Lines(("P2", 50, 1)) });
+            Assert.Equal(8d, Bonus(Stored("R-6").Id).Charged);
+        }
+
+        [Fact]
         public void Catalog_answers_each_products_discount_after_promotions_and_min_price()
         {
             var data = Ok("catalog/calculate", new

@@ -64,7 +64,7 @@ namespace Talneren.Loyalty.Processing.Storage
                 result = _storage.PromoGroup.AsNoTracking()
                     .Include(g => g.Promotions.Where(p => p.IsActive)).ToList();
 
-                if (result.Count > 0)
+                if (result.Count > 0 && !confirmed)
                 {
                     _memoryCache.Set(key, result, new MemoryCacheEntryOptions
                     {
@@ -82,7 +82,7 @@ namespace Talneren.Loyalty.Processing.Storage
 
         public PromoGroupWithActiveBenefits GetRootPromoGroup(Purchase purchase, bool confirmed = false)
         {
-            var groups = GetPromoGroups();
+            var groups = GetPromoGroups(confirmed);
             var activeBenefits = new PromoGroupWithActiveBenefits();
             var root = groups.FirstOrDefault(g => g.ParentGroupId == null);
 

@@ -1,4 +1,5 @@
 using System;
+using Microsoft.Extensions.Caching.Memory;
 using Talneren.Loyalty.IntegrationEvents.Promo;
 using Talneren.Common.Events;
 using System.Linq;
@@ -23,10 +24,12 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
         IIntegrationEventHandler<PromoStoppedEvent>
     {
         private readonly IStorage _storage;
+        private readonly IMemoryCache _memoryCache;
 
-        public PromotionEventHandler(IStorage storage)
+        public PromotionEventHandler(IStorage storage, IMemoryCache memoryCache)
         {
             _storage = storage;
+            _memoryCache = memoryCache;
         }
 
         public void Handle(PromoLaunchedEvent @event)
@@ -83,6 +86,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
                 _storage.Promotion.Add(promotion);
             }
             _storage.SaveChanges();
+            _memoryCache.Remove($"PromoGroups_{_storage.WorkspaceId}");
         }
 
         private IList<ShopInPromotion> CreateShops(Guid[] shopIds)
@@ -141,6 +145,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
             {
                 promotion.Stop();
                 _storage.SaveChanges();
+                _memoryCache.Remove($"PromoGroups_{_storage.WorkspaceId}");
             }
         }
 
