@@ -323,12 +323,41 @@ namespace Talneren.Loyalty.Core.Tests
         }
 
         [Fact]
-        public void Purchases_AreDeleted()
+        public void Purchases_AreCreatedCompletedRefundedDeleted()
         {
-            var purchase = new Purchase("ext-1", Code(), DateTime.Today, null, null, null, 100, new List<Payment>(),
-                new List<PurchaseProduct>(), new List<PromoCodeInPurchase>(), null, null, null);
-            _core.Query(s => { s.Purchase.Add(purchase); return s.SaveChanges(); });
-            Step("PurchaseDeleted", new PurchaseDeletedEvent { RecordId = purchase.Id }, s => !s.Purchase.Any(p => p.Id == purchase.Id));
+            Guid contact = CreateContact(), shop = New(), milk = New(), bread = New(), purchase = New(), charge = New(), expense = New(), refundCharge = New();
+            _core.Publish("ShopCreated", new ShopCreatedEvent { ShopId = shop, Code = Code(), Name = "Main" });
+            _core.Publish("ProductCreated", new ProductCreatedEvent { ProductId = milk, Code = Code(), Name = "Milk" });
+            Step("ProductCreated", new ProductCreatedEvent { ProductId = bread, Code = Code(), Name = "Bread" },
+                s => s.Shop.Any(x => x.Id == shop) && s.Product.Count(p => p.Id == milk || p.Id == bread) == 2);
+            Step("PurchaseCreated", new PurchaseCreatedEvent
+            {
+                PurchaseId = purchase, ExternalId = "R-501", Number = "501", Date = DateTime.Today, ContactId = contact, ShopId = shop, Amount = 225,
+                Products = new[] { new PurchaseProductDto { ProductId = milk, Price = 100, Quantity = 2, Amount = 200 }, new PurchaseProductDto { ProductId = bread, Price = 25, Quantity = 1, Amount = 25 } },
+                Payments = new[] { new PaymentDto { Id = New(), Type = PaymentType.Bonus, Amount = 20, BonusTypeId = DefaultBonusType.Id } },
+                Charges = new[] { new BonusChargeDto { Id = charge, BonusTypeId = DefaultBonusType.Id, Amount = 11.25, StartDate = DateTime.Today, FinishDate = DateTime.Today.AddYears(1) } },
+                Expenses = new[] { new BonusExpenseDto { Id = expense, BonusTypeId = DefaultBonusType.Id, Amount = 20, Date = DateTime.Today } }
+            }, s => s.Purchase.Any(p => p.Id == purchase));
+            var stored = _core.Query(s => s.Purchase.Include(p => p.Contact).Single(p => p.Id == purchase));
+            Assert.Equal(("R-501", 225d, contact, Db.Enums.PurchaseStatus.PartiallyPaid), (stored.ExternalId, stored.Amount, stored.Contact.Id, stored.Status));
+            Assert.Equal(new[] { (milk, 2d), (bread, 1d) }, stored.Products.OrderBy(p => p.Index).Select(p => (p.ProductId, p.Quantity)));
+            Assert.True(_core.Query(s => s.BonusCharge.Any(c => c.Id == charge && c.Purchase.Id == purchase && c.Amount == 11.25)
+                && s.BonusExpense.Any(e => e.Id == expense && e.Purchase.Id == purchase && e.Amount == 20)));
+
+            Step("PurchaseUpdated", new PurchaseUpdatedEvent
+            {
+                PurchaseId = purchase, Number = "502", Amount = 200, DeliveryMethod = DeliveryMethod.Courier,
+                Products = new[] { new PurchaseProductDto { ProductId = milk, Price = 100, Quantity = 2, Amount = 200 } }
+            }, s => s.Purchase.Any(p => p.Id == purchase && p.Number == "502" && p.Amount == 200 && p.Products.Count == 1 && p.DeliveryMethod == Db.Enums.DeliveryMethod.Courier));
+            Step("PurchaseCompleted", new PurchaseCompletedEvent { PurchaseId = purchase, Date = DateTime.Today, Charges = new BonusChargeDto[0] },
+                s => s.Purchase.Any(p => p.Id == purchase && p.Status == Db.Enums.PurchaseStatus.Completed && p.ShipmentDate == DateTime.Today));
+            Step("RefundCreated", new IntegrationEvents.Refund.RefundCreatedEvent
+            {
+                RefundId = New(), PurchaseId = purchase, Number = "RF-501", Date = DateTime.Today, ShopId = shop,
+                Charges = new[] { new BonusChargeDto { Id = refundCharge, BonusTypeId = DefaultBonusType.Id, Amount = 10, StartDate = DateTime.Today, FinishDate = DateTime.Today.AddYears(1) } },
+                NewExpenses = new BonusExpenseDto[0], RemovedExpenseIds = new[] { expense }
+            }, s => s.BonusCharge.Any(c => c.Id == refundCharge) && !s.BonusCharge.Any(c => c.Id == charge) && !s.BonusExpense.Any(e => e.Id == expense));
+            Step("PurchaseDeleted", new PurchaseDeletedEvent { RecordId = purchase }, s => !s.Purchase.Any(p => p.Id == purchase));
         }
 
         [Fact]

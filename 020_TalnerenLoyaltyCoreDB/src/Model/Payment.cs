@@ -22,5 +22,17 @@ namespace Talneren.Loyalty.Core.DB.Model
         /// </summary>
         public double Amount { get; protected set; }
 
+        public Payment(Guid id, PaymentType type, double amount, BonusType bonusType)
+        {
+            Id = id;
+            Type = type;
+            BonusType = bonusType;
+            Amount = amount;
+        }
+
+        protected Payment()
+        {
+        }
+
     }
 }

@@ -45,6 +45,15 @@ namespace Talneren.Loyalty.Core.DB.Model
             Amount = amount ?? products.Sum(p => p.Amount);
         }
 
+        public Purchase(Guid id, string externalId, string number, DateTime date, Contact contact, Shop shop, Cashdesk cashdesk,
+            double? amount, IList<Payment> payments,
+            IList<PurchaseProduct> products, IList<PromoCodeInPurchase> promoCodes,
+            Dictionary<string, object> customFields, PaymentForm? paymentForm, DeliveryMethod? deliveryMethod)
+            : this(externalId, number, date, contact, shop, cashdesk, amount, payments, products, promoCodes, customFields, paymentForm, deliveryMethod)
+        {
+            Id = id;
+        }
+
         protected Purchase()
         {
         }

@@ -15,5 +15,20 @@ namespace Talneren.Loyalty.Core.DB.Model
         public List<ProductDiscount> Discounts { get; protected set; }
         public double? MinPrice { get; protected set; }
         public Dictionary<string, object> CustomFields { get; protected set; }
+
+        public PurchaseProduct(int index, Product product, double price, double quantity, double amount)
+        {
+            Id = Guid.NewGuid();
+            Index = index;
+            Product = product;
+            ProductId = product.Id;
+            Price = price;
+            Quantity = quantity;
+            Amount = amount;
+        }
+
+        protected PurchaseProduct()
+        {
+        }
     }
 }

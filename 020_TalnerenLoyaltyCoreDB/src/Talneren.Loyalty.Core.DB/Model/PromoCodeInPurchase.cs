@@ -21,5 +21,15 @@ namespace Talneren.Loyalty.Core.DB.Model
         /// Promocode ID
         /// </summary>
         public Guid PromoCodeId { get; protected set; }
+
+        public PromoCodeInPurchase(PromoCode promoCode)
+        {
+            PromoCode = promoCode;
+            PromoCodeId = promoCode.Id;
+        }
+
+        protected PromoCodeInPurchase()
+        {
+        }
     }
 }
