@@ -38,11 +38,16 @@ namespace Talneren.Sms.Provider.Rapporto
         private string GetUrl(string login, string password, SmsInfo smsInfo)
         {
             return "http://lk.rapporto.ru:9080/" + login
-                + "?serviceId=" + login
-                + "&pass=" + password
-                + "&source=" + smsInfo.SenderName
-                + "&message=" + smsInfo.Text
-                + "&clientId=" + smsInfo.Phone;
+                + "?serviceId=" + Encode(login)
+                + "&pass=" + Encode(password)
+                + "&source=" + Encode(smsInfo.SenderName)
+                + "&message=" + Encode(smsInfo.Text)
+                + "&clientId=" + Encode(smsInfo.Phone);
+        }
+
+        private static string Encode(string value)
+        {
+            return Uri.EscapeDataString(value ?? string.Empty);
         }
     }
 }

@@ -118,19 +118,34 @@ namespace Talneren.Common.Tests
             Assert.DoesNotContain(OrderPlacedEventHandler.Received, e => e.OrderId == own.OrderId);
         }
 
+        [Fact]
+        public void Unreadable_event_is_dropped_and_the_next_one_is_handled()
+        {
+            _bus.Publish("OrderPlaced", "{\"OrderId\":\"not a guid\"}");
+            var good = new OrderPlacedEvent { OrderId = Guid.NewGuid(), From = "other" };
+            _bus.Publish("OrderPlaced", JsonSerializer.Serialize(good));
+
+            WaitFor(() => OrderPlacedEventHandler.Received.Any(e => e.OrderId == good.OrderId));
+            _provider.Dispose(); // what the bus has not acked goes back to the queue
+            using var connection = Connect();
+            using var channel = connection.CreateModel();
+            Assert.Equal(0u, channel.QueueDeclarePassive(_options.QueueName).MessageCount);
+        }
+
         public void Dispose()
         {
             _provider.Dispose();
-            var factory = new ConnectionFactory
-            {
-                HostName = _options.HostName, UserName = _options.UserName,
-                Password = _options.Password, VirtualHost = _options.VirtualHost
-            };
-            using var connection = factory.CreateConnection();
+            using var connection = Connect();
             using var channel = connection.CreateModel();
             channel.QueueDelete(_options.QueueName);
             channel.ExchangeDelete(_options.ExchangeName);
         }
+
+        private RabbitMQ.Client.IConnection Connect() => new ConnectionFactory
+        {
+            HostName = _options.HostName, UserName = _options.UserName,
+            Password = _options.Password, VirtualHost = _options.VirtualHost
+        }.CreateConnection();
 
         private static void WaitFor(Func<bool> condition)
         {

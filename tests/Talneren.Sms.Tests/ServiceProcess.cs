@@ -63,12 +63,13 @@ namespace Talneren.Tests
 
         public static string Setting(string name, string fallback) => Environment.GetEnvironmentVariable(name) ?? fallback;
 
-        /// <summary>Publishes the event on the exchange as another service does.</summary>
-        public static void Publish(string eventName, IntegrationEvent @event)
+        /// <summary>Publishes the events on the exchange, back to back, as another service does.</summary>
+        public static void Publish(string eventName, params IntegrationEvent[] events)
         {
             using var connection = Broker().CreateConnection();
             using var channel = connection.CreateModel();
-            channel.BasicPublish("talneren.loyalty", eventName, null, JsonSerializer.SerializeToUtf8Bytes(@event, @event.GetType()));
+            foreach (var @event in events)
+                channel.BasicPublish("talneren.loyalty", eventName, null, JsonSerializer.SerializeToUtf8Bytes(@event, @event.GetType()));
         }
 
         public T Get<T>(string url)

@@ -63,6 +63,20 @@ namespace Talneren.Sms.Tests
         }
 
         [Fact]
+        public void CopiesPublishedTogetherAreSentOnceAndRapportoKeepsAmpersandsAndHashes()
+        {
+            using var host = _fixture.StartSms("Rapporto", GatewayFixture.Password);
+            var sms = new NeedSendSmsEvent { MobilePhone = Phone(), FromName = "Shop & Co", Text = "Sale 20% & free delivery #1", From = "personal_area" };
+            ServiceProcess.Publish("NeedSendSms", sms, sms);
+
+            List(host, Publish(Phone(), "later").MobilePhone, 1);
+            var sent = Assert.Single(List(host, sms.MobilePhone, 1));
+            Assert.True(sent.Result.Success);
+            var received = Assert.Single(_fixture.Gateway.Messages, m => m.Phone == sms.MobilePhone);
+            Assert.Equal((sms.Text, sms.FromName), (received.Text, received.Sender));
+        }
+
+        [Fact]
         public async Task ListAnswersThePhonesSmsNewestFirstPaged()
         {
             using var host = _fixture.StartSms("Zagruzka", GatewayFixture.Password);

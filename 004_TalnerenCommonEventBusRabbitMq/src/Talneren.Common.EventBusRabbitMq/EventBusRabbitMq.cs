@@ -113,8 +113,7 @@ namespace Talneren.Common.EventBusRabbitMq
                 UserName = _options.UserName ?? ConnectionFactory.DefaultUser,
                 Password = _options.Password ?? ConnectionFactory.DefaultPass,
                 VirtualHost = string.IsNullOrEmpty(_options.VirtualHost) ? "/" : _options.VirtualHost,
-                AutomaticRecoveryEnabled = false,
-                ConsumerDispatchConcurrency = _options.StrictConsumeOrder ? 1 : Environment.ProcessorCount
+                AutomaticRecoveryEnabled = false
             };
 
             _connection = factory.CreateConnection();
@@ -149,17 +148,25 @@ namespace Talneren.Common.EventBusRabbitMq
         private void OnMessage(IModel channel, BasicDeliverEventArgs args)
         {
             var subscription = _subscriptions.Subscriptions.FirstOrDefault(s => s.Name == args.RoutingKey);
+            IntegrationEvent @event = null;
 
             try
             {
                 if (subscription != null)
-                {
-                    var @event = (IntegrationEvent)JsonSerializer.Deserialize(Encoding.UTF8.GetString(args.Body.Span),
+                    @event = (IntegrationEvent)JsonSerializer.Deserialize(Encoding.UTF8.GetString(args.Body.Span),
                         subscription.Handler.EventType, JsonOptions);
+            }
+            catch (Exception ex)
+            {
+                _logger?.LogError(ex, "Event {0} can't be read and is dropped", args.RoutingKey);
+                channel.BasicNack(args.DeliveryTag, false, false);
+                return;
+            }
 
-                    if (@event != null && @event.From != _options.QueueName)
-                        subscription.Handler.Handle(@event);
-                }
+            try
+            {
+                if (@event != null && @event.From != _options.QueueName)
+                    subscription.Handler.Handle(@event);
 
                 channel.BasicAck(args.DeliveryTag, false);
             }
