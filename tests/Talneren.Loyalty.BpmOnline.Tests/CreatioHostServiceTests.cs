@@ -421,14 +421,21 @@ namespace Talneren.Loyalty.BpmOnline.Tests
         public void SendToQueue_RepublishesWhatChangedSinceTheDate()
         {
             var since = DateTime.Now;
-            using var events = _crm.Listen("BlackListItemUpdated", "CardUpdated");
+            using var events = _crm.Listen("BlackListItemUpdated", "CardUpdated", "ContactSubscriptionsUpdated", "PromoCodeUpdated");
             var item = _host.Save("SmrBlackListItem", "Communication=+70000000077");
-            var card = _host.Save("SmrCard", "Number=Q-1", $"ContactId={NewContact()}");
+            var (contact, subscription, promocode) = (NewContact(), Guid.NewGuid(), Guid.NewGuid());
+            var card = _host.Save("SmrCard", "Number=Q-1", $"ContactId={contact}");
+            var now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ffffff");
+            _crm.Scalar($"INSERT INTO \"SmrSubscription\" (\"Id\", \"SmrContactId\", \"SmrChannelId\", \"SmrTypeId\", \"SmrStatusId\", \"ModifiedOn\") VALUES ('{subscription}', " +
+                $"'{contact}', '{Constants.SubscriptionChannel.Sms}', '{Constants.BulkEmailType.Promo}', '{Constants.BulkEmailSubsStatus.Subscribed}', '{now}');" +
+                $"INSERT INTO \"SmrPromocode\" (\"Id\", \"Code\", \"ContactId\", \"ModifiedOn\") VALUES ('{promocode}', 'Q-CODE', '{contact}', '{now}')");
 
             Call("SendToQueueService", "SendToQueue", since);
 
             Assert.Equal("+70000000077", (string)events.Next("BlackListItemUpdated", item)["Value"]);
             Assert.Equal("Q-1", (string)events.Next("CardUpdated", card)["Number"]);
+            events.Next("ContactSubscriptionsUpdated", e => (Guid)e["ContactId"] == contact, "the contact's subscriptions");
+            Assert.Equal("Q-CODE", (string)events.Next("PromoCodeUpdated", promocode)["Code"]);
         }
 
         [Fact]

@@ -77,7 +77,7 @@ namespace Talneren.Loyalty.BpmOnline.Services
             new SchemaWithDependencies
             {
                 SchemaName = "SmrSubscription",
-                Dependencies = new List<string> {"Contact"}
+                Dependencies = new List<string> {"SmrContact"}
             },
             new SchemaWithDependencies
             {
