@@ -28,7 +28,7 @@ namespace Talneren.Loyalty.BpmOnline.Services.PromotionGroup
 				var childNodesIds = _promotionGroupStorage.GetChildNodeIds(group.Id);
 				if (childNodesIds.Count > 0)
 				{
-					MoveToGroup(childNodesIds, group.ParentGroupId);
+					MoveToGroup(childNodesIds, _promotionGroupStorage.LoadNode(group.Id).ParentGroupId);
 				}
 				_promotionGroupStorage.Delete(group);
 			}
