@@ -69,8 +69,8 @@ namespace Talneren.Loyalty.BpmOnline.Services.PromotionTesting
                         PromoCode = promoCode,
                         Time = promotion.StartDate,
                         TimeString = promotion.StartDate.ToString("O"),
-                        PaymentForm = promotion.PaymentForms?.First(),
-                        DeliveryMethod = promotion.DeliveryMethods?.First()
+                        PaymentForm = promotion.PaymentForms?.FirstOrDefault(),
+                        DeliveryMethod = promotion.DeliveryMethods?.FirstOrDefault()
                     }
                 };
             }
