@@ -265,7 +265,7 @@ namespace Talneren.Loyalty.BpmOnline.IntegrationEvents.Refund
 
         private void UpdateContactBonusBalance(Guid contactId, BonusChargeDto[] charges)
         {
-            var bonusTypeIds = charges.Select(c => c.BonusTypeId).Distinct();
+            var bonusTypeIds = (charges ?? Enumerable.Empty<BonusChargeDto>()).Select(c => c.BonusTypeId).Distinct();
             foreach (var bonusTypeId in bonusTypeIds)
             {
                 try
