@@ -252,8 +252,11 @@ namespace Talneren.Loyalty.BpmOnline
                     foreach (var type in registeredTypes)
                     {
                         var actionType = typeof(Action<>).MakeGenericType(type);
-                        var name = type.GetCustomAttributes<Loyalty.ModulesWorker.Attributes.Events.CustomIntegrationEventAttribute>()
-                            .FirstOrDefault().EventName;
+                        var customAttribute = type.GetCustomAttributes<Loyalty.ModulesWorker.Attributes.Events.CustomIntegrationEventAttribute>()
+                            .FirstOrDefault();
+                        if (customAttribute == null)
+                            continue;
+                        var name = customAttribute.EventName;
                         var action = Delegate.CreateDelegate(actionType, eventHandler, handleMethodInfo.MakeGenericMethod(type));
                         var handlerTypeGen = typeof(Handler<>).MakeGenericType(type);
                         subscriptionConfig.Subscriptions.Add(new Subscription(name, (IHandler) Activator.CreateInstance(handlerTypeGen, action)));
