@@ -42,9 +42,11 @@ namespace Talneren.Loyalty.BpmOnline.Services.SendSegmentService
         #region Methods
         public void SendSegment(SegmentFilter segmentFilter)
         {
+            var added = false;
             try
             {
-                if (!_cache.TryAdd(segmentFilter)) {
+                added = _cache.TryAdd(segmentFilter);
+                if (!added) {
                     return;
                 }
                 var schemaName = segmentFilter.Schema.Replace("Smr", "");
@@ -90,7 +92,10 @@ namespace Talneren.Loyalty.BpmOnline.Services.SendSegmentService
             }
             finally
             {
-                _cache.TryRemove(segmentFilter.Id, out SegmentFilter removedFilter);
+                if (added)
+                {
+                    _cache.TryRemove(segmentFilter.Id, out SegmentFilter removedFilter);
+                }
             }
         }
 
