@@ -81,7 +81,7 @@ namespace Talneren.Loyalty.BpmOnline.Services
 			}
 			catch (Exception)
 			{
-				return IdsInFolder.Empty;
+				throw;
 			}
 		}
 
