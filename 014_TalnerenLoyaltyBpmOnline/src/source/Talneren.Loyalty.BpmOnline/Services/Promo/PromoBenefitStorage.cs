@@ -164,7 +164,7 @@ namespace Talneren.Loyalty.BpmOnline.Services.Promo
                 },
                 FixedPrice = new FixedPriceDto
                 {
-                    Type = (FixedPriceType)(data.FixedPrice.Type != null ? int.Parse(data.FixedPrice.Type) : 0),
+                    Type = (FixedPriceType)(data.FixedPrice?.Type != null ? int.Parse(data.FixedPrice.Type) : 0),
                     Amount = data.FixedPrice?.Amount ?? 0,
                     ProductSegmentId = data.FixedPrice?.Segment?.Value ?? Guid.Empty,
                     PriceListId = data.FixedPrice?.PriceList?.Value ?? Guid.Empty
