@@ -218,7 +218,7 @@ namespace Talneren.Loyalty.BpmOnline.Import.Bonus
                     {
                         var code = reader.GetString(0);
                         var id = reader.GetGuid(1);
-                        dict.Add(code, id);
+                        dict[code] = id;
                     }
                 }
             }
