@@ -6,7 +6,7 @@ namespace Talneren.Loyalty.Core.DB.Model
 {
     public class Product : BaseEntity
     {
-        public string? Name { get; protected set; }
+        public string? Name { get; set; }
 
         public string Code { get; set; }
 

@@ -37,6 +37,7 @@ namespace Talneren.Loyalty.Core.Application.IntegrationEvents.Product
             if (product != null)
             {
                 product.Code = @event.Code;
+                product.Name = @event.Name;
                 _storage.SaveChanges();
             }
             else
