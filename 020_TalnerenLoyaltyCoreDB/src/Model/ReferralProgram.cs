@@ -4,7 +4,6 @@ namespace Talneren.Loyalty.Core.DB.Model
 {
     public class ReferralProgram : BaseEntity
     {
-        public Guid Id { get; protected set; }
         public string Name { get; set; }
         public DateTime BeginDate { get; set; }
         public DateTime EndDate { get; set; }
