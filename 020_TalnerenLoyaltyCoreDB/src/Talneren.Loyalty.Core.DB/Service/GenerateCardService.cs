@@ -13,7 +13,11 @@ namespace Talneren.Loyalty.Core.DB.Service
         /// <returns>Card number as string</returns>
         public static string Generate()
         {
-            int cardNumber = Rand.Next(100000, int.MaxValue - 1);
+            int cardNumber;
+            lock (Rand)
+            {
+                cardNumber = Rand.Next(100000, int.MaxValue - 1);
+            }
             StringBuilder code = new StringBuilder(13);
             code.Append("23");
             code.Append(cardNumber.ToString("d10"));
