@@ -9,7 +9,9 @@ namespace Talneren.Loyalty.PersonalArea.Domain.Service
 
         public static string Generate()
         {
-            int id = Rand.Next(100_000, int.MaxValue - 1);
+            int id;
+            lock (Rand)
+                id = Rand.Next(100_000, int.MaxValue - 1);
             var builder = new StringBuilder(13);
             builder.Append("23");
             builder.Append(id.ToString("d10"));
