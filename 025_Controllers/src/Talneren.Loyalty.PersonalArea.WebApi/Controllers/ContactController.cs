@@ -247,15 +247,15 @@ namespace Talneren.Loyalty.PersonalArea.WebApi.Controllers
             {
                 if (_memoryCache.TryGetValue(command.RequestId, out _))
                     return ApiResult.Ok();
-
-                _memoryCache.Set(command.RequestId, true,
-                    TimeSpan.FromMinutes(30));
             }
             
             if (!IdentityContactService.IdentifiersIsFilled(command.Contact))
                 return ApiResult.Fail("id_or_phone_required");
             
             var response = _commandDispatcher.Execute<Result>(command);
+            if (response.IsSuccess && !string.IsNullOrEmpty(command.RequestId))
+                _memoryCache.Set(command.RequestId, true,
+                    TimeSpan.FromMinutes(30));
             return response.IsSuccess 
                 ? ApiResult.Ok() 
                 : ApiResult.Fail(response.ErrorCode);
