@@ -27,7 +27,7 @@ namespace Talneren.Loyalty.Processing.Application.Services.BonusBalance
         {
             var bonusTypes = _storage.BonusType.AsNoTracking().ToList();
             var dict = new Dictionary<string, BonusBalanceInfo>(bonusTypes.Count);
-            var key = $"Balance_{contactId}";
+            var key = $"Balance_{contactId}_{date.Ticks}";
             var cache = _cache.Get<Dictionary<string, BonusBalanceInfo>>(key);
             if (cache != null)
             {
