@@ -789,7 +789,7 @@ namespace Talneren.Loyalty.Processing.Domain.Services
                 if (i == products.Count - 1)
                 {
                     //last item
-                    bonusDiscount = bonusToPay - totalAdded;
+                    bonusDiscount = Math.Min(bonusToPay - totalAdded, availableDiscount);
                 }
                 else
                 {
