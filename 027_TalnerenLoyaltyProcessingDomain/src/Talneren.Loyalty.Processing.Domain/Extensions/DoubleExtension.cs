@@ -6,12 +6,12 @@ namespace Talneren.Loyalty.Processing.Domain.Extensions
     {
         public static double RoundDown(this double d)
         {
-            return Math.Floor(d * 100) / 100;
+            return (double)(Math.Floor((decimal)d * 100) / 100);
         }
 
         public static double RoundUp(this double d)
         {
-            return Math.Ceiling(d * 100) / 100;
+            return (double)(Math.Ceiling((decimal)d * 100) / 100);
         }
     }
 }
