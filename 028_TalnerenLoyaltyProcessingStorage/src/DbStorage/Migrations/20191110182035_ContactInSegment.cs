@@ -7,7 +7,7 @@ namespace Talneren.Loyalty.Processing.Storage.Migrations
     {
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            migrationBuilder.DropColumn(name: "ContactIds", table: "ContactSegment");
+
             
             migrationBuilder.CreateTable(
                 name: "ContactInSegment",
@@ -18,6 +18,14 @@ namespace Talneren.Loyalty.Processing.Storage.Migrations
 
                 },
                 constraints: table => { table.PrimaryKey("PK_ContactInSegment", x => new { x.ContactId, x.SegmentId }); });
+
+            migrationBuilder.Sql(
+                "INSERT INTO \"ContactInSegment\" (\"ContactId\", \"SegmentId\") " +
+                "SELECT DISTINCT c.contact_id, s.\"Id\" FROM \"ContactSegment\" s " +
+                "CROSS JOIN LATERAL unnest(s.\"ContactIds\") AS c(contact_id) " +
+                "WHERE c.contact_id IS NOT NULL;");
+
+            migrationBuilder.DropColumn(name: "ContactIds", table: "ContactSegment");
         }
 
         protected override void Down(MigrationBuilder migrationBuilder)
