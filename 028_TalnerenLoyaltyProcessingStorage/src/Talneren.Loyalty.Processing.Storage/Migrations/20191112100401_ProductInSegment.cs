@@ -20,7 +20,6 @@ namespace Talneren.Loyalty.Processing.Storage.Migrations
     {
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            migrationBuilder.DropColumn("ProductIds", "ProductSegment");
             migrationBuilder.CreateTable(
                 name: "ProductInSegment",
                 columns: table => new
@@ -32,6 +31,12 @@ namespace Talneren.Loyalty.Processing.Storage.Migrations
                 {
                     table.PrimaryKey("PK_ProductInSegment", x => new {x.ProductId, x.SegmentId});
                 });
+            migrationBuilder.Sql(
+                "INSERT INTO \"ProductInSegment\" (\"ProductId\", \"SegmentId\") " +
+                "SELECT DISTINCT p.\"ProductId\", s.\"Id\" FROM \"ProductSegment\" s " +
+                "CROSS JOIN LATERAL unnest(s.\"ProductIds\") AS p(\"ProductId\") " +
+                "WHERE s.\"ProductIds\" IS NOT NULL AND p.\"ProductId\" IS NOT NULL;");
+            migrationBuilder.DropColumn("ProductIds", "ProductSegment");
 
         }
 
