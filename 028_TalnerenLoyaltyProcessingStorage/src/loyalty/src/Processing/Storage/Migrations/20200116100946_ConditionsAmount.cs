@@ -18,15 +18,17 @@ namespace Talneren.Loyalty.Processing.Storage.Migrations
     {
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            migrationBuilder.DropColumn(
-                name: "Amount",
-                table: "BenefitCondition");
-
             migrationBuilder.AddColumn<double>(
                 name: "AmountFrom",
                 table: "BenefitCondition",
                 nullable: false,
                 defaultValue: 0.0);
+
+            migrationBuilder.Sql("UPDATE \"BenefitCondition\" SET \"AmountFrom\" = \"Amount\";");
+
+            migrationBuilder.DropColumn(
+                name: "Amount",
+                table: "BenefitCondition");
 
             migrationBuilder.AddColumn<double>(
                 name: "AmountTo",
