@@ -98,6 +98,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.IntegrationEvents.Contact
                 contact.Name = new Name(@event.FirstName, @event.Surname, @event.MiddleName);
                 contact.Phone = phone;
                 contact.Email = email;
+                contact.Address = new ContactAddress(@event.Country, @event.City, @event.Address);
                 contact.Birthday = @event.Birthday;
                 contact.Gender = (Domain.Gender?)@event.Gender;
                 contact.Brand = brand;
