@@ -137,6 +137,13 @@ namespace Talneren.Loyalty.BpmOnline.Tests
             Call("IPromotionGroupService", "Delete", new[] { inner });
             Assert.Null(Node(inner));
             Assert.Equal(new[] { $"{parent}:5", $"{parent}:6" }, new[] { Node(d), Node(b) });
+
+            // a group deleted with its subgroup: the subgroup's nodes go up to the parent, not into the deleted group
+            var outer = _host.Save("SmrPromotionGroup", "Name=Outer", $"GroupId={parent}", "Priority=7", GroupData);
+            var sub = _host.Save("SmrPromotionGroup", "Name=Sub", $"GroupId={outer}", "Priority=1", GroupData);
+            var e = Promo(sub, 1);
+            Call("IPromotionGroupService", "Delete", new[] { outer, sub });
+            Assert.StartsWith($"{parent}:", Node(e));
         }
 
         [Fact]

@@ -141,9 +141,9 @@ namespace Talneren.Loyalty.Core.Tests
 
             Step("ContactUpdated", new ContactUpdatedEvent
             {
-                ContactId = golden, FirstName = "Anna", Phone = "89120000002", Email = "anna@example.com", BrandId = DefaultBrand.Id,
+                ContactId = golden, FirstName = "Anna", Phone = "89120000002", Email = "anna@example.com", BrandId = DefaultBrand.Id, City = "Kazan",
                 CustomFields = new Dictionary<string, object> { ["vip"] = true }
-            }, s => s.Contact.Any(c => c.Id == golden && c.Name.FirstName == "Anna" && c.Phone == "79120000002"));
+            }, s => s.Contact.Any(c => c.Id == golden && c.Name.FirstName == "Anna" && c.Phone == "79120000002" && c.Address.City == "Kazan"));
             Assert.Equal(new[] { "level", "vip" }, _core.Query(s => s.Contact.Single(c => c.Id == golden)).CustomFields.Keys.OrderBy(k => k));
 
             Step("ContactSubscriptionsUpdated", new ContactSubscriptionsUpdatedEvent
@@ -218,7 +218,7 @@ namespace Talneren.Loyalty.Core.Tests
             var id = New();
             Step("ProductCreated", new ProductCreatedEvent { ProductId = id, Code = Code(), Name = "Milk" }, s => s.Product.Any(p => p.Id == id && p.Name == "Milk"));
             var code = Code();
-            Step("ProductUpdated", new ProductUpdatedEvent { RecordId = id, Code = code, Name = "Milk" }, s => s.Product.Any(p => p.Id == id && p.Code == code));
+            Step("ProductUpdated", new ProductUpdatedEvent { RecordId = id, Code = code, Name = "Skimmed milk" }, s => s.Product.Any(p => p.Id == id && p.Code == code && p.Name == "Skimmed milk"));
         }
 
         [Fact]

@@ -155,6 +155,8 @@ namespace Talneren.Loyalty.PersonalArea.Tests
             var request = new { contact = new { phone }, requestId = Guid.NewGuid().ToString(), eventCode = "visit-" + phone,
                 dateTime = new DateTime(2024, 5, 1, 12, 0, 0), data = new { page = "main" } };
 
+            var unidentified = new { contact = new { firstName = "Ann" }, request.requestId, request.eventCode, request.dateTime, request.data };
+            Assert.Equal(HttpStatusCode.BadRequest, _pa.Post("contact/track", unidentified).Status);
             Assert.Equal(HttpStatusCode.OK, _pa.Post("contact/track", request).Status);
             Assert.Equal(HttpStatusCode.OK, _pa.Post("contact/track", request).Status);
 

@@ -120,9 +120,9 @@ namespace Talneren.Loyalty.PersonalArea.Tests
             Assert.Equal(("Anna", "a" + golden + "@example.com", "gold"), (contact.Name.FirstName, contact.Email, contact.CustomFields["level"].ToString()));
             Assert.Equal(Domain.Channel.Sms, contact.Subscriptions.Single().Channel);
 
-            _pa.Publish("ContactUpdated", new ContactUpdatedEvent { RecordId = golden, FirstName = "Anne", Phone = contact.Phone, Subscriptions = new List<SubscriptionDto> { subscription } });
+            _pa.Publish("ContactUpdated", new ContactUpdatedEvent { RecordId = golden, FirstName = "Anne", Phone = contact.Phone, City = "Kazan", Subscriptions = new List<SubscriptionDto> { subscription } });
             _pa.Db(s => s.Contact.Include(c => c.Subscriptions).AsNoTracking().Single(c => c.Id == golden),
-                c => c.Name.FirstName == "Anne" && c.Subscriptions.Single().Channel == Domain.Channel.Email);
+                c => c.Name.FirstName == "Anne" && c.Address.City == "Kazan" && c.Subscriptions.Single().Channel == Domain.Channel.Email);
             subscription.Status = SubscriptionStatus.Unsubscribed;
             _pa.Publish("ContactSubscriptionsUpdated", new ContactSubscriptionsUpdatedEvent { RecordId = golden, Subscriptions = new List<SubscriptionDto> { subscription } });
             _pa.Db(s => s.Contact.Include(c => c.Subscriptions).AsNoTracking().Single(c => c.Id == golden).Subscriptions.Single().Status,

@@ -57,6 +57,11 @@ namespace Talneren.Loyalty.Processing.Tests
                 .DistributeBonus(purchase.Products, 60, new[] { 100d, 0, 100 });
             Assert.Equal(new[] { 50d, 0, 10 }, purchase.Products.Select(p => p.TotalDiscount));
             Assert.All(purchase.Products.SelectMany(p => p.Discounts), d => Assert.Equal(DiscountType.SpentBonus, d.Type));
+            // 70 over 55.5 / 0 / 20 allowed: what the floored shares leave over does not go to the line allowed nothing
+            purchase = _c.NewPurchase();
+            new CalculateDiscountService(_c, _c, new ProductMinPriceService(), new CalculateReCheckerStore())
+                .DistributeBonus(purchase.Products, 70, new[] { 55.5d, 0, 100 });
+            Assert.Equal(new[] { 51d, 0, 18 }, purchase.Products.Select(p => p.TotalDiscount));
         }
 
         [Fact]

@@ -73,6 +73,9 @@ namespace Talneren.Loyalty.Processing.Tests
             Assert.Equal(new[] { 90d, 45 }, data.GetProperty("productDiscounts").EnumerateArray().Select(d => d.GetProperty("discountedPrice").GetDouble()));
             Assert.Equal(100, data.GetProperty("availableBonusAmount").GetDouble()); // up to 50 % of each line's amount
             Assert.Equal(new[] { "Ten percent" }, data.GetProperty("activatedPromotions").EnumerateArray().Select(p => p.GetProperty("name").GetString()));
+            // the same contact at a later date, while the balance above is cached: the charge has expired by then
+            var later = Ok("purchase/calculate", new { client = new { cardNumber = "CARD-1" }, date = Now.AddDays(40), shopCode = "S1", products = Receipt });
+            Assert.Equal(0, later.GetProperty("bonusBalance").GetDouble());
         }
 
         private object Purchase(string code, params object[] payments) => new
