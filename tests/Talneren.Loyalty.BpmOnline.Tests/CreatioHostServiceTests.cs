@@ -356,7 +356,7 @@ namespace Talneren.Loyalty.BpmOnline.Tests
         public void PromotionTesting_CreatePurchaseCalculatesAndConfirmsInTheWorkspaceOfTheProcessingUrl()
         {
             var (workspace, contact, key, prefix) = (Guid.NewGuid(), Guid.NewGuid(), "key-" + Tag(), "bpm_processing_" + Tag());
-            using var processing = new ServiceProcess("029_WebApi", "Talneren.Loyalty.Processing.WebApi", "bpm_processing",
+            using var processing = new ServiceProcess("Talneren.Loyalty.Processing.WebApi", "Talneren.Loyalty.Processing.WebApi", "bpm_processing",
                 new Dictionary<string, string> { ["DB_PREFIX_NAME"] = prefix, ["AUTH_KEY"] = key });
             var port = ServiceProcess.FreePort();
             using var gateway = Process.Start(new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "WorkspaceGateway.dll"))

@@ -28,7 +28,7 @@ namespace Talneren.Tests
 
         /// <summary>The PersonalArea service, which asks for SMS and pushes with NeedSendSms and NeedSendPush.</summary>
         public static ServiceProcess StartPersonalArea() =>
-            new ServiceProcess("025_Controllers", "Talneren.Loyalty.PersonalArea.WebApi", "personalarea", new Dictionary<string, string>());
+            new ServiceProcess("Talneren.Loyalty.PersonalArea.WebApi", "Talneren.Loyalty.PersonalArea.WebApi", "personalarea", new Dictionary<string, string>());
 
         public void Dispose() => File.Delete(CaFile);
     }

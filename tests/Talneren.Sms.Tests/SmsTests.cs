@@ -19,7 +19,7 @@ namespace Talneren.Sms.Tests
         }
 
         public ServiceProcess StartSms(string provider, string password) =>
-            StartService("033_TalnerenSmsWebApi", "Talneren.Sms.WebApi", provider, password);
+            StartService("Talneren.Sms.WebApi", "Talneren.Sms.WebApi", provider, password);
     }
 
     public class SmsTests : IClassFixture<SmsGateway>

@@ -1,9 +1,0 @@
-using Microsoft.EntityFrameworkCore.Migrations;
-#nullable disable
-
-namespace Talneren.Loyalty.Processing.Storage.Migrations
-{
-    public partial class Init : Migration
-    {
-    }
-}
