@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Memory;
+using Microsoft.Extensions.Primitives;
 using Talneren.Loyalty.Processing.Application;
 using Talneren.Loyalty.Processing.Domain;
 using Talneren.Loyalty.Processing.Domain.Benefits;
@@ -9,6 +10,7 @@ using Talneren.Loyalty.Processing.Domain.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using static Talneren.Loyalty.Processing.Domain.Benefits.Conditions.ConditionType;
 using static Talneren.Loyalty.Processing.Domain.Benefits.TargetType;
 using static Talneren.Loyalty.Processing.Domain.Services.CalculateReCheckerStore;
@@ -61,6 +63,7 @@ namespace Talneren.Loyalty.Processing.Storage
 
             if (result == null)
             {
+                var changes = _memoryCache.GetOrCreate(key + "_Changes", _ => new CancellationTokenSource());
                 result = _storage.PromoGroup.AsNoTracking()
                     .Include(g => g.Promotions.Where(p => p.IsActive)).ToList();
 
@@ -68,7 +71,8 @@ namespace Talneren.Loyalty.Processing.Storage
                 {
                     _memoryCache.Set(key, result, new MemoryCacheEntryOptions
                     {
-                        AbsoluteExpirationRelativeToNow = TimeSpan.FromMinutes(2)
+                        AbsoluteExpirationRelativeToNow = TimeSpan.FromMinutes(2),
+                        ExpirationTokens = { new CancellationChangeToken(changes.Token) }
                     });
                 }
             }

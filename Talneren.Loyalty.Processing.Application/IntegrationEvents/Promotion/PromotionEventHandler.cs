@@ -4,6 +4,7 @@ using Talneren.Loyalty.IntegrationEvents.Promo;
 using Talneren.Common.Events;
 using System.Linq;
 using System.Collections.Generic;
+using System.Threading;
 using Talneren.Loyalty.IntegrationEvents.Promo.Conditions;
 using Talneren.Loyalty.Processing.Domain.Benefits;
 using Talneren.Loyalty.IntegrationEvents.Promo.DiscountBenefit;
@@ -86,7 +87,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
                 _storage.Promotion.Add(promotion);
             }
             _storage.SaveChanges();
-            _memoryCache.Remove($"PromoGroups_{_storage.WorkspaceId}");
+            ForgetPromoGroups();
         }
 
         private IList<ShopInPromotion> CreateShops(Guid[] shopIds)
@@ -145,8 +146,18 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
             {
                 promotion.Stop();
                 _storage.SaveChanges();
-                _memoryCache.Remove($"PromoGroups_{_storage.WorkspaceId}");
+                ForgetPromoGroups();
             }
+        }
+
+        /// <summary>
+        /// Evicts the workspace's cached promo groups, also those that a calculation loaded before this change and caches after it.
+        /// </summary>
+        private void ForgetPromoGroups()
+        {
+            var key = $"PromoGroups_{_storage.WorkspaceId}_Changes";
+            _memoryCache.Get<CancellationTokenSource>(key)?.Cancel();
+            _memoryCache.Remove(key);
         }
 
         private IList<PurchaseBenefit> CreatePurchaseBenefits(PurchaseBenefitDto[] purchaseBenefits)
