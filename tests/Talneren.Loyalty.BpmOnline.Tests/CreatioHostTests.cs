@@ -319,7 +319,7 @@ namespace Talneren.Loyalty.BpmOnline.Tests
             Assert.Equal(2L, _crm.Scalar($"SELECT COUNT(*) FROM \"SmrPaymentInPurchase\" WHERE \"SmrPurchaseId\" = '{purchase}'"));
             Assert.Equal(2L, _crm.Scalar($"SELECT COUNT(*) FROM \"SmrBonusMovement\" WHERE \"PurchaseId\" = '{purchase}'"));
             Assert.Equal(promocode, _crm.Scalar($"SELECT \"PromocodeId\" FROM \"SmrPromocodeInPurchase\" WHERE \"PurchaseId\" = '{purchase}'"));
-            Assert.Equal(4m, _crm.Scalar($"SELECT \"CurrentAmount\" FROM \"SmrBonusBalance\" WHERE \"ContactId\" = '{contact}'"));
+            Assert.Equal(4m, Row($"SELECT \"CurrentAmount\" FROM \"SmrBonusBalance\" WHERE \"ContactId\" = '{contact}'"));
 
             _crm.Publish("PurchaseUpdated", new PurchaseUpdatedEvent { RecordId = purchase, PurchaseId = purchase, Number = "N-2", Amount = 90, Status = PurchaseStatus.PartiallyPaid,
                 PromoCodes = new[] { promocode } });
