@@ -1,4 +1,4 @@
-// A short example of 018's JWT, Frontol signature check and liveness middleware, which no service host calls.
+// A short example of Talneren.Common.WebApi's JWT, Frontol signature check and liveness middleware, which no service host calls.
 using System;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Builder;

@@ -1,4 +1,4 @@
-// Stand-in for the Creatio application that loads the BpmOnline package (014): it keeps the CRM database (crm.sql),
+// Stand-in for the Creatio application that loads the BpmOnline package (Talneren.Loyalty.BpmOnline): it keeps the CRM database (crm.sql),
 // starts the package as Creatio's app-start listener does, hands entity saves and deletes to the package's
 // IOn{Inserted,Updated,Deleted}Handler as Creatio's entity event listeners do, runs the package's jobs on its scheduler,
 // and calls the package's registered services as a CRM page or business process would.

@@ -1,4 +1,4 @@
--- Stand-in for the Creatio CRM database that the BpmOnline package (014) reads and writes: Creatio's own tables and the
+-- Stand-in for the Creatio CRM database that the BpmOnline package (Talneren.Loyalty.BpmOnline) reads and writes: Creatio's own tables and the
 -- package's Smr* entities in their plainest form, with the lookup rows the package's Constants name.
 -- A uuid column "XId" is the lookup column "X" (the Terrasoft stand-in's convention); its foreign key names the table.
 -- The host runs this file at every start: it only creates what is missing.
