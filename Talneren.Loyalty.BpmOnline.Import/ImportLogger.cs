@@ -16,17 +16,17 @@ namespace Talneren.Loyalty.BpmOnline.Import
 
         public void Write(string text, string stackTrace = null)
         {
-            var insertFirstRecordIntoExcelImportLogQuery = new Insert(_userConnection)
+            var insertQuery = new Insert(_userConnection)
                 .Into("ExcelImportLog")
                 .Set("MessageText", Column.Parameter(text))
                 .Set("Name", Column.Parameter(_fileName));
 
             if (stackTrace != null)
             {
-                insertFirstRecordIntoExcelImportLogQuery.Set("StackTrace", Column.Parameter(stackTrace));
+                insertQuery.Set("StackTrace", Column.Parameter(stackTrace));
             }
 
-            insertFirstRecordIntoExcelImportLogQuery.Execute();
+            insertQuery.Execute();
         }
     }
 }

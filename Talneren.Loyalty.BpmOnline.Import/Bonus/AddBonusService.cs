@@ -277,12 +277,11 @@ namespace Talneren.Loyalty.BpmOnline.Import.Bonus
 
         private Select GetContactSelect(Guid brandId)
         {
-            var select = (Select) new Select(_userConnection)
+            return (Select) new Select(_userConnection)
                 .Top(1)
                 .Column("Id")
                 .From("Contact")
                 .Where("BrandId").IsEqual(Column.Parameter(brandId));
-            return select;
         }
     }
 }

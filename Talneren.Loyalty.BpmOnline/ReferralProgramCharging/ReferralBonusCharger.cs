@@ -13,9 +13,9 @@ namespace Talneren.Loyalty.BpmOnline.ReferralProgramCharging
 	public class ReferralBonusCharger
 	{
 		private readonly UserConnection _userConnection;
-		public ReferralBonusCharger(UserConnection userConection)
+		public ReferralBonusCharger(UserConnection userConnection)
 		{
-			_userConnection = userConection;
+			_userConnection = userConnection;
 			
 		}
 		
@@ -27,12 +27,12 @@ namespace Talneren.Loyalty.BpmOnline.ReferralProgramCharging
 			Select bonusFromSelect = (Select)new Select(_userConnection)
 				.Column("Data")
 				.From("PromotionFrom")
-				.Where("PromoId").IsEqual(Column.Parameter(refProgId)) as Select;
+				.Where("PromoId").IsEqual(Column.Parameter(refProgId));
 
 			Select bonusToSelect = (Select)new Select(_userConnection)
 				.Column("Data")
 				.From("PromotionTo")
-				.Where("PromoId").IsEqual(Column.Parameter(refProgId)) as Select;
+				.Where("PromoId").IsEqual(Column.Parameter(refProgId));
 
 			using (DBExecutor executor = _userConnection.EnsureDBConnection()) {
 				using (IDataReader dataReader = bonusFromSelect.ExecuteReader(executor)) {
@@ -70,9 +70,9 @@ namespace Talneren.Loyalty.BpmOnline.ReferralProgramCharging
 		                                                 bool isChargementForPurchase) {
 			ReferralBonusChargement returnReferralBonusChargement = new ReferralBonusChargement();
 			
-			int isCharge = Convert.ToInt32(data.chargebonus.amountType);
+			int amountType = Convert.ToInt32(data.chargebonus.amountType);
 			
-			if (isCharge == 0 && !isChargementForPurchase || isCharge == 1 && isChargementForPurchase) {
+			if (amountType == 0 && !isChargementForPurchase || amountType == 1 && isChargementForPurchase) {
 				returnReferralBonusChargement.ContactId = contactId;
 				double amount = Convert.ToDouble(data.chargebonus.amount);
 				returnReferralBonusChargement.BonusAmount = amount;
@@ -83,9 +83,9 @@ namespace Talneren.Loyalty.BpmOnline.ReferralProgramCharging
 				DateTime startDate = DateTime.Parse(data.chargebonus.activation.date.ToString());
 				returnReferralBonusChargement.StartDate = startDate;
 				int period = Convert.ToInt32(data.chargebonus.expiration.period.period);
-				int expiration = Convert.ToInt32(data.chargebonus.expiration.period.type);
+				int periodType = Convert.ToInt32(data.chargebonus.expiration.period.type);
 
-				returnReferralBonusChargement.FinishDate = (expiration == 0)
+				returnReferralBonusChargement.FinishDate = (periodType == 0)
 					? startDate.AddMonths(period)
 					: startDate.AddDays(period);
 			}
@@ -189,7 +189,7 @@ namespace Talneren.Loyalty.BpmOnline.ReferralProgramCharging
 			Select selectActiveReferral = (Select)new Select(_userConnection)
 				.From("SmrReferralProgram")
 				.Column(Func.Count("Id"))
-				.Where("StatusId").IsEqual(Column.Parameter(Constants.PromoStatus.Launched)) as Select;
+				.Where("StatusId").IsEqual(Column.Parameter(Constants.PromoStatus.Launched));
 			HintsHelper.SpecifyNoLockHints(selectActiveReferral, true);
 			return selectActiveReferral.ExecuteScalar<int>() > 0;
 		}

@@ -25,24 +25,24 @@ namespace Talneren.Loyalty.BpmOnline.Services
             }
             catch (BrokerUnreachableException e)
             {
-                var exi = e.GetBaseException();
+                var baseException = e.GetBaseException();
                 
                 var result = new ReconnectResult
                 {
                     IsSuccess = false,
                     Error = Error.ItemUnknown,
-                    Message = exi.ToString()
+                    Message = baseException.ToString()
                 };
 
-                if (exi is ConnectFailureException)
+                if (baseException is ConnectFailureException)
                 {
                     result.Error = Error.ErrorHost;
                 }
-                else if (exi is AuthenticationFailureException)
+                else if (baseException is AuthenticationFailureException)
                 {
                     result.Error = Error.ErrorUserOrPassword;
                 }
-                else if (exi is System.Net.Sockets.SocketException)
+                else if (baseException is System.Net.Sockets.SocketException)
                 {
                     result.Error = Error.ErrorPort;
                 }

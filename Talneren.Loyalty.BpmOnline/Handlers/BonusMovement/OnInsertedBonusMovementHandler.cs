@@ -38,9 +38,9 @@ namespace Talneren.Loyalty.BpmOnline.Handlers.BonusMovement
         /// <param name="entity">Сущность типа BonusMovement</param>
         public void OnInserted(Entity entity)
         {
-            string bonusMovementIdEntityColumnName =
+            string movementOperationColumnName =
                 entity.Schema.Columns.FindByName("MovementOperation").ColumnValueName;
-            Guid bonusMovementOperationId = entity.GetTypedColumnValue<Guid>(bonusMovementIdEntityColumnName);
+            Guid bonusMovementOperationId = entity.GetTypedColumnValue<Guid>(movementOperationColumnName);
             if (bonusMovementOperationId == BonusMovementOperation.Accrual)
             {
                 BonusChargedEvent domainEvent = CreateAccrualEvent(entity);

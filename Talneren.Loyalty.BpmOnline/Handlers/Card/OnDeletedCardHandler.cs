@@ -15,8 +15,8 @@ namespace Talneren.Loyalty.BpmOnline.Handlers.Card
 
         public void OnDeleted(Entity entity)
         {
-            var createdEvent = CreateEvent(entity);
-            _eventBus.SaveEvent("CardDeleted", createdEvent);
+            var deletedEvent = CreateEvent(entity);
+            _eventBus.SaveEvent("CardDeleted", deletedEvent);
         }
 
         private CardDeletedEvent CreateEvent(Entity entity)

@@ -18,8 +18,8 @@ namespace Talneren.Loyalty.BpmOnline.Handlers.Card
         {
             if (IsSatisfiesFiltering(entity))
             {
-                var createdEvent = CreateEvent(entity);
-                _eventBus.SaveEvent("CardUpdated", createdEvent);
+                var updatedEvent = CreateEvent(entity);
+                _eventBus.SaveEvent("CardUpdated", updatedEvent);
             }
         }
 
@@ -37,7 +37,7 @@ namespace Talneren.Loyalty.BpmOnline.Handlers.Card
             var stateColumnName = entity.Schema.Columns.FindByName(nameof(CardUpdatedEvent.State)).ColumnValueName;
             var isMainColumnName = entity.Schema.Columns.FindByName(nameof(CardCreatedEvent.IsMain)).ColumnValueName;
 
-            var cardCreatedEvent = new CardUpdatedEvent()
+            var cardUpdatedEvent = new CardUpdatedEvent()
             {
                 CardId = entity.GetTypedColumnValue<Guid>(idColumnName),
                 RecordId = entity.GetTypedColumnValue<Guid>(idColumnName),
@@ -47,7 +47,7 @@ namespace Talneren.Loyalty.BpmOnline.Handlers.Card
                 IsMain = entity.GetTypedColumnValue<bool>(isMainColumnName)
             };
 
-            return cardCreatedEvent;
+            return cardUpdatedEvent;
         }
 
         private CardState GetCardState(Guid guidState)

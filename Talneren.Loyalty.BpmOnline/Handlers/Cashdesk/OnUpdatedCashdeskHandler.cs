@@ -15,8 +15,8 @@ namespace Talneren.Loyalty.BpmOnline.Handlers.Cashdesk
 
         public void OnUpdated(Entity entity)
         {
-            var createdEvent = CreateEvent(entity);
-            _eventBus.SaveEvent("CashdeskUpdated", createdEvent);
+            var updatedEvent = CreateEvent(entity);
+            _eventBus.SaveEvent("CashdeskUpdated", updatedEvent);
         }
 
         private CashdeskUpdatedEvent CreateEvent(Entity entity)
@@ -24,14 +24,14 @@ namespace Talneren.Loyalty.BpmOnline.Handlers.Cashdesk
             var idColumnName = entity.Schema.Columns.FindByName("Id").ColumnValueName;
             var codeColumnName = entity.Schema.Columns.FindByName(nameof(CashdeskUpdatedEvent.Code)).ColumnValueName;
 
-            var cashdeskCreatedEvent = new CashdeskUpdatedEvent
+            var cashdeskUpdatedEvent = new CashdeskUpdatedEvent
             {
                 CashdeskId = entity.GetTypedColumnValue<System.Guid>(idColumnName),
                 RecordId = entity.GetTypedColumnValue<System.Guid>(idColumnName),
                 Code = entity.GetTypedColumnValue<string>(codeColumnName),
             };
 
-            return cashdeskCreatedEvent;
+            return cashdeskUpdatedEvent;
         }
     }
 }

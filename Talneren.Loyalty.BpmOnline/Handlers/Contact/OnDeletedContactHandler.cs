@@ -15,8 +15,8 @@ namespace Talneren.Loyalty.BpmOnline.Handlers.Contact
 
         public void OnDeleted(Entity entity)
         {
-            var createdEvent = CreateEvent(entity);
-            _eventBus.SaveEvent("ContactDeleted", createdEvent);
+            var deletedEvent = CreateEvent(entity);
+            _eventBus.SaveEvent("ContactDeleted", deletedEvent);
         }
 
         private ContactDeletedEvent CreateEvent(Entity entity)

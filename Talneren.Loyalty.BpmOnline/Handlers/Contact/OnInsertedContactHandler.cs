@@ -34,10 +34,10 @@ namespace Talneren.Loyalty.BpmOnline.Handlers.Contact
             var givenNameColumnName = entity.Schema.Columns.FindByName("GivenName").ColumnValueName;
             var middleNameColumnName = entity.Schema.Columns.FindByName(nameof(ContactCreatedEvent.MiddleName)).ColumnValueName;
             var birthDateColumnName = entity.Schema.Columns.FindByName("BirthDate").ColumnValueName;
-            var smrRegistrationDate = entity.Schema.Columns.FindByName("SmrRegistrationDate").ColumnValueName;
+            var registrationDateColumnName = entity.Schema.Columns.FindByName("SmrRegistrationDate").ColumnValueName;
             var brandColumnName = entity.Schema.Columns.FindByName("Brand").ColumnValueName;
             var birthDate = entity.GetTypedColumnValue<DateTime>(birthDateColumnName);
-            var registrationDate = entity.GetTypedColumnValue<DateTime>(smrRegistrationDate);
+            var registrationDate = entity.GetTypedColumnValue<DateTime>(registrationDateColumnName);
 
             var sexColumn = entity.Schema.Columns.FindByName(nameof(ContactCreatedEvent.Gender));
             var contactCountryColumn = entity.Schema.Columns.FindByName(nameof(ContactCreatedEvent.Country));

@@ -19,8 +19,8 @@ namespace Talneren.Loyalty.BpmOnline.Handlers.Contact
 
         public void OnUpdated(Entity entity)
         {
-            var createdEvent = CreateEvent(entity);
-            _eventBus.SaveEvent("ContactUpdated", createdEvent);
+            var updatedEvent = CreateEvent(entity);
+            _eventBus.SaveEvent("ContactUpdated", updatedEvent);
         }
 
         private ContactUpdatedEvent CreateEvent(Entity entity)
@@ -42,7 +42,7 @@ namespace Talneren.Loyalty.BpmOnline.Handlers.Contact
 
             var birthDate = entity.GetTypedColumnValue<DateTime>(birthDateColumnName);
 
-            var contactCreatedEvent = new ContactUpdatedEvent
+            var contactUpdatedEvent = new ContactUpdatedEvent
             {
                 ContactId = entity.GetTypedColumnValue<Guid>(idColumnName),
                 RecordId = entity.GetTypedColumnValue<Guid>(idColumnName),
@@ -60,20 +60,20 @@ namespace Talneren.Loyalty.BpmOnline.Handlers.Contact
 
             if (entity.IsColumnValueLoaded("CountryName"))
             {
-                contactCreatedEvent.Country = entity.GetColumnDisplayValue(contactCountryColumn);
+                contactUpdatedEvent.Country = entity.GetColumnDisplayValue(contactCountryColumn);
             }
 
             if (entity.IsColumnValueLoaded("CityName"))
             {
-                contactCreatedEvent.City = entity.GetColumnDisplayValue(contactCityColumn);
+                contactUpdatedEvent.City = entity.GetColumnDisplayValue(contactCityColumn);
             }
 
             if (entity.IsColumnValueLoaded(sexColumn))
             {
-                contactCreatedEvent.Gender = GenderConverter.FromId(entity.GetTypedColumnValue<Guid>(sexColumn));
+                contactUpdatedEvent.Gender = GenderConverter.FromId(entity.GetTypedColumnValue<Guid>(sexColumn));
             }
 
-            return contactCreatedEvent;
+            return contactUpdatedEvent;
         }
     }
 }

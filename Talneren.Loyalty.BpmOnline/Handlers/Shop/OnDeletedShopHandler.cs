@@ -22,11 +22,9 @@ namespace Talneren.Loyalty.BpmOnline.Handlers.Shop
 
         private ShopDeletedEvent CreateEvent(Entity entity)
         {
-            var idColumnName = entity.PrimaryColumnValue;
-
             return new ShopDeletedEvent
             {
-                RecordId = idColumnName
+                RecordId = entity.PrimaryColumnValue
             };
         }
     }

@@ -43,8 +43,8 @@ namespace Talneren.Loyalty.BpmOnline.IntegrationEvents.Contact
 
         public void Handle(ContactCreatedEvent @event)
         {
-            var eventId = @event.RecordId != Guid.Empty ? @event.RecordId : @event.ContactId;
-            if (IsContactNotExists(eventId))
+            var contactId = @event.RecordId != Guid.Empty ? @event.RecordId : @event.ContactId;
+            if (IsContactNotExists(contactId))
             {
                 InsertContact(@event);
             }
@@ -52,7 +52,7 @@ namespace Talneren.Loyalty.BpmOnline.IntegrationEvents.Contact
 
         private void InsertContact(ContactCreatedEvent @event)
         {
-            var eventId = @event.RecordId != Guid.Empty ? @event.RecordId : @event.ContactId;
+            var contactId = @event.RecordId != Guid.Empty ? @event.RecordId : @event.ContactId;
             using (var dbExecutor = _userConnection.EnsureDBConnection())
             {
                 dbExecutor.StartTransaction(IsolationLevel.ReadUncommitted);
@@ -62,7 +62,7 @@ namespace Talneren.Loyalty.BpmOnline.IntegrationEvents.Contact
                     var entity = schema.CreateEntity(_userConnection);
                     entity.UseAdminRights = false;
                     entity.SetDefColumnValues();
-                    entity.SetColumnValue("Id", eventId);
+                    entity.SetColumnValue("Id", contactId);
                     entity.SetColumnValue("GivenName", @event.FirstName);
                     entity.SetColumnValue("Surname", @event.Surname);
                     entity.SetColumnValue("MiddleName", @event.MiddleName);
@@ -90,7 +90,7 @@ namespace Talneren.Loyalty.BpmOnline.IntegrationEvents.Contact
                     {
                         _entityStorage.Save(subscription);
                     }
-                    UpdateSegments(eventId);
+                    UpdateSegments(contactId);
                 }
                 catch
                 {
@@ -212,10 +212,10 @@ namespace Talneren.Loyalty.BpmOnline.IntegrationEvents.Contact
 
         public void Handle(ContactUpdatedEvent @event)
         {
-            var eventId = @event.RecordId != Guid.Empty ? @event.RecordId : @event.ContactId;
+            var contactId = @event.RecordId != Guid.Empty ? @event.RecordId : @event.ContactId;
             var select = new EntitySchemaQuery(_userConnection.EntitySchemaManager.FindInstanceByName("Contact")) { UseAdminRights = false };
             select.AddAllSchemaColumns(false);
-            var entity = select.GetEntity(_userConnection, eventId);
+            var entity = select.GetEntity(_userConnection, contactId);
             if (entity != null)
             {
                 using (var dbExecutor = _userConnection.EnsureDBConnection())
@@ -247,7 +247,7 @@ namespace Talneren.Loyalty.BpmOnline.IntegrationEvents.Contact
                         {
                             _entityStorage.Save(subscription);
                         }
-                        UpdateSegments(eventId);
+                        UpdateSegments(contactId);
                     }
                     catch
                     {
@@ -258,7 +258,7 @@ namespace Talneren.Loyalty.BpmOnline.IntegrationEvents.Contact
             }
             else
             {
-                _logger.Error($"Contact update error: contact not found - {eventId}");
+                _logger.Error($"Contact update error: contact not found - {contactId}");
             }
         }
 
@@ -269,15 +269,15 @@ namespace Talneren.Loyalty.BpmOnline.IntegrationEvents.Contact
 
         public void Handle(ContactSubscriptionsUpdatedEvent @event)
         {
-            var eventId = @event.RecordId != Guid.Empty ? @event.RecordId : @event.ContactId;
-            if (CheckContactExist(eventId))
+            var contactId = @event.RecordId != Guid.Empty ? @event.RecordId : @event.ContactId;
+            if (CheckContactExist(contactId))
             {
                 using (var dbExecutor = _userConnection.EnsureDBConnection())
                 {
                     dbExecutor.StartTransaction(IsolationLevel.ReadUncommitted);
                     try
                     {
-                        var subscriptions = SaveSubscriptions(eventId, @event.Subscriptions, dbExecutor);
+                        var subscriptions = SaveSubscriptions(contactId, @event.Subscriptions, dbExecutor);
                         dbExecutor.CommitTransaction();
                         foreach (var subscription in subscriptions)
                         {
@@ -286,7 +286,7 @@ namespace Talneren.Loyalty.BpmOnline.IntegrationEvents.Contact
 
                         if (@event.Subscriptions != null && @event.Subscriptions.Count == 1)
                         {
-                            UnsubscribeFromAllMailingsIfIsRequired(eventId, @event.Subscriptions[0]);
+                            UnsubscribeFromAllMailingsIfIsRequired(contactId, @event.Subscriptions[0]);
                         }
                     }
                     catch
@@ -298,7 +298,7 @@ namespace Talneren.Loyalty.BpmOnline.IntegrationEvents.Contact
             }
             else
             {
-                _logger.Error($"Subscription update error: contact not found - {eventId}");
+                _logger.Error($"Subscription update error: contact not found - {contactId}");
             }
         }
 
@@ -379,10 +379,10 @@ namespace Talneren.Loyalty.BpmOnline.IntegrationEvents.Contact
 
         public void Handle(PhoneConfirmedEvent @event)
         {
-            var eventId = @event.RecordId != Guid.Empty ? @event.RecordId : @event.ContactId;
+            var contactId = @event.RecordId != Guid.Empty ? @event.RecordId : @event.ContactId;
             var select = new EntitySchemaQuery(_userConnection.EntitySchemaManager.FindInstanceByName("Contact")) { UseAdminRights = false };
             select.AddAllSchemaColumns(false);
-            var entity = select.GetEntity(_userConnection, eventId);
+            var entity = select.GetEntity(_userConnection, contactId);
             if (entity != null)
             {
                 entity.SetColumnValue("PhoneConfirmed", true);
@@ -391,7 +391,7 @@ namespace Talneren.Loyalty.BpmOnline.IntegrationEvents.Contact
             }
             else
             {
-                _logger.Error($"Phone confirmed error: contact not found - {eventId}");
+                _logger.Error($"Phone confirmed error: contact not found - {contactId}");
             }
         }
     }

@@ -26,8 +26,8 @@ namespace Talneren.Loyalty.BpmOnline.IntegrationEvents.Product
 
         public void Handle(ProductCreatedEvent @event)
         {
-            var eventId = @event.RecordId != Guid.Empty ? @event.RecordId : @event.ProductId;
-            if (IsProductNotExists(eventId))
+            var productId = @event.RecordId != Guid.Empty ? @event.RecordId : @event.ProductId;
+            if (IsProductNotExists(productId))
             {
                 InsertProduct(@event);
             }
@@ -43,12 +43,12 @@ namespace Talneren.Loyalty.BpmOnline.IntegrationEvents.Product
 
         private void InsertProduct(ProductCreatedEvent @event)
         {
-            var eventId = @event.RecordId != Guid.Empty ? @event.RecordId : @event.ProductId;
+            var productId = @event.RecordId != Guid.Empty ? @event.RecordId : @event.ProductId;
             var schema = _userConnection.EntitySchemaManager.GetInstanceByName("Product");
             var entity = schema.CreateEntity(_userConnection);
             entity.UseAdminRights = false;
             entity.SetDefColumnValues();
-            entity.SetColumnValue("Id", eventId);
+            entity.SetColumnValue("Id", productId);
             entity.SetColumnValue("Name", @event.Name);
             entity.SetColumnValue("Code", @event.Code);
             _callEntityHandlersService.InsertEntity(entity, null);

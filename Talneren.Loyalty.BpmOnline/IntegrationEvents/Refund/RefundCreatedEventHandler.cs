@@ -141,26 +141,26 @@ namespace Talneren.Loyalty.BpmOnline.IntegrationEvents.Refund
             }
         }
 
-        private IList<Entity> InsertProducts(Guid id, RefundProductDto[] productst, DBExecutor dbExecutor)
+        private IList<Entity> InsertProducts(Guid refundId, RefundProductDto[] products, DBExecutor dbExecutor)
         {
-            var products = new List<Entity>();
-            foreach (var product in productst)
+            var productEntities = new List<Entity>();
+            foreach (var product in products)
             {
-                products.Add(InsertProduct(product, id, dbExecutor));
+                productEntities.Add(InsertProduct(product, refundId, dbExecutor));
             }
-            return products;
+            return productEntities;
         }
 
         private bool IsRefundNotExists(Guid refundId)
         {
-            var productCount = (int)new Terrasoft.Core.DB.Select(_userConnection)
+            var refundCount = new Terrasoft.Core.DB.Select(_userConnection)
                 .Column(Func.Count("Id"))
                 .From("SmrRefund")
                 .Where("Id")
                 .IsEqual(Column.Parameter(refundId))
                 .ExecuteScalar<int>();
 
-            return productCount == 0;
+            return refundCount == 0;
         }
 
         private Entity InsertRefund(RefundCreatedEvent @event, DBExecutor dbExecutor)
@@ -186,20 +186,20 @@ namespace Talneren.Loyalty.BpmOnline.IntegrationEvents.Refund
 
         private Entity InsertProduct(RefundProductDto product, Guid refundId, DBExecutor dbExecutor)
         {
-            var productPurchaseSchema = _userConnection.EntitySchemaManager.GetInstanceByName("SmrProductInRefund");
-            var productInPurchase = productPurchaseSchema.CreateEntity(_userConnection);
-            productInPurchase.UseAdminRights = false;
+            var productInRefundSchema = _userConnection.EntitySchemaManager.GetInstanceByName("SmrProductInRefund");
+            var productInRefund = productInRefundSchema.CreateEntity(_userConnection);
+            productInRefund.UseAdminRights = false;
 
-            productInPurchase.SetDefColumnValues();
-            productInPurchase.SetColumnValue("SmrRefundId", refundId);
-            productInPurchase.SetColumnValue("ProductId", product.ProductId);
-            productInPurchase.SetColumnValue("Price", product.Price);
-            productInPurchase.SetColumnValue("Quantity", product.Quantity);
-            productInPurchase.SetColumnValue("Amount", product.Amount);
+            productInRefund.SetDefColumnValues();
+            productInRefund.SetColumnValue("SmrRefundId", refundId);
+            productInRefund.SetColumnValue("ProductId", product.ProductId);
+            productInRefund.SetColumnValue("Price", product.Price);
+            productInRefund.SetColumnValue("Quantity", product.Quantity);
+            productInRefund.SetColumnValue("Amount", product.Amount);
 
-            _callEntityHandlersService.InsertEntity(productInPurchase, dbExecutor);
+            _callEntityHandlersService.InsertEntity(productInRefund, dbExecutor);
 
-            return productInPurchase;
+            return productInRefund;
         }
 
         private void UpdateCharges(Guid purchaseId, Guid contactId, BonusChargeDto[] charges, DBExecutor dbExecutor)
@@ -252,15 +252,13 @@ namespace Talneren.Loyalty.BpmOnline.IntegrationEvents.Refund
 
         private Guid GetContactId(Guid purchaseId)
         {
-            var contactId = new Terrasoft.Core.DB.Select(_userConnection)
+            return new Terrasoft.Core.DB.Select(_userConnection)
                 .Top(1)
                 .Column("ContactId")
                 .From("SmrPurchase")
                 .Where("Id")
                 .IsEqual(Column.Parameter(purchaseId))
                 .ExecuteScalar<Guid>();
-
-            return contactId;
         }
 
         private void UpdateContactBonusBalance(Guid contactId, BonusChargeDto[] charges)

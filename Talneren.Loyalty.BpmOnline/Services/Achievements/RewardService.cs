@@ -61,11 +61,11 @@ namespace Talneren.Loyalty.BpmOnline.Services.Achievements
 
                 foreach (var promocode in promocodes)
                 {
-                    var usedAchievmeent = usedAchievements.FirstOrDefault(a => a.Id == promocode.AchievementId);
+                    var usedAchievement = usedAchievements.FirstOrDefault(a => a.Id == promocode.AchievementId);
 
-                    if (usedAchievmeent != null)
+                    if (usedAchievement != null)
                     {
-                        var usedLevel = usedAchievmeent.Levels.FirstOrDefault(l => l.Pool.Id == promocode.Pool.Id);
+                        var usedLevel = usedAchievement.Levels.FirstOrDefault(l => l.Pool.Id == promocode.Pool.Id);
 
                         if (usedLevel != null)
                         {
@@ -77,7 +77,7 @@ namespace Talneren.Loyalty.BpmOnline.Services.Achievements
                                     Date = date,
                                     PurchaseId = purchaseId,
                                     SourceId = Constants.BonusSource.Purchase,
-                                    TypeId = usedAchievmeent.BonusTypeId
+                                    TypeId = usedAchievement.BonusTypeId
                                 });
                         }
                     }

@@ -47,8 +47,8 @@ namespace Talneren.Loyalty.BpmOnline.Services.BonusBalance
 			return new BonusDtoSet {Charges = chargesToCalculate, Expenses = expensesInvolvedToCalculate};
 		}
 		
-		private static void SetInvolveInCalculate(IEnumerable<CalculateDto> charges) {
-			foreach (var charge in charges) {
+		private static void SetInvolveInCalculate(IEnumerable<CalculateDto> items) {
+			foreach (var charge in items) {
 				charge.IsInvolvedInCalculate = true;
 			}
 		}

@@ -34,8 +34,8 @@ namespace Talneren.Loyalty.BpmOnline.Services.CustomFieldService
     public IList<ColumnNameDto> GetColumns(string schemaName)
     {
       var result = new List<ColumnNameDto>();
-      var esq = _userConnection.EntitySchemaManager.GetInstanceByName(schemaName);
-      var columns = esq.Columns;
+      var schema = _userConnection.EntitySchemaManager.GetInstanceByName(schemaName);
+      var columns = schema.Columns;
       foreach (var column in columns)
       {
         if (!column.IsLookupType || (column.IsLookupType && HasCodeColumn(column)))

@@ -61,10 +61,10 @@ namespace Talneren.Loyalty.BpmOnline.Services.Promo
             var promoSelQuery = new EntitySchemaQuery(promoSchema){ UseAdminRights = false };
             promoSelQuery.AddAllSchemaColumns(false);
 
-            DateTime currDate = DateTime.UtcNow.AddDays(-60);
+            DateTime finishedBefore = DateTime.UtcNow.AddDays(-60);
 
             promoSelQuery.Filters.LogicalOperation = Terrasoft.Common.LogicalOperationStrict.And;
-            promoSelQuery.Filters.Add(promoSelQuery.CreateFilterWithParameters(Terrasoft.Core.Entities.FilterComparisonType.Less, "FinishDate", currDate));
+            promoSelQuery.Filters.Add(promoSelQuery.CreateFilterWithParameters(Terrasoft.Core.Entities.FilterComparisonType.Less, "FinishDate", finishedBefore));
             promoSelQuery.Filters.Add(promoSelQuery.CreateFilterWithParameters(Terrasoft.Core.Entities.FilterComparisonType.NotEqual, "Status", Constants.PromoStatus.Completed));
 
             return promoSelQuery.GetEntityCollection(_userConnection);

@@ -133,8 +133,7 @@ namespace Talneren.Loyalty.BpmOnline.Services.Promo
         {
             try
             {
-                var existsRights = _userConnection.DBSecurityEngine.GetCanExecuteOperation("CanStartPromotion", userId);
-                return existsRights;
+                return _userConnection.DBSecurityEngine.GetCanExecuteOperation("CanStartPromotion", userId);
             }
             catch
             {
@@ -177,8 +176,7 @@ namespace Talneren.Loyalty.BpmOnline.Services.Promo
                 UseAdminRights = false
             };
             esq.AddAllSchemaColumns();
-            var entity = esq.GetEntity(_userConnection, promoId);
-            return entity;
+            return esq.GetEntity(_userConnection, promoId);
         }
 
         private PromoLaunchedEvent CreateEvent(Entity promo, Guid[] contactSegmentIds, Guid[] shopSegmentIds,

@@ -99,9 +99,7 @@ namespace Talneren.Loyalty.BpmOnline.Services.Promo
         private PurchaseBenefitDto CreateBenefitDto(string data)
         {
             var benefitDto = JsonConvert.DeserializeObject<BenefitDto>(data);
-            var purchaseBenefitDto = ConvertToBenefitDto(benefitDto);
-
-            return purchaseBenefitDto;
+            return ConvertToBenefitDto(benefitDto);
         }
 
         private PurchaseBenefitDto ConvertToBenefitDto(BenefitDto data)

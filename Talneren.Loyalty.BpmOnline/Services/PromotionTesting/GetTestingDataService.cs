@@ -57,7 +57,7 @@ namespace Talneren.Loyalty.BpmOnline.Services.PromotionTesting
                     };
                 }
 
-                var promotion = GetPromotionStartDate(promoId);
+                var promotion = LoadPromotion(promoId);
 
                 return new GetTestingDataResult()
                 {
@@ -103,7 +103,7 @@ namespace Talneren.Loyalty.BpmOnline.Services.PromotionTesting
         {
             PromoCodeDto result = null;
 
-            var querySegment = new Select(_userConnection)
+            var promoCodeQuery = new Select(_userConnection)
                 .Top(1)
                 .From("SmrPromocodePoolInPromo")
                 .As("ppip")
@@ -115,10 +115,10 @@ namespace Talneren.Loyalty.BpmOnline.Services.PromotionTesting
                 .Where("ppip", "PromoId").IsEqual(Column.Parameter(promoId))
                 .And("p", "ContactId").IsNull();
 
-            querySegment.SpecifyNoLockHints();
+            promoCodeQuery.SpecifyNoLockHints();
 
             using (var dbExecutor = _userConnection.EnsureDBConnection())
-            using (var reader = querySegment.ExecuteReader(dbExecutor))
+            using (var reader = promoCodeQuery.ExecuteReader(dbExecutor))
             {
                 if (reader.Read())
                 {
@@ -340,7 +340,7 @@ namespace Talneren.Loyalty.BpmOnline.Services.PromotionTesting
             return result;
         }
 
-        private PromotionDto GetPromotionStartDate(Guid promoId)
+        private PromotionDto LoadPromotion(Guid promoId)
         {
             var promotion = new PromotionDto();
 

@@ -87,11 +87,11 @@ namespace Talneren.Loyalty.BpmOnline.Services.RFM
         private IDictionary<Guid, Contact> LoadContacts()
         {
             var contacts = new Dictionary<Guid, Contact>();
-            const bool hasLock = true;
+            const bool withNoLock = true;
             var select = new Select(_userConnection)
                 .From("Contact").Column("Id")
                 .Column("SmrRecency").Column("SmrFrequency").Column("SmrMonetary");
-            select.SpecifyNoLockHints(hasLock);
+            select.SpecifyNoLockHints(withNoLock);
             using (DBExecutor dbExecutor = _userConnection.EnsureDBConnection())
             using (var reader = select.ExecuteReader(dbExecutor))
             {
@@ -109,13 +109,13 @@ namespace Talneren.Loyalty.BpmOnline.Services.RFM
             //Берем покупки на период, по умолчанию за последние 12 месяцев
             int rfmPeriod = SysSettings.GetValue(_userConnection, "SmrRFMPeriod", 12);
             DateTime beginDate = DateTime.UtcNow.AddMonths(-rfmPeriod);
-            const bool hasLock = true;
+            const bool withNoLock = true;
             var select = (Select) new Select(_userConnection)
                 .From("SmrPurchase")
                 .Column("Id").Column("ContactId").Column("Date").Column("Total")
                 .Where("Date").IsGreaterOrEqual(Column.Parameter(beginDate))
                 .And("ContactId").Not().IsNull();
-            select.SpecifyNoLockHints(hasLock);
+            select.SpecifyNoLockHints(withNoLock);
             using (DBExecutor dbExecutor = _userConnection.EnsureDBConnection())
             using (IDataReader reader = select.ExecuteReader(dbExecutor))
             {

@@ -319,10 +319,10 @@ namespace Talneren.Loyalty.BpmOnline.Services.RFM
                 return GetSegmentQuantityUpdate(frequencySegment);
             }
 
-            var MonetarySegment = segment as MonetarySegment;
-            if (MonetarySegment != null)
+            var monetarySegment = segment as MonetarySegment;
+            if (monetarySegment != null)
             {
-                return GetSegmentQuantityUpdate(MonetarySegment);
+                return GetSegmentQuantityUpdate(monetarySegment);
             }
 
             return null;

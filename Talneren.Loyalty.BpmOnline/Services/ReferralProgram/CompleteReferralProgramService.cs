@@ -76,10 +76,10 @@ namespace Talneren.Loyalty.BpmOnline.Services.ReferralProgram
             return promoIds;
         }
 
-        private void CompleteReferralProgram(Guid refProd)
+        private void CompleteReferralProgram(Guid referralProgramId)
         {
             var update = new Update(_userConnection, "SmrReferralProgram").Set("StatusId", Column.Parameter(Constants.PromoStatus.Completed)).Where("Id")
-           .IsEqual(Column.Parameter(refProd));
+           .IsEqual(Column.Parameter(referralProgramId));
             update.Execute();
         }
     }

@@ -8,18 +8,18 @@ namespace Talneren.Loyalty.BpmOnline.Services.SendPriceListService
     public class UpdatePriceListService : IUpdatePriceListService
     {
         private readonly IActivePromoStorage _activePromoStorage;
-        private readonly IPromoBenefitStorage _promoBenefitService;
+        private readonly IPromoBenefitStorage _promoBenefitStorage;
 
         public UpdatePriceListService(IActivePromoStorage activePromoStorage, IPromoBenefitStorage promoBenefitStorage)
         {
             _activePromoStorage = activePromoStorage;
-            _promoBenefitService = promoBenefitStorage;
+            _promoBenefitStorage = promoBenefitStorage;
         }
 
         public bool IsPriceListUsedInPromotion(Guid priceListId)
         {
             var promoIds = _activePromoStorage.GetActivePromoIds();
-            PurchaseBenefitDto[] purchaseBenefits = _promoBenefitService.GetBenefits(promoIds);
+            PurchaseBenefitDto[] purchaseBenefits = _promoBenefitStorage.GetBenefits(promoIds);
             IList<Guid> priceListIds = BenefitPriceListService.GetPriceListIds(purchaseBenefits);
             return priceListIds.Contains(priceListId);
         }

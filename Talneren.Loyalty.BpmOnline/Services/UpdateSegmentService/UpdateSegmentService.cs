@@ -9,19 +9,19 @@ namespace Talneren.Loyalty.BpmOnline.Services.UpdateSegmentService
     public class UpdateSegmentService : IUpdateSegmentService
     {
         private readonly IActivePromoStorage _activePromoStorage;
-        private readonly IPromoBenefitStorage _promoBenefitService;
+        private readonly IPromoBenefitStorage _promoBenefitStorage;
         private readonly IUpdatePromoSegmentService _updatePromoSegmentService;
         private readonly IPromoSegmentStorage _promoSegmentStorage;
         private readonly ISendPriceListService _sendPriceListService;
         private readonly ILog _logger;
 
         public UpdateSegmentService(
-            IActivePromoStorage activePromoStorage, IPromoBenefitStorage promoBenefitService,
+            IActivePromoStorage activePromoStorage, IPromoBenefitStorage promoBenefitStorage,
             IUpdatePromoSegmentService updatePromoSegmentService, IPromoSegmentStorage promoSegmentStorage,
             ISendPriceListService sendPriceListService)
         {
             _activePromoStorage = activePromoStorage;
-            _promoBenefitService = promoBenefitService;
+            _promoBenefitStorage = promoBenefitStorage;
             _updatePromoSegmentService = updatePromoSegmentService;
             _promoSegmentStorage = promoSegmentStorage;
             _sendPriceListService = sendPriceListService;
@@ -36,7 +36,7 @@ namespace Talneren.Loyalty.BpmOnline.Services.UpdateSegmentService
                 var promoIds = _activePromoStorage.GetActivePromoIds();
                 var contactSegmentIds = _promoSegmentStorage.GetSegmentIdsInPromos("SmrContactSegmentInPromo", promoIds);
                 var shopSegmentIds = _promoSegmentStorage.GetSegmentIdsInPromos("SmrShopSegmentInPromo", promoIds);
-                var benefits = _promoBenefitService.GetBenefits(promoIds);
+                var benefits = _promoBenefitStorage.GetBenefits(promoIds);
                 var productSegmentIds = BenefitSegmentService.GetSegments(benefits);
                 _updatePromoSegmentService.UpdatePromoSegments(contactSegmentIds, shopSegmentIds, productSegmentIds);
                 var priceListIds = BenefitPriceListService.GetPriceListIds(benefits);
