@@ -123,10 +123,10 @@ namespace Talneren.Loyalty.Processing.Domain
         {
             if (benefit.IsGiftDiscountForSet())
             {
-                var firstConditionSegmentId = benefit.Discount.SegmentId;
-                var secondConditionSegmentId = benefit.Conditions[0].SegmentId;
+                var discountSegmentId = benefit.Discount.SegmentId;
+                var firstConditionSegmentId = benefit.Conditions[0].SegmentId;
 
-                if (firstConditionSegmentId == secondConditionSegmentId)
+                if (discountSegmentId == firstConditionSegmentId)
                 {
                     for (var k = 1; k < benefit.Conditions.Count; k++)
                     {

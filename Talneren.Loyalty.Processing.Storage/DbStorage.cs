@@ -427,9 +427,9 @@ namespace Talneren.Loyalty.Processing.Storage
 
         private void RegisterAddedColumns(ModelBuilder modelBuilder, IEnumerable<Type> typeToRegisters)
         {
-            var materialTypes = typeToRegisters.Where(x =>
+            var modifierTypes = typeToRegisters.Where(x =>
                 x.GetTypeInfo().GetCustomAttribute<TableModifierAttribute>() != null && !x.GetTypeInfo().IsAbstract);
-            foreach (var type in materialTypes)
+            foreach (var type in modifierTypes)
             {
                 var tableModifierAttribute = type.GetCustomAttribute<TableModifierAttribute>();
                 var entityTypeToModify = tableModifierAttribute.EntityClass;

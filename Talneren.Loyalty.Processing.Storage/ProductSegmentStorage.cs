@@ -20,19 +20,19 @@ namespace Talneren.Loyalty.Processing.Storage
         public Domain.ProductSegment GetById(Guid id)
         {
             var cacheKey = $"{_storage.WorkspaceId}_{nameof(Domain.ProductSegment)}_{id}";
-            var securityRole = _memoryCache.Get<Domain.ProductSegment>(cacheKey);
-            if (securityRole == null)
+            var productSegment = _memoryCache.Get<Domain.ProductSegment>(cacheKey);
+            if (productSegment == null)
             {
-                securityRole = _storage.ProductSegment.AsNoTracking().FirstOrDefault(s => s.Id == id);
-                if (securityRole != null)
+                productSegment = _storage.ProductSegment.AsNoTracking().FirstOrDefault(s => s.Id == id);
+                if (productSegment != null)
                 {
-                    _memoryCache.Set(cacheKey, securityRole, new MemoryCacheEntryOptions
+                    _memoryCache.Set(cacheKey, productSegment, new MemoryCacheEntryOptions
                     {
                         AbsoluteExpirationRelativeToNow = TimeSpan.FromMinutes(10)
                     });
                 }
             }
-            return securityRole;
+            return productSegment;
         }
     }
 }

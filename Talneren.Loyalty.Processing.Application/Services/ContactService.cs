@@ -92,8 +92,8 @@ namespace Talneren.Loyalty.Processing.Application.Services
                     contact = new Contact(Guid.NewGuid(), client.Name, phone, brand);
                     _storage.Contact.Add(contact);
                     string firstName = null,
-                        middleName = null,
-                        lastName = null;
+                        surname = null,
+                        middleName = null;
                     if (!string.IsNullOrEmpty(client.Name))
                     {
                         var names = client.Name.Trim().Split(" ");
@@ -102,11 +102,11 @@ namespace Talneren.Loyalty.Processing.Application.Services
                             firstName = names[0];
                             if (names.Length > 1)
                             {
-                                middleName = names[0];
+                                surname = names[0];
                                 firstName = names[1];
                                 if (names.Length > 2)
                                 {
-                                    lastName = names[2];
+                                    middleName = names[2];
                                 }
                             }
                         }
@@ -121,8 +121,8 @@ namespace Talneren.Loyalty.Processing.Application.Services
                         Phone = contact.Phone,
                         Name = contact.GetNameString(),
                         FirstName = firstName,
-                        Surname = middleName,
-                        MiddleName = lastName
+                        Surname = surname,
+                        MiddleName = middleName
                     };
                     _storage.SaveEvent("ContactCreated", ev);
                 }

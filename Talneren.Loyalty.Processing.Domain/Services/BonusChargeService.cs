@@ -152,19 +152,19 @@ namespace Talneren.Loyalty.Processing.Domain.Services
 
         private DateTime GetBonusStartDate(
             Purchase purchase,
-            ChargeBonusBenefit.BonusActivation activationDate)
+            ChargeBonusBenefit.BonusActivation activation)
         {
-            var baseDate = activationDate.DateType == ChargeBonusBenefit.DateType.PaymentDate
+            var baseDate = activation.DateType == ChargeBonusBenefit.DateType.PaymentDate
                 ? purchase.Date
                 : purchase.ShipmentDate;
-            return activationDate.ActivateType switch
+            return activation.ActivateType switch
             {
                 ChargeBonusBenefit.ActivateType.Now => baseDate,
-                ChargeBonusBenefit.ActivateType.Date => activationDate.Date,
-                ChargeBonusBenefit.ActivateType.Period => activationDate.Period.Type switch
+                ChargeBonusBenefit.ActivateType.Date => activation.Date,
+                ChargeBonusBenefit.ActivateType.Period => activation.Period.Type switch
                 {
-                    ChargeBonusBenefit.PeriodType.Month => baseDate.AddMonths(activationDate.Period.Duration),
-                    ChargeBonusBenefit.PeriodType.Days => baseDate.AddDays(activationDate.Period.Duration),
+                    ChargeBonusBenefit.PeriodType.Month => baseDate.AddMonths(activation.Period.Duration),
+                    ChargeBonusBenefit.PeriodType.Days => baseDate.AddDays(activation.Period.Duration),
                     _ => baseDate
                 },
                 _ => baseDate

@@ -880,14 +880,14 @@ namespace Talneren.Loyalty.Processing.Domain.Services
             {
                 PurchaseProduct product = purchaseProducts[i];
 
-                var amountFrom = product.Amount - discounts[i].Sum(d => (double)d.Discount);
+                var amountAfterDiscounts = product.Amount - discounts[i].Sum(d => (double)d.Discount);
 
                 list.Add(new PurchaseProduct(
                     product.Index,
                     product.Product,
-                    amountFrom / product.Quantity,
+                    amountAfterDiscounts / product.Quantity,
                     product.Quantity,
-                    amountFrom,
+                    amountAfterDiscounts,
                     product.PaidBonusesAmount,
                     product.MinPrice));
             }

@@ -22,7 +22,7 @@ namespace Talneren.Loyalty.Processing.Domain.Services
 
             double applicableDiscount = product.TotalDiscount;
             
-            double availableDiscount = product.Amount - (double)product.Quantity * product.MinPrice.Value;
+            double availableDiscount = product.Amount - product.Quantity * product.MinPrice.Value;
             if (availableDiscount < 0)
             {
                 availableDiscount = 0;
@@ -53,7 +53,7 @@ namespace Talneren.Loyalty.Processing.Domain.Services
         {
             var totalDiscount = product.Discounts.Sum(d => d.Discount);
 
-            var availableAmount = product.Amount - totalDiscount - (product.MinPrice.HasValue ? (double)product.Quantity * product.MinPrice.Value : 0);
+            var availableAmount = product.Amount - totalDiscount - (product.MinPrice.HasValue ? product.Quantity * product.MinPrice.Value : 0);
 
             if (availableAmount < 0)
             {

@@ -44,9 +44,9 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Complete
             
             purchase.Shipment(command.Date.ToUniversalTime());
 
-            PromoGroup bonuses = GetBenefits(purchase);
+            PromoGroup benefits = GetBenefits(purchase);
 
-            IList<BonusCharge>  charges = ChargeBonuses(purchase, bonuses);
+            IList<BonusCharge>  charges = ChargeBonuses(purchase, benefits);
                       
             SaveEvent(purchase,charges);
             

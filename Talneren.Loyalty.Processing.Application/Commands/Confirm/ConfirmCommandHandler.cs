@@ -272,7 +272,7 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Confirm
                     Price = p.Price,
                     Quantity = p.Quantity,
                     Discounts = GetProductDiscountDto(p.Discounts),
-                    CustomFields = (Dictionary<string, object>)p.CustomFields,
+                    CustomFields = p.CustomFields,
                 })
                 .ToArray(),
                 Payments = purchase.Payments.Select(p => new PurchaseEvents.PaymentDto()
@@ -301,7 +301,7 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Confirm
                 PromoCodes = purchase.PromoCodes.Select(p => p.PromoCodeId).ToArray(),
                 Status = PurchaseEvents.PurchaseStatus.Completed,
 
-                CustomFields = (Dictionary<string, object>)purchase.CustomFields,
+                CustomFields = purchase.CustomFields,
             };
 
             _storage.SaveEvent("PurchaseCreated", purchaseEvent);

@@ -171,7 +171,7 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Create
                     Price = p.Price,
                     Quantity = p.Quantity,
                     Discounts = GetProductDiscountDto(p.Discounts),
-                    CustomFields = (Dictionary<string, object>)p.CustomFields
+                    CustomFields = p.CustomFields
                 }).ToArray(),
                 Payments = purchase.Payments.Select(p => new PaymentDto()
                 {
@@ -189,7 +189,7 @@ namespace Talneren.Loyalty.Processing.Application.Commands.Create
                 }).ToArray(),
                 PromoCodes = purchase.PromoCodes.Select(p => p.PromoCodeId).ToArray(),
                 Status = (Talneren.Loyalty.IntegrationEvents.Purchase.PurchaseStatus)purchase.Status,
-                CustomFields = (Dictionary<string, object>)purchase.CustomFields
+                CustomFields = purchase.CustomFields
             };
 
             _storage.SaveEvent("PurchaseCreated", e);

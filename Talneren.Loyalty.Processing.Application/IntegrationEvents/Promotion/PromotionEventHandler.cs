@@ -46,7 +46,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
             var shops = CreateShops(@event.Shops);
             var contactSegments = CreateContactSegments(@event.ContactSegments);
             var purchaseBenefits = CreatePurchaseBenefits(@event.Benefits);
-            var promoCodes = CreatePromoCodes(@event.PromoCodePools);
+            var promoCodePools = CreatePromoCodePools(@event.PromoCodePools);
             var paymentForms = CreatePaymentForms(@event.PaymentForms);
             var deliveryMethods = CreateDeliveryMethods(@event.DeliveryMethods);
 
@@ -63,7 +63,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
                     shopSegments,
                     @event.Priority,
                     purchaseBenefits,
-                    promoCodes,
+                    promoCodePools,
                     paymentForms,
                     deliveryMethods
                 );
@@ -80,7 +80,7 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
                     shopSegments, 
                     @event.Priority, 
                     purchaseBenefits, 
-                    promoCodes, 
+                    promoCodePools, 
                     paymentForms, 
                     deliveryMethods
                     );
@@ -108,14 +108,14 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Promotion
             return deliveryMethods?.Select(p => (Domain.DeliveryMethod)p).ToList();
         }
 
-        private IList<PromoCodePoolInPromotion> CreatePromoCodes(Guid[] promoCodePoolCodes)
+        private IList<PromoCodePoolInPromotion> CreatePromoCodePools(Guid[] poolIds)
         {
-            if (promoCodePoolCodes == null || promoCodePoolCodes.Length == 0)
+            if (poolIds == null || poolIds.Length == 0)
             {
                 return new List<PromoCodePoolInPromotion>();
             }
             return _storage.PromoCodePool
-                .Where(s => promoCodePoolCodes.Contains(s.Id))
+                .Where(s => poolIds.Contains(s.Id))
                 .ToList()
                 .Select(s => new PromoCodePoolInPromotion(s))
                 .ToList();

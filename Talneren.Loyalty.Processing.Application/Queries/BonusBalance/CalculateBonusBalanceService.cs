@@ -58,9 +58,9 @@ namespace Talneren.Loyalty.Processing.Application.Queries.BonusBalance
             };
         }
 
-        private void SetInvolveInCalculate(IEnumerable<CalculateDto> charges)
+        private void SetInvolveInCalculate(IEnumerable<CalculateDto> items)
         {
-            foreach (var charge in charges)
+            foreach (var charge in items)
             {
                 charge.IsInvolvedInCalculate = true;
             }

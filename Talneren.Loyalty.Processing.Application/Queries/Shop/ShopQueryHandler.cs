@@ -13,14 +13,14 @@ namespace Talneren.Loyalty.Processing.Application.Queries.Shop
 
         public ShopDto Ask(ShopByCodeQuery query)
         {
-            var shopWithProducts = this._storage.GetByCode(query.Code);
+            var shop = this._storage.GetByCode(query.Code);
 
-            if (shopWithProducts != null)
+            if (shop != null)
             {
                 return new ShopDto()
                 {
-                    Id = shopWithProducts.Id,
-                    Name = shopWithProducts.Name
+                    Id = shop.Id,
+                    Name = shop.Name
                 };
             }
 

@@ -47,9 +47,9 @@ namespace Talneren.Loyalty.Processing.Application.Services.BonusBalance
             };
         }
 
-        private static void SetInvolveInCalculate(IEnumerable<CalculateDto> charges)
+        private static void SetInvolveInCalculate(IEnumerable<CalculateDto> items)
         {
-            foreach (var c in charges)
+            foreach (var c in items)
                 c.IsInvolvedInCalculate = true;
         }
 

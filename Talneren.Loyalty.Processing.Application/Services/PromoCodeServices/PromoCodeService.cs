@@ -19,7 +19,7 @@ namespace Talneren.Loyalty.Processing.Application.Services.PromoCodeServices
         public Result<IList<PromoCodeInPurchase>> CreatePromoCodes(
             string[] promoCodes, Contact contact, DateTime date, bool asNoTracking = false)
         {
-            if (CheckExistPromoCodes(promoCodes))
+            if (NoPromoCodes(promoCodes))
             {
                 return new List<PromoCodeInPurchase>();
             }
@@ -41,7 +41,7 @@ namespace Talneren.Loyalty.Processing.Application.Services.PromoCodeServices
                 .Where(c => promoCodes.Contains(c.Code));
         }
 
-        private static bool CheckExistPromoCodes(string[] promoCodes)
+        private static bool NoPromoCodes(string[] promoCodes)
             => promoCodes == null || promoCodes.Length == 0;
 
         private static Result<IList<PromoCodeInPurchase>> GetAvailablePromoCode(
