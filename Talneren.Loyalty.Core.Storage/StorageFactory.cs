@@ -14,10 +14,7 @@ namespace Talneren.Loyalty.Core.Storage {
 		}
 
 		private static string GetDatabaseConnectionString() {
-			string final = "";
-			final = "Host=localhost;Port=5432;Database=loyalty_processing_core;Username=admin;Password=YOUR_PASSWORD";
-
-			return final;
+			return "Host=localhost;Port=5432;Database=loyalty_processing_core;Username=admin;Password=YOUR_PASSWORD";
 		}
 	}
 }

@@ -36,11 +36,11 @@ namespace Talneren.Loyalty.PersonalArea.Domain
             Promotion = promotion;
         }
 
-        public BonusCharge(Guid id, Contact account, double amount, DateTime startDate, DateTime finishDate, BonusType type)
+        public BonusCharge(Guid id, Contact contact, double amount, DateTime startDate, DateTime finishDate, BonusType type)
         {
             Id = id;
-            Contact = account;
-            ContactId = account.Id;
+            Contact = contact;
+            ContactId = contact.Id;
             Amount = amount;
             Type = type;
             TypeId = type.Id;

@@ -17,9 +17,8 @@ namespace Talneren.Loyalty.Core.Application.ModelExtentions
             IProductInSegmentStorage productInSegmentStorage,
             IProductPriceStorage productPriceStorage)
         {
-            var criteria = purchase.Products.Any(p => fixedPrice.Segment.ContainsProduct(p.Product, productInSegmentStorage))
+            return purchase.Products.Any(p => fixedPrice.Segment.ContainsProduct(p.Product, productInSegmentStorage))
                 && (fixedPrice.Type != FixedPriceType.FromPriceList || purchase.Products.Any(p => p.Product.ExistPrice(fixedPrice.PriceList, productPriceStorage)));
-            return criteria;
         }
     }
 }

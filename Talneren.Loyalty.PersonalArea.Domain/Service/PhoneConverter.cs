@@ -8,9 +8,7 @@ namespace Talneren.Loyalty.PersonalArea.Domain.Service
         {
             StringBuilder result = new StringBuilder();
 
-            var resultText = text;
-
-            foreach (var digit in resultText)
+            foreach (var digit in text)
             {
                 if (char.IsDigit(digit))
                 {

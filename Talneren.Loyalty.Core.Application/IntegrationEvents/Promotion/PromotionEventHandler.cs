@@ -42,7 +42,7 @@ namespace Talneren.Loyalty.Core.Application.IntegrationEvents.Promotion
             var shops = CreateShops(@event.Shops);
             var contactSegments = CreateContactSegments(@event.ContactSegments);
             var purchaseBenefits = CreatePurchaseBenefits(@event.Benefits);
-            var promoCodePools = CreatePromoCodes(@event.PromoCodePools);
+            var promoCodePools = CreatePromoCodePools(@event.PromoCodePools);
             var paymentForms = CreatePaymentForms(@event.PaymentForms);
             var deliveryMethods = CreateDeliveryMethods(@event.DeliveryMethods);
             var existingPromotion = _storage.Promotion.Find(id);
@@ -112,14 +112,14 @@ namespace Talneren.Loyalty.Core.Application.IntegrationEvents.Promotion
             return deliveryMethods?.Select(p => (DB.Enums.DeliveryMethod) p).ToList();
         }
 
-        private IList<PromoCodePoolInPromotion> CreatePromoCodes(Guid[] promoCodePoolIds)
+        private IList<PromoCodePoolInPromotion> CreatePromoCodePools(Guid[] promoCodePoolIds)
         {
             if (promoCodePoolIds == null || promoCodePoolIds.Length == 0)
                 return new List<PromoCodePoolInPromotion>();
-            var promoCodes = _storage.PromoCodePool
+            var promoCodePools = _storage.PromoCodePool
                 .Where(s => promoCodePoolIds.Contains(s.Id))
                 .ToList();
-            return promoCodes.Select(s => new PromoCodePoolInPromotion(s)).ToList();
+            return promoCodePools.Select(s => new PromoCodePoolInPromotion(s)).ToList();
         }
 
         private IList<ShopSegmentInPromotion> CreateShopSegments(Guid[] segmentIds)

@@ -46,37 +46,37 @@ namespace Talneren.Loyalty.Core.Application.IntegrationEvents.ShopSegment
                 ? @event.RecordId
                 : @event.SegmentId;
             
-            var carSegment = _storage.ShopSegment.Find(idShopSegment);
+            var shopSegment = _storage.ShopSegment.Find(idShopSegment);
             
-            if (carSegment != null)
+            if (shopSegment != null)
             {
-                carSegment.Rename(@event.Name);
+                shopSegment.Rename(@event.Name);
 
                 if (!@event.All)
                 {
-                    var removedIds = new List<Guid>(carSegment.ShopIds);
+                    var shopIds = new List<Guid>(shopSegment.ShopIds);
                     
                     foreach (var id in @event.RemovedIds)
                     {
-                        removedIds.Remove(id);
+                        shopIds.Remove(id);
                     }
-                    removedIds.AddUnique(@event.AddedIds);
+                    shopIds.AddUnique(@event.AddedIds);
                     
-                    removedIds.Sort();
-                    carSegment.UpdateShopIds(@event.All, removedIds.ToArray());                
+                    shopIds.Sort();
+                    shopSegment.UpdateShopIds(@event.All, shopIds.ToArray());                
                 }
                 else
                 {
-                    carSegment.UpdateShopIds(@event.All, carSegment.ShopIds);
+                    shopSegment.UpdateShopIds(@event.All, shopSegment.ShopIds);
                 }
                 
                 _storage.SaveChanges();
                 return;
             }
             
-            carSegment = new DB.Model.ShopSegment(idShopSegment, @event.Name, @event.All, @event.AddedIds);
+            shopSegment = new DB.Model.ShopSegment(idShopSegment, @event.Name, @event.All, @event.AddedIds);
             
-            _storage.ShopSegment.Add(carSegment);
+            _storage.ShopSegment.Add(shopSegment);
             _storage.SaveChanges();
         }
     }

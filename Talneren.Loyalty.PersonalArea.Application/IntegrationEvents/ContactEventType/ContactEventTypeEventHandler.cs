@@ -18,8 +18,8 @@ namespace Talneren.Loyalty.PersonalArea.Application.IntegrationEvents.ContactEve
 
         public void Handle(ContactEventTypeCreatedEvent @event)
         {
-            var contactExists = _storage.ContactEventType.Any(c => c.Id == @event.RecordId);
-            if (contactExists)
+            var typeExists = _storage.ContactEventType.Any(c => c.Id == @event.RecordId);
+            if (typeExists)
             {
                 return;
             }

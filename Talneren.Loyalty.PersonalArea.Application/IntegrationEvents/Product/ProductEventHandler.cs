@@ -20,8 +20,8 @@ namespace Talneren.Loyalty.PersonalArea.Application.IntegrationEvents.Product
         {
             var productId = @event.RecordId != default ? @event.RecordId : @event.ProductId;
 
-            var contactExists = _storage.Product.Any(c => c.Id == productId);
-            if (contactExists)
+            var productExists = _storage.Product.Any(c => c.Id == productId);
+            if (productExists)
             {
                 return;
             }

@@ -59,13 +59,13 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.CheckCode
         
         private static PhoneConfirmedEvent CreateEvent(Domain.Contact contact)
         {
-            var contactCreatedEvent = new PhoneConfirmedEvent
+            var phoneConfirmedEvent = new PhoneConfirmedEvent
             {
                 ContactId = contact.Id,
                 RecordId = contact.Id
             };
 
-            return contactCreatedEvent;
+            return phoneConfirmedEvent;
         }
     }
 }

@@ -121,8 +121,8 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.Create
 
             if (card != null)
             {
-                var cardCreatedEvent = CreateCardUpdatedEvent(card);
-                _storage.SaveEvent("CardUpdated", cardCreatedEvent);
+                var cardUpdatedEvent = CreateCardUpdatedEvent(card);
+                _storage.SaveEvent("CardUpdated", cardUpdatedEvent);
             }
 
             _storage.SaveChanges();

@@ -124,8 +124,8 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.SendCode
 			Talneren.Loyalty.PersonalArea.Domain.Brand brand, Dictionary<string, string> ids)
 		{
 			email = EmailConverter.ConvertEmail(email);
-			var hasPhone = String.IsNullOrEmpty(phone);
-			if (!hasPhone)
+			var phoneIsEmpty = String.IsNullOrEmpty(phone);
+			if (!phoneIsEmpty)
 			{
 				phone = PhoneConverter.ConvertToUniversalFormat(phone);
 			}
@@ -155,7 +155,7 @@ namespace Talneren.Loyalty.PersonalArea.Application.Commands.Contact.SendCode
 				return Result<FindOrCreateContactResult>.Success(findOrCreateResult);
 			}
 
-			if (hasPhone)
+			if (phoneIsEmpty)
 			{
 				return Result<FindOrCreateContactResult>.Fail("contact_not_found");
 			}
