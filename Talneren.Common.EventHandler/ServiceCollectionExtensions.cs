@@ -17,10 +17,10 @@ namespace Talneren.Common.EventHandler
 
             foreach (var registration in registrations)
             {
-                foreach (var interfaces in registration.ImplementedInterfaces.Select(i => i.GetTypeInfo()).ToArray()
+                foreach (var handlerInterface in registration.ImplementedInterfaces.Select(i => i.GetTypeInfo()).ToArray()
                     .Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IIntegrationEventHandler<>)))
                 {
-                    services.AddScoped(interfaces.AsType(), registration.AsType());
+                    services.AddScoped(handlerInterface.AsType(), registration.AsType());
                 }
             }
 

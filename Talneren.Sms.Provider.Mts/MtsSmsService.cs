@@ -11,7 +11,7 @@ namespace Talneren.Sms.Provider.Mts
     public class MtsSmsService: ISmsService
     {
         private readonly IWebClient _webClient;
-        private const string Host = "https://api.mcommunicator.ru/m2m/m2m_api.asmx/SendMessage";
+        private const string SendMessageUrl = "https://api.mcommunicator.ru/m2m/m2m_api.asmx/SendMessage";
         
         public MtsSmsService(IWebClient webClient)
         {
@@ -51,7 +51,7 @@ namespace Talneren.Sms.Provider.Mts
         private string GetUrl(string phone, string message, string senderName)
         {
             // https://api.mcommunicator.ru/m2m/m2m_api.asmx/SendMessage?msid={номер телефона}&message={текст}&naming={имя отправителя}
-            return $"{Host}?msid={Uri.EscapeDataString(phone ?? string.Empty)}&message={Uri.EscapeDataString(message ?? string.Empty)}&naming={Uri.EscapeDataString(senderName ?? string.Empty)}";
+            return $"{SendMessageUrl}?msid={Uri.EscapeDataString(phone ?? string.Empty)}&message={Uri.EscapeDataString(message ?? string.Empty)}&naming={Uri.EscapeDataString(senderName ?? string.Empty)}";
         }
     }
 }

@@ -28,12 +28,11 @@ namespace Talneren.Sms.WebApi.Infrastructure
 
 		private static string GetDatabaseConnectionString(IConfiguration configuration)
 		{
-			string postgreSqlConnectionString = "Host=" + configuration["DB_HOST"] +
+			return "Host=" + configuration["DB_HOST"] +
 				";Port=" + configuration["DB_PORT"] +
 				";Database=" + configuration["DB_NAME"] +
 				";Username=" + configuration["DB_USER"] +
 				";Password=" + configuration["DB_PASSWORD"];
-			return postgreSqlConnectionString;
 		}
 
 		public static IServiceCollection AddEventBus(this IServiceCollection services, IConfiguration configuration)
@@ -73,8 +72,8 @@ namespace Talneren.Sms.WebApi.Infrastructure
 		private static Type? GetProviderType(string name)
 		{
 			var dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-			var path = Directory.GetFiles(dir, "Talneren.Sms.Provider.*.dll");
-			foreach (var file in path)
+			var providerFiles = Directory.GetFiles(dir, "Talneren.Sms.Provider.*.dll");
+			foreach (var file in providerFiles)
 			{
 				Assembly assembly = Assembly.LoadFile(file);
 

@@ -26,18 +26,16 @@ namespace Talneren.Push.Application.Queries.Push
 
         public PushInfoDto[] Ask(PushInfoQuery query)
         {
-            var qp = _storage.Push.AsNoTracking();
+            var pushes = _storage.Push.AsNoTracking();
 
             if(!string.IsNullOrEmpty(query.Phone)) 
-                qp = qp.Where(x => x.Phone == query.Phone);
+                pushes = pushes.Where(x => x.Phone == query.Phone);
             
-            var questions = qp.Select(x => new PushInfoDto
+            return pushes.Select(x => new PushInfoDto
                 {Id = x.Id.ToString(), Date = x.Date, Phone = x.Phone, Result = x.Result, Text = x.Text})
                 .OrderByDescending(x => x.Date)
                 .Skip(query.Offset).Take(query.Limit)
                 .ToArray();
-
-            return questions;
         }
     }
 }
