@@ -158,8 +158,8 @@ namespace CreatioHost
 
         /// <summary>The caption of the first reminder created since the time, as the user sees it when the import ends; null if none yet.</summary>
         public string FindReminding(DateTime since) =>
-            ((Select)new Select(UserConnection).Column("Description").From("Reminding")
-                .Where("CreatedOn").IsGreaterOrEqual(Column.Parameter(since))).OrderByAsc("CreatedOn").ExecuteScalar<string>();
+            new Select(UserConnection).Column("Description").From("Reminding")
+                .Where("CreatedOn").IsGreaterOrEqual(Column.Parameter(since)).OrderByAsc("CreatedOn").ExecuteScalar<string>();
 
         public void Dispose()
         {

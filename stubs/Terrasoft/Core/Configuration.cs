@@ -20,10 +20,10 @@ namespace Terrasoft.Core.Configuration
             {
                 return defaultValue;
             }
-            var value = ((Select)new Select(userConnection)
+            var value = new Select(userConnection)
                 .Column("Value")
                 .From("SysSettings")
-                .Where("Code").IsEqual(Column.Parameter(code))).ExecuteScalar<string>();
+                .Where("Code").IsEqual(Column.Parameter(code)).ExecuteScalar<string>();
             return string.IsNullOrEmpty(value) ? defaultValue : (T)Convert.ChangeType(value, typeof(T));
         }
     }

@@ -95,7 +95,7 @@ namespace Terrasoft.Core
         /// <summary>True when the admin unit is granted the operation (SysAdminOperationGrantee.CanExecute).</summary>
         public bool GetCanExecuteOperation(string operationCode, Guid adminUnitId)
         {
-            var select = (Select)new Select(_userConnection)
+            var select = new Select(_userConnection)
                 .Column(Func.Count("g", "Id"))
                 .From("SysAdminOperationGrantee").As("g")
                 .InnerJoin("SysAdminOperation").As("o").On("o", "Id").IsEqual("g", "SysAdminOperationId")
