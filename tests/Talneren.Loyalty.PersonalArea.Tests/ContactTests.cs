@@ -103,7 +103,7 @@ namespace Talneren.Loyalty.PersonalArea.Tests
             _pa.Event("ContactCreated", e => e.GetProperty("Phone").GetString() == phone);
 
             var other = _pa.CreateContact(new { phone = PersonalAreaFixture.NewPhone() });
-            _pa.Post("contact/sendCode", new { contact = new { loyaltyId = other }, channel = 2 });
+            _pa.Post("contact/sendCode", new { contact = new { loyaltyId = other }, channel = Channel.Push });
             code = _pa.Db(s => s.Contact.Single(c => c.Id == other).Code);
             var push = _pa.Event("NeedSendPush", e => e.GetProperty("Text").GetString() == "Код подтверждения операции: " + code + ".");
             Assert.Equal("SERVICE", push.GetProperty("Type").GetString());

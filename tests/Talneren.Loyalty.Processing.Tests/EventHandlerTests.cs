@@ -292,7 +292,7 @@ namespace Talneren.Loyalty.Processing.Tests
             _host.Ok(_workspace, "purchase/create", new
             {
                 code = "R-9", client = new { cardNumber = "CARD-1" }, date = DateTime.Now, shopCode = "S1",
-                products = new[] { new { index = 0, code = "P1", price = 100, quantity = 1 } }, payments = new[] { new { type = 0, amount = 100 } }
+                products = new[] { new { index = 0, code = "P1", price = 100, quantity = 1 } }, payments = new[] { new { type = Domain.PaymentType.Cash, amount = 100 } }
             });
             var purchase = _host.Db(_workspace, s => s.Purchase.Single(p => p.ExternalId == "R-9").Id);
 

@@ -83,7 +83,7 @@ namespace Talneren.Push.Tests
             var phone = Phone();
             Assert.Equal(HttpStatusCode.OK, personalArea.Post("contact/create", new { contact = new { phone } }).Status);
 
-            Assert.Equal(HttpStatusCode.OK, personalArea.Post("contact/sendCode", new { contact = new { phone }, channel = 2 }).Status);
+            Assert.Equal(HttpStatusCode.OK, personalArea.Post("contact/sendCode", new { contact = new { phone }, channel = Talneren.Loyalty.PersonalArea.Domain.Channel.Push }).Status);
 
             var received = ServiceProcess.Poll(() => _fixture.Gateway.Messages.FirstOrDefault(m => m.Phone == phone), m => m != null);
             var code = Assert.Single(Regex.Matches(received.Text, "^Код подтверждения операции: ([0-9]{4})\\.$")).Groups[1].Value;
