@@ -297,9 +297,9 @@ namespace Talneren.Loyalty.Processing.Domain.Services
                     {
                         var allowBonusProduct = paramsByProducts[i];
                         allowBonusProduct.Min = Math.Min(allowBonusProduct.Min,
-                            CorrectByPromo(benefit.AllowBonusPaymentParams.PercentTo, _availableBonusPercent[i], rule));
-                        allowBonusProduct.Max = Math.Max(allowBonusProduct.Max,
                             CorrectByPromo(benefit.AllowBonusPaymentParams.PercentFrom, _availableBonusPercent[i], rule));
+                        allowBonusProduct.Max = Math.Max(allowBonusProduct.Max,
+                            CorrectByPromo(benefit.AllowBonusPaymentParams.PercentTo, _availableBonusPercent[i], rule));
                     }
                 }
             }
@@ -345,9 +345,9 @@ namespace Talneren.Loyalty.Processing.Domain.Services
                     {
                         var allowBonusProduct = paramsByProducts[i];
                         allowBonusProduct.Min = Math.Min(allowBonusProduct.Min,
-                            benefit.AllowBonusPaymentParams.PercentTo);
-                        allowBonusProduct.Max = Math.Max(allowBonusProduct.Max,
                             benefit.AllowBonusPaymentParams.PercentFrom);
+                        allowBonusProduct.Max = Math.Max(allowBonusProduct.Max,
+                            benefit.AllowBonusPaymentParams.PercentTo);
                     }
                 }
             }

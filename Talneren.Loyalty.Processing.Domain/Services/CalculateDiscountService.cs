@@ -29,7 +29,7 @@ namespace Talneren.Loyalty.Processing.Domain.Services
             _calculateReCheckerStore = calculateReCheckerStore;
         }
 
-        public void CalculateDiscounts(Purchase purchase, PromoGroup rootPromoGroup)
+        public void CalculateDiscounts(Purchase purchase, PromoGroup rootPromoGroup, bool useMaxDiscount = false)
         {
             if (rootPromoGroup == null)
             {
@@ -44,7 +44,7 @@ namespace Talneren.Loyalty.Processing.Domain.Services
 
             for (int i = 0; i < discounts.Length; i++)
             {
-                purchase.Products[i].Discounts.AddRange(discounts[i]);
+                purchase.Products[i].Discounts.AddRange(useMaxDiscount ? discounts[i].OrderByDescending(d => d.Discount).Take(1) : discounts[i]);
             }
 
             _productMinPriceService.AdjustDiscounts(purchase.Products);

@@ -105,6 +105,14 @@ namespace Talneren.Loyalty.Processing.Tests
             Assert.Equal(new[] { 30d, 30, 30 }, Max(Group(DiscountRule.MaximumProfit, Promo(onPurchase), Promo(onSegment))));
             Assert.Equal(new[] { 20d, 20, 20 }, Max(Group(DiscountRule.Sum, ExcludeRuleType.ByProduct, 20, Promo(onPurchase))));
             Assert.Equal(new[] { 5d, 30, 30 }, Max(Group(DiscountRule.Sum, Promo(onPurchase)), _c.NewPurchase(95)));
+
+            // two benefits of one bonus type in one promotion: the widest bounds, on the purchase and on a segment
+            var (low, high) = (new PurchaseBenefit(new AllowBonusPaymentParams(_c.Main, 0, 10), Conditions()), new PurchaseBenefit(new AllowBonusPaymentParams(_c.Main, 20, 30), Conditions()));
+            Assert.Equal(new[] { 30d, 30, 30 }, Max(Group(DiscountRule.Sum, Promo(low, high))));
+            var (segmentLow, segmentHigh) = (new PurchaseBenefit(new AllowBonusPaymentParams(_c.Main, 10, 20, _c.Segment), Conditions()),
+                new PurchaseBenefit(new AllowBonusPaymentParams(_c.Main, 30, 50, _c.Segment), Conditions()));
+            var onB = service.GetAllowBonusPaymentPercents(Group(DiscountRule.Sum, Promo(segmentHigh, segmentLow)), _c.NewPurchase())["main"][1];
+            Assert.Equal((10d, 50d), (onB.Min, onB.Max));
         }
 
         [Fact]

@@ -110,6 +110,8 @@ namespace Talneren.Loyalty.Processing.Tests
             Send("ProductUpdated", new ProductUpdatedEvent { RecordId = other, ProductId = other, Code = code + "u", Name = "Coffee" });
             Send("ShopCreated", new ShopCreatedEvent { RecordId = shop, ShopId = shop, Code = code, Name = "Shop" });
             Until(s => s.Product.Count(p => p.Id == product || p.Id == other) == 2 && s.Shop.Any(p => p.Id == shop), "product or shop not stored");
+            Send("ProductUpdated", new ProductUpdatedEvent { RecordId = product, ProductId = product, Code = code + "n", Name = "Green tea" });
+            Until(s => s.Product.Any(p => p.Id == product && p.Code == code + "n"), "product code not updated");
 
             Send("ShopUpdated", new ShopUpdatedEvent { RecordId = shop, ShopId = shop, Code = code, Name = "Corner shop" });
             Until(s => s.Shop.Any(p => p.Id == shop && p.Name == "Corner shop"), "shop not renamed");

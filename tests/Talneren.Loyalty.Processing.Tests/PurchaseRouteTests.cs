@@ -42,18 +42,20 @@ namespace Talneren.Loyalty.Processing.Tests
                 new Product(Guid.NewGuid(), "P1"), new Product(Guid.NewGuid(), "P2"),
                 new BonusCharge(Guid.NewGuid(), contact, Money.FromDouble(300), Now.AddDays(-1), Now.AddDays(30), main));
 
-            Promotion Promo(string name, params PurchaseBenefit[] benefits) => new Promotion(Guid.NewGuid(), group.Id, name, "",
+            storage.Promotion.AddRange(
+                Promo(group.Id, everyone, shop, "Ten percent", new PurchaseBenefit(new Discount(10), new List<BenefitCondition>()),
+                    new PurchaseBenefit(new AllowBonusPaymentParams(main, 0, 50), new List<BenefitCondition>())),
+                Promo(group.Id, everyone, shop, "Bonus back", new PurchaseBenefit(new ChargeBonus(5, main, new PercentCharge(), BonusActivation.Now(DateType.Purchase),
+                    BonusExpiration.NoExpire()), new List<BenefitCondition>())));
+            storage.SaveChanges();
+        }
+
+        private static Promotion Promo(Guid group, ContactSegment everyone, Shop shop, string name, params PurchaseBenefit[] benefits) =>
+            new Promotion(Guid.NewGuid(), group, name, "",
                 new PromoValidityPeriod(Now.AddDays(-1), Now.AddDays(1), Enum.GetValues<DayOfWeek>(), null, null),
                 new List<ContactSegmentInPromotion> { new ContactSegmentInPromotion(everyone) }, new List<ShopInPromotion> { new ShopInPromotion(shop) },
                 new List<ShopSegmentInPromotion>(), 0, benefits.ToList(), new List<PromoCodePoolInPromotion>(),
                 new List<PaymentForm> { PaymentForm.FullPayment }, new List<DeliveryMethod> { DeliveryMethod.Pickup });
-            storage.Promotion.AddRange(
-                Promo("Ten percent", new PurchaseBenefit(new Discount(10), new List<BenefitCondition>()),
-                    new PurchaseBenefit(new AllowBonusPaymentParams(main, 0, 50), new List<BenefitCondition>())),
-                Promo("Bonus back", new PurchaseBenefit(new ChargeBonus(5, main, new PercentCharge(), BonusActivation.Now(DateType.Purchase),
-                    BonusExpiration.NoExpire()), new List<BenefitCondition>())));
-            storage.SaveChanges();
-        }
 
         private static object[] Lines(params (string Code, double Price, double Quantity)[] lines) =>
             lines.Select((l, i) => new { index = i, code = l.Code, price = l.Price, quantity = l.Quantity }).ToArray<object>();
@@ -176,6 +178,24 @@ namespace Talneren.Loyalty.Processing.Tests
 
             Assert.Equal(new[] { ("P1", 5d), ("P2", 5d) }, data.GetProperty("productDiscounts").EnumerateArray()
                 .Select(d => (d.GetProperty("code").GetString(), d.GetProperty("discount").GetDouble())));
+        }
+
+        [Fact]
+        public void Calculations_asked_for_the_largest_discount_apply_only_it()
+        {
+            using (var storage = _host.Storage(_workspace))
+            {
+                var ten = storage.Promotion.Single(p => p.Name == "Ten percent");
+                storage.Promotion.Add(Promo(ten.GroupId, storage.ContactSegment.Single(), storage.Shop.Single(), "Five percent",
+                    new PurchaseBenefit(new Discount(5), new List<BenefitCondition>())));
+                storage.SaveChanges();
+            }
+
+            double[] Discounts(string path, bool useMaxDiscount) => Ok(path, new { client = new { cardNumber = "CARD-1" }, date = Now, shopCode = "S1", products = Receipt, useMaxDiscount })
+                .GetProperty("productDiscounts").EnumerateArray().Select(d => d.GetProperty("discount").GetDouble()).ToArray();
+            Assert.Equal(new[] { 15d, 15 }, Discounts("purchase/calculate", false));
+            Assert.Equal(new[] { 10d, 10 }, Discounts("purchase/calculate", true));
+            Assert.Equal(new[] { 10d, 5 }, Discounts("catalog/calculate", true)); // one of each product at its price
         }
 
         [Fact]

@@ -30,6 +30,14 @@ namespace Talneren.Loyalty.Processing.Application.IntegrationEvents.Product
 
         public void Handle(ProductUpdatedEvent @event)
         {
+            var storedProduct = _storage.Product.Find(@event.ProductId);
+            if (storedProduct != null)
+            {
+                storedProduct.Code = @event.Code;
+                _storage.SaveChanges();
+                return;
+            }
+
             var productExists = _storage.Product.Any(c => c.Code == @event.Code);
 
             if (productExists)

@@ -159,7 +159,7 @@ namespace Talneren.Loyalty.Processing.Application.Queries.Calculate
                 return Array.Empty<ProductDiscountDto>();
             }
 
-            _calculateDiscountService.CalculateDiscounts(purchase, activeBenefits.Root);
+            _calculateDiscountService.CalculateDiscounts(purchase, activeBenefits.Root, useMaxDiscount);
             if (bonusAmountToPay != null)
             {
                 var allowBonusPaymentPercents =

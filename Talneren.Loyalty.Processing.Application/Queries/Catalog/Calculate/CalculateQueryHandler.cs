@@ -96,7 +96,7 @@ namespace Talneren.Loyalty.Processing.Application.Queries.Catalog.Calculate
         private CatalogProductDiscountDto CalculateDiscounts(
             Purchase purchase, PromoGroupWithActiveBenefits activeBenefits, bool useMaxDiscount)
         {
-            _calculateDiscountService.CalculateDiscounts(purchase, activeBenefits.Root);
+            _calculateDiscountService.CalculateDiscounts(purchase, activeBenefits.Root, useMaxDiscount);
             var purchaseProduct = purchase.Products[0];
             return new CatalogProductDiscountDto
             {
