@@ -37,7 +37,7 @@ namespace Talneren.Sms.Provider.Rapporto
 
         private string GetUrl(string login, string password, SmsInfo smsInfo)
         {
-            return "http://lk.rapporto.ru:9080/" + login
+            return "https://lk.rapporto.ru:9080/" + login
                 + "?serviceId=" + Encode(login)
                 + "&pass=" + Encode(password)
                 + "&source=" + Encode(smsInfo.SenderName)

@@ -53,7 +53,7 @@ namespace Talneren.Sms.Provider.Zagruzka
 
         private string GetUrl(string login, string password, SmsInfo smsInfo)
         {
-            return $"http://lk.zagruzka.com:9080/{login}?serviceId={Encode(login)}&pass={Encode(password)}&source={Encode(smsInfo.SenderName)}&message={Encode(smsInfo.Text)}&clientId={Encode(smsInfo.Phone)}";
+            return $"https://lk.zagruzka.com:9080/{login}?serviceId={Encode(login)}&pass={Encode(password)}&source={Encode(smsInfo.SenderName)}&message={Encode(smsInfo.Text)}&clientId={Encode(smsInfo.Phone)}";
         }
 
         private static string Encode(string value)

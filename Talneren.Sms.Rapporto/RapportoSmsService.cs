@@ -40,7 +40,7 @@ namespace Talneren.Sms.Rapporto
         private string GetUrl(string login, string password, SmsInfo smsInfo)
         {
             var url =
-                $"http://lk.rapporto.ru:9080/{Uri.EscapeDataString(login ?? "")}?serviceId={Uri.EscapeDataString(login ?? "")}&pass={Uri.EscapeDataString(password ?? "")}&source={Uri.EscapeDataString(smsInfo.SenderName ?? "")}&message={Uri.EscapeDataString(smsInfo.Text ?? "")}&clientId={Uri.EscapeDataString(smsInfo.Phone ?? "")}";
+                $"https://lk.rapporto.ru:9080/{Uri.EscapeDataString(login ?? "")}?serviceId={Uri.EscapeDataString(login ?? "")}&pass={Uri.EscapeDataString(password ?? "")}&source={Uri.EscapeDataString(smsInfo.SenderName ?? "")}&message={Uri.EscapeDataString(smsInfo.Text ?? "")}&clientId={Uri.EscapeDataString(smsInfo.Phone ?? "")}";
             return url;
         }
     }

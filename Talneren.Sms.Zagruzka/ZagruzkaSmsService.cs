@@ -47,7 +47,7 @@ namespace Talneren.Sms.Zagruzka
 
         private string GetUrl(string login, string password, SmsInfo smsInfo)
         {
-            return $"http://lk.zagruzka.com:9080/{Uri.EscapeDataString(login ?? "")}?serviceId={Uri.EscapeDataString(login ?? "")}&pass={Uri.EscapeDataString(password ?? "")}&source={Uri.EscapeDataString(smsInfo.SenderName ?? "")}&message={Uri.EscapeDataString(smsInfo.Text ?? "")}&clientId={Uri.EscapeDataString(smsInfo.Phone ?? "")}";
+            return $"https://lk.zagruzka.com:9080/{Uri.EscapeDataString(login ?? "")}?serviceId={Uri.EscapeDataString(login ?? "")}&pass={Uri.EscapeDataString(password ?? "")}&source={Uri.EscapeDataString(smsInfo.SenderName ?? "")}&message={Uri.EscapeDataString(smsInfo.Text ?? "")}&clientId={Uri.EscapeDataString(smsInfo.Phone ?? "")}";
         }
     }
 }

@@ -48,7 +48,7 @@ namespace Talneren.Sms.Tests
             var sent = Assert.Single(List(host, sms.MobilePhone, 1));
             Assert.Equal((sms.EventId.ToString(), sms.FromName, sms.Text, true), (sent.Id, sent.SenderName, sent.Text, sent.Result.Success));
             var received = Assert.Single(_fixture.Gateway.Messages, m => m.Phone == sms.MobilePhone);
-            Assert.Equal((provider, sms.Text, provider == "Telegram" ? null : sms.FromName), (received.Provider, received.Text, received.Sender));
+            Assert.Equal((provider, sms.Text, provider == "Telegram" ? null : sms.FromName, true), (received.Provider, received.Text, received.Sender, received.Tls));
 
             var failed = Assert.Single(List(wrongCredentials, sms.MobilePhone, 1)).Result;
             Assert.False(failed.Success);
